@@ -1,0 +1,177 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using System.Linq;
+
+namespace RaldeTro.Common
+{
+    internal class JsonUtils
+    {
+        /// <summary>
+        /// vadInfo must yield at least this many numbers before any timestamp is taken from it.
+        /// </summary>
+        private const int timestampsCount = 2;
+
+        /// <summary>
+        /// Returns a fresh, empty NonRealTimeData when the JSON cannot be parsed, so callers get an
+        /// object rather than null on that path.
+        /// </summary>
+        public static NonRealTimeData MultiPersNonRealTimeDataPares(string data)
+        {
+            NonRealTimeData imageData = new NonRealTimeData();
+            try
+            {
+                imageData = JsonConvert.DeserializeObject<NonRealTimeData>(data);
+            }
+            catch (Exception)
+            {
+                Logger.Error("DeserializeObject fail");
+                return imageData;
+            }
+
+            // Results without speakers keep their own timestamps unchanged.
+            for (int i = 0; i < imageData.result.Count; i++)
+            {
+                if ((imageData.result[i].speakerInfo == null) || (imageData.result[i].speakerInfo.Count == 0))
+                {
+                    continue;
+                }
+
+                for (int j = 0; j < imageData.result[i].speakerInfo.Count; j++)
+                {
+                    string srcData = imageData.result[i].speakerInfo[j].vadInfo;
+                    // Matches unsigned integers or decimals in order, e.g. "[120.5, 130]" yields
+                    // "120.5" then "130"; a minus sign is not captured.
+                    Regex regex = new Regex("(\\d+\\.?\\d{0,})");
+                    var strs = regex.Matches(srcData).OfType<Match>().ToArray();
+                    // Entries with fewer than two numbers are left as they were.
+                    if (strs.Count() >= timestampsCount)
+                    {
+                        imageData.result[i].speakerInfo[j].ed = strs[0].Groups[0].Value + "0";
+                        imageData.result[i].speakerInfo[j].bg = strs[1].Groups[0].Value + "0";
+                        // Only the first speaker of a result also sets the result's own
+                        // timestamps.
+                        if (j == 0)
+                        {
+                            imageData.result[i].ed = strs[0].Groups[0].Value + "0";
+                            imageData.result[i].bg = strs[1].Groups[0].Value + "0";
+                        }
+                    }
+                }
+            }
+            return imageData;
+        }
+
+        /// <summary>
+        /// Returns null when parsing fails, unlike the non-real-time parser, which returns an empty
+        /// object.
+        /// </summary>
+        public static SummaryData SummaryDataDeserialize(string data)
+        {
+            try
+            {
+                SummaryData imageData = JsonConvert.DeserializeObject<SummaryData>(data);
+                return imageData;
+            }
+            catch (Exception e)
+            {
+                Logger.Debug("SummaryDataDeserialize fail: " + e.Message);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Returns an empty string on failure, so callers cannot tell a failure from an empty
+        /// payload by null.
+        /// </summary>
+        public static string SummaryDataSerialize(SummaryData data)
+        {
+            try
+            {
+                var summaryData = JsonConvert.SerializeObject(data);
+                return summaryData;
+            }
+            catch (Exception e)
+            {
+                Logger.Debug("SummaryDataSerialize fail: " + e.Message);
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// Always returns a SummaryData. Fields stay unset for null input or a failed parse, and an
+        /// exception partway through keeps the fields filled so far.
+        /// </summary>
+        public static SummaryData ParseSummaryResult(string data)
+        {
+            SummaryData summaryData = new SummaryData();
+            List<SummaryResultStruct> summaryResultList = null;
+            try
+            {
+                summaryResultList = JsonConvert.DeserializeObject<List<SummaryResultStruct>>(data);
+                if (summaryResultList == null)
+                {
+                    Logger.Error("summaryResultList is null");
+                    return summaryData;
+                }
+
+                // If a ServiceType repeats, the later entry wins. ServiceType is matched
+                // case-sensitively, and unknown types are ignored.
+                foreach (var summaryResult in summaryResultList)
+                {
+                    switch (summaryResult.ServiceType)
+                    {
+                        case "Title":
+                            summaryData.subject = summaryResult.OutputText;
+                            break;
+                        case "KeyWord":
+                            summaryData.keyWords = Utils.ParseKeyWordToList(summaryResult.OutputText);
+                            break;
+                        case "Summary":
+                            summaryData.summary = summaryResult.OutputText;
+                            break;
+                        default:
+                            break;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Debug("ParseSummaryResult fail: " + e.Message);
+            }
+            return summaryData;
+        }
+
+        /// <summary>
+        /// Returns null both on a parse failure and when the JSON is the literal null.
+        /// </summary>
+        public static List<DataSaveHelper.UserInfo> ParseRoleInfo(string value)
+        {
+            try
+            {
+                List<DataSaveHelper.UserInfo> UserInfo = JsonConvert.DeserializeObject<List<DataSaveHelper.UserInfo>>(value);
+                return UserInfo;
+            }
+            catch (Exception e)
+            {
+                Logger.Debug("ParseRoleInfo fail: " + e.Message);
+            }
+            return null;
+        }
+
+        public static string RoleInfoSerialize(List<DataSaveHelper.UserInfo> RoleInfo)
+        {
+            try
+            {
+                string data = JsonConvert.SerializeObject(RoleInfo);
+                return data;
+            }
+            catch (Exception e)
+            {
+                Logger.Debug("RoleInfoSerialize fail: " + e.Message);
+            }
+            return string.Empty;
+        }
+    }
+}
