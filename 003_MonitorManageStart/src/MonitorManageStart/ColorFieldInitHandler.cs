@@ -1,4 +1,5 @@
 using LCDUtil;
+using Tools = LCDUtil.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;

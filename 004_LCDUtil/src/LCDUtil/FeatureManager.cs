@@ -16,6 +16,10 @@ namespace LCDUtil
     public enum ColorFieldMode
     {
         /// <summary>
+        /// 无模式
+        /// </summary>
+        CF_NULL = -1,
+        /// <summary>
         /// 默认模式
         /// </summary>
         DEFAULT_MODE = 0,

@@ -27,6 +27,14 @@ namespace Util.Tools
         /// <summary>
         /// AMD A 核显
         /// </summary>
-        DISPLAY_TYPE_AMD_NEW = 3
+        DISPLAY_TYPE_AMD_NEW = 3,
+        /// <summary>
+        /// NVIDIA独显
+        /// </summary>
+        DISPLAY_TYPE_NVIDIA = 4,
+        /// <summary>
+        /// intel旧款集显
+        /// </summary>
+        DISPLAY_TYPE_INTEL_OLD = 5
     }
 }
