@@ -3,13 +3,6 @@ using System.Windows;
 
 namespace RaldeTro.Common
 {
-    internal interface IWindowBase
-    {
-        bool Start();
-        bool Stop();
-        bool IsRunning();
-    }
-
     /// <summary>
     /// Process-wide singleton that holds at most one mode window at a time in windowBase.
     /// </summary>
@@ -25,6 +18,7 @@ namespace RaldeTro.Common
             MAIN_WINDOW,
             MENU_ITEM_WINDOW,
             MENU_ITEM_AI_MINUTES,
+            SUGGESTION_PAGE,    // IPC page number that opens the home page (AI minutes)
         }
 
         WindowType currentWindow;

@@ -1,0 +1,56 @@
+using RaldeTro.Common;
+using System;
+using System.Windows;
+
+namespace RaldeTro
+{
+    /// <summary>
+    /// Privacy consent, shown by WindowManager.IsAgreePrivacy while the stored consent is not YES.
+    /// Agreeing stores it and opens the window type the page was shown for.
+    /// </summary>
+    public partial class PrivacyPage : WindowBase
+    {
+        private static PrivacyPage instance = null;
+        private int windowType;
+
+        private PrivacyPage()
+        {
+            InitializeComponent();
+            Closed += (object sender, EventArgs e) => instance = null;
+        }
+
+        /// <summary>
+        /// A closed window cannot be shown again, so a new page is made after each close.
+        /// </summary>
+        public static PrivacyPage GetInstance()
+        {
+            if (instance == null)
+            {
+                instance = new PrivacyPage();
+            }
+            return instance;
+        }
+
+        /// <summary>
+        /// type is a WindowManager.WindowType value.
+        /// </summary>
+        public void SetWindowType(int type)
+        {
+            windowType = type;
+        }
+
+        private void AgreeClick(object sender, RoutedEventArgs e)
+        {
+            BaseHelper.SetCurUserPrivacyRegistInt(CommonResult.YES);
+            Logger.Debug("[PrivacyPage]privacy agreed, open window type " + windowType);
+            Close();
+            WindowManager.GetInstance().CurrentWindow = (WindowManager.WindowType)windowType;
+        }
+
+        private void DisagreeClick(object sender, RoutedEventArgs e)
+        {
+            Logger.Debug("[PrivacyPage]privacy not agreed");
+            Close();
+        }
+    }
+}
