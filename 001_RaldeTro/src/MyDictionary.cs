@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace RaldeTro
@@ -32,5 +33,27 @@ namespace RaldeTro
         public string SrcLan { get; set; }
         public string DesLan { get; set; }
         public bool IsTranslate { get; set; }
+    }
+}
+
+namespace RaldeTro.Common
+{
+    /// <summary>
+    /// Thread-safe dictionary with the lookups the transcript views use.
+    /// </summary>
+    public class MyDictionary<TKey, TValue> : ConcurrentDictionary<TKey, TValue>
+    {
+        /// <summary>
+        /// Returns the value for key, first adding defaultValue when the key is missing.
+        /// </summary>
+        public TValue GetAndSetDefault(TKey key, TValue defaultValue)
+        {
+            return GetOrAdd(key, defaultValue);
+        }
+
+        public bool GetValue(TKey key, out TValue value)
+        {
+            return TryGetValue(key, out value);
+        }
     }
 }

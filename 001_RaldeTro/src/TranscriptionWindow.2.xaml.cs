@@ -1,7 +1,7 @@
 using Common;
 using RaldeTro.Common;
 using RaldeTro.Common.AudioResourceControl;
-using RaldeTro.Common.DataSaveHelper;
+using static RaldeTro.Common.DataSaveHelper;
 using RaldeTro.Logic;
 using RaldeTro.TranscriptionWindow.BuriedModule;
 using RaldeTro.TranscriptionWindow.VideoAudioTaskModule;

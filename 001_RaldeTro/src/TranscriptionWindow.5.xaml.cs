@@ -20,7 +20,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using RaldeTro.Common;
-using RaldeTro.Common.DataSaveHelper;
+using static RaldeTro.Common.DataSaveHelper;
 using RaldeTro.Export;
 using RaldeTro.Interface;
 using RaldeTro.Model;

@@ -1,5 +1,5 @@
 using RaldeTro.Common;
-using RaldeTro.Common.DataSaveHelper;
+using static RaldeTro.Common.DataSaveHelper;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using RaldeTro.Common;
-using RaldeTro.Common.DataSaveHelper;
+using static RaldeTro.Common.DataSaveHelper;
 using System;
 using System.Collections.Generic;
 using System.Windows;

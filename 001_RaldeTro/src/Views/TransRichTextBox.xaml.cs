@@ -51,6 +51,38 @@ namespace RaldeTro.Views
         }
 
         /// <summary>
+        /// All rows of the table at block Index, including rows hidden by the role filter.
+        /// </summary>
+        public class RowsIndex
+        {
+            public int Index { get; set; }
+
+            public bool IsSingle { get; set; }
+
+            public List<TableRow> Rows { get; set; }
+        }
+
+        /// <summary>
+        /// Speaker of a shown row and its time span "start:end".
+        /// </summary>
+        public class RowRoleTime
+        {
+            public DataSaveHelper.UserInfo RoleInfo { get; set; }
+
+            public string TimeStr { get; set; }
+        }
+
+        /// <summary>
+        /// A table of the document and its block index.
+        /// </summary>
+        public class TableNum
+        {
+            public int Index { get; set; }
+
+            public Table Table { get; set; }
+        }
+
+        /// <summary>
         /// Lifecycle of the box: TRANSING while recognition results arrive, SHOWING once a saved or
         /// finished transcript is on screen. Paragraph editing and playback highlighting run only
         /// in SHOWING.
@@ -406,16 +438,16 @@ namespace RaldeTro.Views
 
         private void SearchWithRoslChange()
         {
-            Common.Search.GetInstance(Colors.Red, Colors.Yellow).SetDocument(Document);
-            string keyWord = Common.Search.GetInstance(Colors.Red, Colors.Yellow).GetSearchKeyWord();
+            Search.GetInstance(Colors.Red, Colors.Yellow).SetDocument(Document);
+            string keyWord = Search.GetInstance(Colors.Red, Colors.Yellow).GetSearchKeyWord();
             if (string.IsNullOrEmpty(keyWord))
             {
                 return;
             }
-            Common.Search.GetInstance(Colors.Red, Colors.Yellow).SetTranRichTextBox(this);
-            Common.Search.GetInstance(Colors.Red, Colors.Yellow).SetSearchKeyWord(keyWord);
-            Common.Search.GetInstance(Colors.Red, Colors.Yellow).HighLightKeyWord(keyWord, this);
-            Common.Search.GetInstance(Colors.Red, Colors.Yellow).SetWindow(window);
+            Search.GetInstance(Colors.Red, Colors.Yellow).SetTranRichTextBox(this);
+            Search.GetInstance(Colors.Red, Colors.Yellow).SetSearchKeyWord(keyWord);
+            Search.GetInstance(Colors.Red, Colors.Yellow).HighLightKeyWord(keyWord, this);
+            Search.GetInstance(Colors.Red, Colors.Yellow).SetWindow(window);
         }
 
         /// <summary>

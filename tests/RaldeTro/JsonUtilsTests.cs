@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using RaldeTro.Common;
+using Xunit;
+
+namespace Tests.RaldeTro
+{
+    public class JsonUtilsTests
+    {
+        [Fact]
+        public void RolesAndSummaryRoundTrip()
+        {
+            List<DataSaveHelper.UserInfo> roles = JsonUtils.ParseRoleInfo(JsonUtils.RoleInfoSerialize(new List<DataSaveHelper.UserInfo>
+            {
+                new DataSaveHelper.UserInfo { User = "Alice", UserColor = 3, IsSelect = true, UserReplaced = true },
+            }));
+            Assert.Equal("Alice", roles[0].User);
+            Assert.Equal(3, roles[0].UserColor);
+            Assert.True(roles[0].IsSelect && roles[0].UserReplaced);
+
+            SummaryData summary = JsonUtils.SummaryDataDeserialize(JsonUtils.SummaryDataSerialize(new SummaryData
+            {
+                subject = "预算", summary = "Costs go down.", keyWords = new List<string> { "cost", "plan" },
+            }));
+            Assert.Equal("预算", summary.subject);
+            Assert.Equal(new[] { "cost", "plan" }, summary.keyWords);
+            Assert.Null(JsonUtils.SummaryDataDeserialize("{not json"));
+        }
+
+        [Fact]
+        public void SummaryResultIsParsedByServiceType()
+        {
+            SummaryData summary = JsonUtils.ParseSummaryResult(
+                "[{\"ServiceType\":\"Title\",\"OutputText\":\"Budget\"},{\"ServiceType\":\"KeyWord\",\"OutputText\":\"cost，plan;cost\"},"
+                + "{\"ServiceType\":\"Summary\",\"OutputText\":\"Costs go down.\"},{\"ServiceType\":\"Other\",\"OutputText\":\"x\"}]");
+
+            Assert.Equal("Budget", summary.subject);
+            Assert.Equal("Costs go down.", summary.summary);
+            Assert.Equal(new[] { "cost", "plan" }, summary.keyWords);
+        }
+
+        [Fact]
+        public void OfflineResultTakesTimesFromVadInfo()
+        {
+            NonRealTimeData data = JsonUtils.MultiPersNonRealTimeDataPares(
+                "{\"result\":[{\"bg\":\"1\",\"ed\":\"2\",\"speakerInfo\":[{\"vadInfo\":\"[12, 34]\"},{\"vadInfo\":\"[56, 78]\"},{\"bg\":\"5\",\"vadInfo\":\"[9]\"}]},"
+                + "{\"bg\":\"7\",\"ed\":\"8\"}]}");
+
+            NonRealTimeData.ResultItem first = data.result[0];
+            Assert.Equal(("340", "120"), (first.bg, first.ed));
+            Assert.Equal(("340", "120"), (first.speakerInfo[0].bg, first.speakerInfo[0].ed));
+            Assert.Equal(("780", "560"), (first.speakerInfo[1].bg, first.speakerInfo[1].ed));
+            Assert.Equal("5", first.speakerInfo[2].bg);
+            Assert.Equal(("7", "8"), (data.result[1].bg, data.result[1].ed));
+        }
+    }
+}
