@@ -301,6 +301,10 @@ namespace RaldeTro.Export
             {
                 res = CheckExportParam(param, str);
             }
+            if (res != ExportErr.ERR_OK)
+            {
+                return res;
+            }
             isExportTime = param.IsExportTime;
             isExportUser = param.IsExportPerson;
             isSingle = param.IsSingle;

@@ -1,0 +1,165 @@
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
+using PdfSharp.Pdf;
+using RaldeTro.Common;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace RaldeTro.Export
+{
+    /// <summary>
+    /// Writes the transcript as a Word document (Open XML), or as PDF when ExportPdf turns the
+    /// Word save off. Topics are centred; each speech item is one paragraph, headed by the speaker
+    /// and the start time when the param asks for them.
+    /// </summary>
+    internal class ExportWord : IExport
+    {
+        private const string PDF_FONT = "Microsoft YaHei";
+        private const double PDF_FONT_SIZE = 9;
+        private const double PDF_MARGIN = 40;
+        private bool isSaveWord = true;
+
+        public void SetIsSaveWord(bool isSaveWord)
+        {
+            this.isSaveWord = isSaveWord;
+        }
+
+        public override ExportErr ExportFile(ExportParam param, List<string> inputFilePaths, string outFilePath)
+        {
+            ExportTypes type = isSaveWord ? ExportTypes.WORD : ExportTypes.PDF;
+            if (param.ExportType != type)
+            {
+                Logger.Error("[Export] in Word mode, the export type must be " + type + "\r\n");
+                return ExportErr.ERR_INVALID_PARAM;
+            }
+            if (param.IsExportAllUsers == false && param.UserList == null)
+            {
+                Logger.Error("[Export] in Word mode, when we want to export partial user, the userList can't be null\r\n");
+                return ExportErr.ERR_NULL_LIST;
+            }
+
+            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            ExportErr ret = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            if (ret != ExportErr.ERR_OK)
+            {
+                Logger.Error("[Export] Word Parse inputFile failed\r\n");
+                return ret;
+            }
+            // Partial export keeps only the chosen speakers' items, as TXT and SRT do.
+            tuples = param.IsExportAllUsers ? OrigianTuples : OrigianTuples.Where(item => !item.Item1 && item.Item2
+                && param.UserList.Contains(item.Item4.Content)).ToList();
+
+            // (是否主题行, 段落文字)
+            List<Tuple<bool, string>> paragraphs = new List<Tuple<bool, string>>();
+            foreach (Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string> item in tuples)
+            {
+                if (item.Item1 && !item.Item2)
+                {
+                    paragraphs.Add(Tuple.Create(true, item.Item3.Content));
+                    continue;
+                }
+                string head = param.IsExportPerson && item.Item2 ? item.Item4.Content + "  " : "";
+                head += param.IsExportTime ? "[" + item.Item6 + "]  " : "";
+                paragraphs.Add(Tuple.Create(false, head + item.Item5.Content));
+            }
+            try
+            {
+                if (isSaveWord)
+                {
+                    SaveWord(paragraphs, outFilePath);
+                }
+                else
+                {
+                    SavePdf(paragraphs, outFilePath);
+                }
+                Process.Start("explorer.exe", "/select,\"" + outFilePath + "\"");
+            }
+            catch (Exception e)
+            {
+                Logger.Error("[Export] export " + type + " file failed " + e.ToString() + "\r\n");
+                return ExportErr.ERR_INVALID_PARAM;
+            }
+            return ExportErr.ERR_OK;
+        }
+
+        private void SaveWord(List<Tuple<bool, string>> paragraphs, string outFilePath)
+        {
+            W.Body body = new W.Body();
+            foreach (Tuple<bool, string> paragraph in paragraphs)
+            {
+                W.Paragraph wordParagraph = new W.Paragraph(new W.Run(new W.Text(paragraph.Item2) { Space = SpaceProcessingModeValues.Preserve }));
+                if (paragraph.Item1)
+                {
+                    wordParagraph.PrependChild(new W.ParagraphProperties(new W.Justification { Val = W.JustificationValues.Center }));
+                }
+                body.Append(wordParagraph);
+            }
+            using (WordprocessingDocument document = WordprocessingDocument.Create(outFilePath, WordprocessingDocumentType.Document))
+            {
+                document.AddMainDocumentPart().Document = new W.Document(body);
+            }
+        }
+
+        /// <summary>
+        /// Draws the paragraphs line by line (wrapped by GetDiviedString) on A4 pages.
+        /// </summary>
+        private void SavePdf(List<Tuple<bool, string>> paragraphs, string outFilePath)
+        {
+            if (GlobalFontSettings.FontResolver == null)
+            {
+                GlobalFontSettings.FontResolver = new YaHeiFontResolver();
+            }
+            XFont font = new XFont(PDF_FONT, PDF_FONT_SIZE);
+            double lineHeight = font.GetHeight() * 1.5;
+            using (PdfDocument document = new PdfDocument())
+            {
+                PdfPage page = document.AddPage();
+                XGraphics gfx = XGraphics.FromPdfPage(page);
+                double y = PDF_MARGIN;
+                foreach (Tuple<bool, string> paragraph in paragraphs)
+                {
+                    foreach (string line in GetDiviedString(paragraph.Item2))
+                    {
+                        if (y + lineHeight > page.Height.Point - PDF_MARGIN)
+                        {
+                            gfx.Dispose();
+                            page = document.AddPage();
+                            gfx = XGraphics.FromPdfPage(page);
+                            y = PDF_MARGIN;
+                        }
+                        XRect rect = new XRect(PDF_MARGIN, y, page.Width.Point - 2 * PDF_MARGIN, lineHeight);
+                        gfx.DrawString(line, font, XBrushes.Black, rect, paragraph.Item1 ? XStringFormats.TopCenter : XStringFormats.TopLeft);
+                        y += lineHeight;
+                    }
+                }
+                gfx.Dispose();
+                document.Save(outFilePath);
+            }
+        }
+
+        /// <summary>
+        /// Gives PDFsharp the Microsoft YaHei face (msyh.ttc, which has the Chinese glyphs) from the
+        /// Windows fonts folder. Without that file no font resolves and the PDF export fails.
+        /// </summary>
+        private class YaHeiFontResolver : IFontResolver
+        {
+            private static readonly string fontPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "msyh.ttc");
+
+            public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
+            {
+                return File.Exists(fontPath) ? new FontResolverInfo(PDF_FONT) : null;
+            }
+
+            public byte[] GetFont(string faceName)
+            {
+                return File.ReadAllBytes(fontPath);
+            }
+        }
+    }
+}
