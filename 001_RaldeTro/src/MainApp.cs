@@ -37,7 +37,7 @@ namespace RaldeTro
             try
             {
                 // A crash-handler registration failure must not stop startup.
-                HwDumpFile.DumpReporter.RegisterCrashHandler(FeatureMgrW.IsBetaVision(), false, 1);
+                HwDumpFile.CPPDLL.RegisterCrashHandler(FeatureMgrW.IsBetaVision(), false, 1);
                 Common.Logger.Debug("[MainApp]App StartUp");
             }
             catch (Exception)
