@@ -40,7 +40,7 @@ namespace RaldeTro.TxtParse
                 XElement document;
                 try
                 {
-                    document = XElement.Load(path);
+                    document = XElement.Load(path, LoadOptions.PreserveWhitespace);
                 }
                 catch (XmlException e)
                 {
