@@ -785,9 +785,9 @@ namespace RaldeTro
                 return;
             }
             GetInstance().Hide();
-            // Cancelling a regeneration leaves the button in UN_CREATE. Cancelling a first
-            // generation leaves it in HAS_CREATE.
-            SummaryButtonState summaryButtonState = isReload == true ? SummaryButtonState.UN_CREATE : SummaryButtonState.HAS_CREATE;
+            // Cancelling a regeneration leaves the button in HAS_CREATE, since the earlier summary
+            // still exists. Cancelling a first generation leaves it in UN_CREATE.
+            SummaryButtonState summaryButtonState = isReload == true ? SummaryButtonState.HAS_CREATE : SummaryButtonState.UN_CREATE;
             summaryButton.SwitchBtn(summaryButtonState);
             // isReload is read above before being reset below, so the button state has to be
             // chosen before this line.
@@ -1134,6 +1134,7 @@ namespace RaldeTro
         /// Field order and types mirror the native WINDOWPOS layout read and written in WndProc.
         /// Reordering or retyping a field would corrupt the marshalled data.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         private struct WINDOWPOS
         {
             public IntPtr hwnd;
