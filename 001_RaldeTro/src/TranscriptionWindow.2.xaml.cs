@@ -317,6 +317,14 @@ namespace RaldeTro
         private void FileDrop(object sender, DragEventArgs e)
         {
             string[] s = (string[])e.Data.GetData(DataFormats.FileDrop);
+            // A file dropped on the import page is transcribed into the record AddNonRealTime added.
+            if (s == null || LocalFile.Visibility != Visibility.Visible || nonRealModel.IsSupportAudioAndVideo(s[0]) != 0 || !NonRealTimeIsSufficent(s[0]))
+            {
+                return;
+            }
+            nonRealModel.SetWindow(this);
+            var record = recordParam;
+            Task.Run(() => nonRealModel.StartLocalTrans(s[0], record, langs[record.LastTimeLanUsed], record.MulitModeUsed == 1, WindowManager.GetInstance().isPlan, currentUserId));
         }
         /// <summary>
         /// 重命名手绘按键

@@ -1,5 +1,6 @@
 using RaldeTro.Common;
 using Microsoft.Win32;
+using SmartAudioModelWraper;
 using System;
 
 namespace RaldeTro.Model
@@ -43,6 +44,7 @@ namespace RaldeTro.Model
 
         #region attribute
         private const int POWER_SUSPEND_BIZ_CODE = 4;
+        private const string RECOGNIZE_LAN = "zh_en";
         private static readonly object locker = new object();
         private static BusinessMgr instance = null;
         private BusinessModelBase currentModel;
@@ -107,6 +109,37 @@ namespace RaldeTro.Model
                 instance = new BusinessMgr();
                 return instance;
             }
+        }
+
+        /// <summary>
+        /// Live recognition for a mode window: the model becomes the current business, which stops
+        /// any other one, and starts on the given capture source.
+        /// </summary>
+        public long StartModel(BusinessModelBase model, bool isTranslate, AudioCaptureSrcW captureSrc)
+        {
+            AudioRecParamsW recognizeParams = new AudioRecParamsW();
+            recognizeParams.SetIsTranslate(isTranslate);
+            recognizeParams.SetSrcLan(RECOGNIZE_LAN);
+            recognizeParams.SetTargetLan(RECOGNIZE_LAN);
+            recognizeParams.SetCaptureSrc(captureSrc);
+            recognizeParams.SetAudioModel(AudioModelW.AUDIO_RT);
+            model.RecognizeParams = recognizeParams;
+            CurrentModel = model;
+            return model.Start();
+        }
+
+        /// <summary>
+        /// Stops and releases a mode window's model, which is then no longer the current business.
+        /// </summary>
+        public void CloseModel(BusinessModelBase model)
+        {
+            model.Stop();
+            model.UnSubscribe();
+            if (currentModel == model)
+            {
+                CurrentModel = null;
+            }
+            model.Dispose();
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ namespace RaldeTro.Model
             STOP = 0,
             INITING,
             RUNNING,
-            UNINITING
+            UNINITING,
+            NOT_RUNNING = STOP
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using RaldeTro.Common;
-using RaldeTro.Window;
 using SmartAudioModelWraper;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,27 @@ namespace RaldeTro.Model
         /// empty until then.
         /// </summary>
         public string ErrCode = "";
+        /// <summary>
+        /// The imported record waiting for its upload; the upload gives it its non-real-time id.
+        /// </summary>
+        private TableParam localRecord;
         #region public function
+        /* 导入文件的入口：转成记录的 wav 后上传；上传完成时 UploadCompletedProcess 把转写ID记入记录并发起转写 */
+        public long StartLocalTrans(string filePath, TableParam record, string language, bool isMulti, bool isPlan, string userId)
+        {
+            localRecord = record;
+            cancelTokenSource = new CancellationTokenSource();
+            long errCode = Convert.ToInt64(FileTransToWav(filePath, record.AudioPath, record.Id).Split(':')[0]);
+            if (errCode == 0)
+            {
+                errCode = StartUpload(record.AudioPath, language, isMulti, isPlan, userId);
+            }
+            if (errCode != 0)
+            {
+                Logger.Error("[NonRealModel] StartLocalTrans failed, errCode " + errCode);
+            }
+            return errCode;
+        }
         /* 用户客户端发起离线请求的入口，传入目的文件、翻译语种、转写并翻译、是否重复发起转译标志 */
         public long StartUpload(string fileName, string language, bool isMulti,bool isPlan, string userId)
         {
@@ -194,6 +213,14 @@ namespace RaldeTro.Model
                     if (cancelTokenSource != null)
                     {
                         callback = false;
+                    }
+                    // The transcription result finds its record by this id (RefreshRecordParamInDb).
+                    if (localRecord != null && cancelTokenSource?.IsCancellationRequested != true)
+                    {
+                        localRecord.TextRevArray[2] = newNonRealTimeId;
+                        window.dataOperationInstance.UpdateVaule(localRecord);
+                        localRecord = null;
+                        StartTrans();
                     }
                 }
                 window.LocalStagesDataReporter("3", "0", window.DateTimeDiffMilliseconds(DateTime.Now, window.localDateTime), "0");

@@ -1,6 +1,5 @@
 using RaldeTro.Common;
 using RaldeTro.Constant;
-using RaldeTro.Window;
 using SmartAudioModelWraper;
 using System;
 using System.Collections.Generic;

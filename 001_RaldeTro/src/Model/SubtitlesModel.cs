@@ -1,5 +1,4 @@
 using System;
-using RaldeTro.Window;
 using RaldeTro.Common;
 using SmartAudioModelWraper;
 
