@@ -24,7 +24,10 @@ namespace RaldeTro.Mp3Model
         public static ZJWaveFormat Device()
         {
             MMDevice device = new MMDeviceEnumerator().GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
-            return new ZJWaveFormat { ChannelCount = device.AudioClient.MixFormat.Channels };
+            using (AudioClient client = device.AudioClient)
+            {
+                return new ZJWaveFormat { ChannelCount = client.MixFormat.Channels };
+            }
         }
     }
 
