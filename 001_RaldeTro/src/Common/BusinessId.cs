@@ -1,13 +1,13 @@
 namespace RaldeTro.Common
 {
     /// <summary>
-    /// 识别业务的编号；DataReporter 以其名称上报开始、停止。
+    /// The business a report is about; DataReporter sends its name ("Bid") and times each one.
     /// </summary>
-    enum BusinessId
+    internal enum BusinessId
     {
         INPUT = 0,
         SUBTITLES,
         TRANSCRIPTION,
-        SUMMARY
+        SUMMARY,
     }
 }
