@@ -27,7 +27,7 @@ namespace SmartAudioModelWraper
 
         /// <summary>
         /// For tests only: gives user uid a right (rightId such as "transtext_pc_hybrid",
-        /// "Multiplayer", "realtime_transtext" or "Abstract") with usableDuration minutes and
+        /// "Multiplayer", "realtime_transtext" or "Abstract") with usableDuration seconds and
         /// usableTimes uses, listed by QueryUserPurchaseInfo from then on.
         /// </summary>
         public static void GrantRightForTest(string uid, string rightId, int usableDuration, int usableTimes)
@@ -45,7 +45,7 @@ namespace SmartAudioModelWraper
                     freeSkuFlag = false,
                     usableDuration = usableDuration,
                     usableTimes = usableTimes,
-                    durationUnit = "minute",
+                    durationUnit = "second",
                     orderTime = "",
                     timeLimits = "",
                     rightId = rightId

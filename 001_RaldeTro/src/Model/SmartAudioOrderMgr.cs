@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Threading;
-using RaldeTro.Window;
 using RaldeTro.Common;
 using SmartAudioModelWraper;
 

@@ -17,8 +17,8 @@ namespace RaldeTro.ParseHagData
         private string currentUserId = string.Empty;
         private List<UserSkuInfos> userSkuInfoList = new List<UserSkuInfos>();
         /// <summary>
-        /// Service durations are in minutes; dividing by this gives whole hours, so 150 minutes
-        /// becomes 2 hours after the int cast.
+        /// Service durations are in seconds; dividing by this gives the whole minutes the window
+        /// and the package page show, so 150 seconds becomes 2 minutes after the int cast.
         /// </summary>
         private static double minutesInHour = 60.0;
         public HagProcess(){ }
@@ -52,7 +52,7 @@ namespace RaldeTro.ParseHagData
         }
 
         /// <summary>
-        /// Fills the ref outputs with whole remaining hours and summary uses; returns false and
+        /// Fills the ref outputs with whole remaining minutes and summary uses; returns false and
         /// leaves them unchanged when there is no user id or the reply cannot be parsed.
         /// </summary>
         public bool GetAvailableTime(ref int singleTime, ref int multiTime, ref int abstractTimes)
@@ -102,8 +102,8 @@ namespace RaldeTro.ParseHagData
                     actualAstractTimes += userSkuRight.usableTimes;
                 }
             }
-            // Older products report separate single and multi-speaker hours and leave
-            // abstractTimes untouched; newer ones report only the hybrid hours as singleTime,
+            // Older products report separate single and multi-speaker minutes and leave
+            // abstractTimes untouched; newer ones report only the hybrid minutes as singleTime,
             // force multiTime to 0 and set abstractTimes.
             if (SmartAudioModelWraper.FeatureMgrW.IsOldProduct())
             {

@@ -192,7 +192,7 @@ namespace RaldeTro.Views
         /// <summary>
         /// Owner set via index -8; top and left are screen coordinates.
         /// </summary>
-        public new void SetParent(IntPtr intPtr, int top, int left)
+        public void SetParent(IntPtr intPtr, int top, int left)
         {
             ApiWraper.SetWindowLong(new WindowInteropHelper(this).Handle, -8, intPtr);
             this.Left = left;
