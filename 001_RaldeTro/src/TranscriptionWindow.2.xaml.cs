@@ -1,10 +1,5 @@
-using Common;
 using RaldeTro.Common;
-using RaldeTro.Common.AudioResourceControl;
 using static RaldeTro.Common.DataSaveHelper;
-using RaldeTro.Logic;
-using RaldeTro.TranscriptionWindow.BuriedModule;
-using RaldeTro.TranscriptionWindow.VideoAudioTaskModule;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using SmartAudioModelWraper;
@@ -29,14 +24,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using TempTest;
 using RaldeTro.Views;
-using AudioPlayerFunction = RaldeTro.Common.AudioResourceControl.AudioPlayer;
-using static Common.MessageCommon;
-using RaldeTro.TranscriptionWindow.CommonModule;
-using RaldeTro.Common.ListSelectedModule;
-using RaldeTro.Common.AudioResourceControl;
-using RaldeTro.SMsummary.SMSummaryControl;
 
 namespace RaldeTro
 {

@@ -362,7 +362,7 @@ namespace RaldeTro
             // 删除录音列表
             recordParamList.Remove(deleteParam);
             DeleteGalleryCard();
-            var clickCode = isGalleryMode ? ClickFunctionCode.CFP_BUSINESS_GALLERY_DELETE : ClickFunctionCode.CFP_BUSINESS_LIST_DELETE;
+            var clickCode = isGalleryMode ? ClickFunctionCode.CFP_GALLERY_MODE_CARD_DELETE : ClickFunctionCode.CFP_DELETE_LIST_ITEM;
             DataReporter.OnBuinessClick(clickCode);
             // When the start page is showing and the last record is gone, the method switches to
             // the content page and skips the rest.

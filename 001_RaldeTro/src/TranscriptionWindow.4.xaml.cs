@@ -573,7 +573,7 @@ namespace RaldeTro
             Logger.Debug("[RenameSureButton_Click] End.");
             bool isChecked = RenameCheckBox.IsChecked == true;
             DataReporter.OnBuinessClick(isChecked ?
-                ClickFunctionCode.CFP_CHANGE_All_ROLE : ClickFunctionCode.CFP_CHANGE_ROLE);
+                ClickFunctionCode.CFP_BATCH_NAME_MODIFICATION : ClickFunctionCode.CFP_CHANGE_ROLE);
         }
         /// <summary>批量替换 UI 更新角色名字</summary>
         private void UpdateRoleInformation()

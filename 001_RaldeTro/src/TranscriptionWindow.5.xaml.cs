@@ -22,7 +22,6 @@ using System.Windows.Media.Effects;
 using RaldeTro.Common;
 using static RaldeTro.Common.DataSaveHelper;
 using RaldeTro.Export;
-using RaldeTro.Interface;
 using RaldeTro.Model;
 using RaldeTro.Mp3Model;
 using RaldeTro.ParseHagData;
@@ -36,7 +35,7 @@ namespace RaldeTro
     /// <summary>
     /// TranscriptionWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class TranscriptionWindow : WindowBase, IComponentConnector, IStyleConnector
+    public partial class TranscriptionWindow : WindowBase
     {
         private void TbInput_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -286,7 +285,7 @@ namespace RaldeTro
                 }
             });
 
-            DataReporter.OnBuinessClick(exportType == "mp3" ? ClickFunctionCode.CFP_EXPORT_AUDIO_BUTTON : ClickFunctionCode.CFP_EXPORT_BUTTON);
+            DataReporter.OnBuinessClick(exportType == "mp3" ? ClickFunctionCode.CFP_EXPORT_AUDIO : ClickFunctionCode.CFP_EXPORT_TEXT);
 
             if (exportType != "mp3")
             {
@@ -807,9 +806,9 @@ namespace RaldeTro
             bottomAdd.IsEnabled = true;
             SetGridVisibility("HagHomePage");
             HagMainPage.ShowPakckageInfo(currentUserId);
-            // A null sender marks the call as coming from the loading flow rather than from a list
-            // click.
-            PackageEntrance type = sender == null ? PackageEntrance.LOADING : PackageEntrance.LIST;
+            // A null sender is the gallery's entry (GalleryView passes null); a click here is the
+            // upper-left one.
+            PackageEntrance type = sender == null ? PackageEntrance.PE_GALLERY_MODE_ENTRY : PackageEntrance.PE_UPPER_LEFT_CORNER_ENTRY;
             MallEntranceDataReporter(type);
             isFromGalleryMode = false;
         }

@@ -16,14 +16,12 @@ using RaldeTro.Common;
 using RaldeTro.Controls;
 using RaldeTro.Model;
 using RaldeTro.Mp3Model;
-using RaldeTro.UC;
 using RaldeTro.UserControls;
 using RaldeTro.Views;
 using Microsoft.Win32;
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;
 using SmartAudioModelWraper;
-using VoiceRecorders;
 
 namespace RaldeTro
 {

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Resources;
 using System.Windows.Threading;
 using RaldeTro.Common;
-using RaldeTro.Views.TransRichTextBox;
+using static RaldeTro.Views.TransRichTextBox;
 using Newtonsoft.Json.Linq;
 
 namespace RaldeTro.UserControls
