@@ -74,6 +74,7 @@ namespace RaldeTro
             StopNonRealTimeWaiting();
             VideoPalyFront.StopAudioPlay();
             recordParam = record;
+            recordParam.IsSelect = true;
             DataContext = recordParam;
             ClearRecordParamsIsSelect();
             TableParam listItem = recordParamList.FirstOrDefault(a => a.Id == record.Id);
