@@ -93,22 +93,13 @@ namespace RaldeTro.Common
         CFP_LIKE_BUTTON,                        //点赞按钮
         CFP_GALLERY_SEARCH_BOX,                 //搜索框（gallery）
         CFP_STEPPING_BUTTON,                    //步进按钮
-        CFP_SUMMARY_REGENERATION,               //摘要重新生成按钮
-        // Other names of the codes above, as the transcription window calls them.
-        CFP_BUSINESS_GALLERY_DELETE = CFP_GALLERY_MODE_CARD_DELETE,
-        CFP_BUSINESS_LIST_DELETE = CFP_DELETE_LIST_ITEM,
-        CFP_CHANGE_All_ROLE = CFP_BATCH_NAME_MODIFICATION,
-        CFP_EXPORT_AUDIO_BUTTON = CFP_EXPORT_AUDIO,
-        CFP_EXPORT_BUTTON = CFP_EXPORT_TEXT,
+        CFP_SUMMARY_REGENERATION                //摘要重新生成按钮
     }
 
     internal enum BusinessResult
     {
         SUCCESS = 0,
         FAIL,
-        Success = SUCCESS,
-        Ok = SUCCESS,
-        Fail = FAIL,
     }
 
     internal enum ReporterType
@@ -251,8 +242,6 @@ namespace RaldeTro.Common
         PE_POPUP_DIALOG_BOX = 0,    //弹框
         PE_UPPER_LEFT_CORNER_ENTRY, //左上角入口
         PE_GALLERY_MODE_ENTRY,      //宫格模式入口
-        LIST = PE_UPPER_LEFT_CORNER_ENTRY,  //列表模式剩余时长
-        LOADING = PE_GALLERY_MODE_ENTRY,    //宫格模式剩余时长（sender为null）
     }
 
     public static class SwitchMenuIndex

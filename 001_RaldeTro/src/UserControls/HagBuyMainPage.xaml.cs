@@ -622,7 +622,7 @@ namespace RaldeTro.UserControls
             string toastMessage = UITools.GetResourceValue("AVB_MESSAGE_TIPS_CLAIMING_FAIL").ToString();
             if (free)
             {
-                PurchaseDataReporter(result ? BusinessResult.Success : BusinessResult.Fail);
+                PurchaseDataReporter(result ? BusinessResult.SUCCESS : BusinessResult.FAIL);
                 if (result)
                 {
                     toastMessage = UITools.GetResourceValue("AVB_MESSAGE_TIPS_CLAIMING_SUCCEED").ToString();

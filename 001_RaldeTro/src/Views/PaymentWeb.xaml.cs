@@ -113,7 +113,7 @@ namespace RaldeTro.Views
                 PaymentInterface.GetInstance().CancelAbout_Click(null, null);
 
                 // 埋点上报
-                DataReporter.PurchaseDataReporter(urlsource.Contains(SUCCESS_TAG) ? BusinessResult.Ok : BusinessResult.Fail);
+                DataReporter.PurchaseDataReporter(urlsource.Contains(SUCCESS_TAG) ? BusinessResult.SUCCESS : BusinessResult.FAIL);
             }
 
             Logger.Debug($"[HAG-SOURCE] : {urlsource}" + "IsNewDocument : " + e.IsNewDocument.ToString());
