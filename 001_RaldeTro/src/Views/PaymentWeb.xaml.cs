@@ -113,7 +113,7 @@ namespace RaldeTro.Views
                 PaymentInterface.GetInstance().CancelAbout_Click(null, null);
 
                 // 埋点上报
-                DataReporter.PurchaseDataReporter(urlsource.Contains(SUCCESS_TAG) ? BusinessResult.Ok : BusinessResult.Fail);
+                DataReporter.PurchaseDataReporter(urlsource.Contains(SUCCESS_TAG) ? BusinessResult.SUCCESS : BusinessResult.FAIL);
             }
 
             Logger.Debug($"[HAG-SOURCE] : {urlsource}" + "IsNewDocument : " + e.IsNewDocument.ToString());
@@ -192,7 +192,7 @@ namespace RaldeTro.Views
         /// <summary>
         /// Owner set via index -8; top and left are screen coordinates.
         /// </summary>
-        public new void SetParent(IntPtr intPtr, int top, int left)
+        public void SetParent(IntPtr intPtr, int top, int left)
         {
             ApiWraper.SetWindowLong(new WindowInteropHelper(this).Handle, -8, intPtr);
             this.Left = left;
