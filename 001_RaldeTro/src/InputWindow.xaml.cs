@@ -21,6 +21,7 @@ namespace RaldeTro
         public InputWindow()
         {
             InitializeComponent();
+            ModeSwitch.SetSwitchMenu("input");
         }
 
         /// <summary>
@@ -58,6 +59,7 @@ namespace RaldeTro
                 inputModel.UnSubscribeInputMgr();
                 inputModel = null;
             }
+            ModeSwitch.UnRegisterCallBack();
             WindowManager.GetInstance().QuitWindow();
         }
 

@@ -1,6 +1,8 @@
 using RaldeTro.Common;
+using RaldeTro.Views;
 using System;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace RaldeTro
 {
@@ -45,6 +47,22 @@ namespace RaldeTro
             Logger.Debug("[PrivacyPage]privacy agreed, open window type " + windowType);
             Close();
             WindowManager.GetInstance().CurrentWindow = (WindowManager.WindowType)windowType;
+        }
+
+        /// <summary>
+        /// The statement opens over this page; its back button tears the browser down and closes it.
+        /// </summary>
+        private void PrivacyLinkClick(object sender, RoutedEventArgs e)
+        {
+            PrivacyWebPage webPage = new PrivacyWebPage((int)ActualHeight, (int)ActualWidth);
+            webPage.BackClick += (object s, RoutedEventArgs args) =>
+            {
+                webPage.Url = null;
+                webPage.Close();
+            };
+            webPage.Show();
+            webPage.SetParent(new WindowInteropHelper(this).Handle, (int)Top, (int)Left);
+            webPage.Url = Utils.sourcePath;
         }
 
         private void DisagreeClick(object sender, RoutedEventArgs e)

@@ -22,6 +22,7 @@ namespace RaldeTro
         public SubTitlesWindow()
         {
             InitializeComponent();
+            ModeSwitch.SetSwitchMenu("subtitle");
         }
 
         /// <summary>
@@ -59,6 +60,7 @@ namespace RaldeTro
                 BusinessMgr.GetInstance().CloseModel(subtitlesModel);
                 subtitlesModel = null;
             }
+            ModeSwitch.UnRegisterCallBack();
             WindowManager.GetInstance().QuitWindow();
         }
 

@@ -32,7 +32,8 @@ namespace RaldeTro.Common
         /// <summary>
         /// Setting this opens windows as a side effect, even when the value is unchanged.
         /// MENU_ITEM_WINDOW reopens the mode last used, and the shortcut switch is reported before
-        /// the window opens.
+        /// the window opens. Without privacy consent the privacy page opens instead, and agreeing
+        /// there sets this again.
         /// </summary>
         public WindowType CurrentWindow
         {
@@ -46,12 +47,14 @@ namespace RaldeTro.Common
                         Logger.Warn("NO windows open");
                         break;
                     case WindowType.MENU_ITEM_WINDOW:
+                        if (!IsAgreePrivacy((int)currentWindow)) break;
                         GetRegKeyValue getRegKeyValue = new GetRegKeyValue();
                         string str = getRegKeyValue.GetRencentUse();
                         KeyStartDataReporter(str);
                         OpenSpecWindow(str);
                         break;
                     case WindowType.MENU_ITEM_AI_MINUTES:
+                        if (!IsAgreePrivacy((int)currentWindow)) break;
                         OpenSpecWindow("TranscriptionModel");
                         break;
                     case WindowType.MAIN_WINDOW:

@@ -32,7 +32,7 @@ namespace RaldeTro.Views
         ExperiencePage()
         {
             InitializeComponent();
-            PlanText.Text = UITools.GetResourceValue("AVB_MESSAGE_IMPROVEMENT_PLAN_MODIFYING").ToString().Replace("\\n", Environment.NewLine).Replace("{0}", "");
+            PlanText.Text = UITools.GetResourceValue("AVB_MESSAGE_IMPROVEMENT_PLAN_MODIFYING").ToString().Replace("\\n", Environment.NewLine).Replace("{0}", "experience improvement plan");
         }
 
         /// <summary>
