@@ -303,7 +303,7 @@ namespace RaldeTro
         private bool DeleteInNonRealMode()
         {
             int curStatus = NonRealTimeTranStatus();
-            if (curStatus != 0 || curStatus != 2)
+            if (curStatus != 0 && curStatus != 2)
             {
                 Logger.Debug("Not Delete In NonRealMode !");
                 return false;
