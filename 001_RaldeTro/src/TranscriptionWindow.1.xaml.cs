@@ -143,6 +143,30 @@ namespace RaldeTro
             ShowRecordDetail(TransExpV2<TableParam, TableParam>.Trans(recordParam), false);
         }
 
+        /// <summary>
+        /// 导入文件转写完成（识别线程调用）：结果写成该录音的第 0 段文本，存下说话人和首句，进入详情页
+        /// </summary>
+        public void ShowNonRealTimeResult(string result)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                // 库里的记录已有转写ID和结果，列表与窗口里的副本还没有
+                recordParam = dataOperationInstance.QueryValue(recordParam.Id);
+                TransRichTextBox rich = new TransRichTextBox(this, recordParam.FilePath, recordParam.Id);
+                richTextBoxList.Add(rich);
+                rich.StartTextTrans(recordParam.MulitModeUsed == 1);
+                foreach (NonRealTimeData.ResultItem item in JsonUtils.MultiPersNonRealTimeDataPares(result).result)
+                {
+                    rich.AppendText(item.text, ASR_TYPE_FINAL, item.speaker, item.bg, item.ed);
+                }
+                rich.StopShowText();
+                lstContent.IsEnabled = true;
+                bottomAdd.IsEnabled = true;
+                SaveRecordAudioInfo();
+                IngToDetailPage();
+            }));
+        }
+
         private void TipsTranscription_TipClick(object sender, RoutedEventArgs e)
         {
             TableParam record = (TableParam)(sender as TipsTranscription).DataContext;

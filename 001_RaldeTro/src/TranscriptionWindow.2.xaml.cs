@@ -311,6 +311,7 @@ namespace RaldeTro
                 return;
             }
             nonRealModel.SetWindow(this);
+            SetGridVisibility("Local");
             var record = recordParam;
             Task.Run(() => nonRealModel.StartLocalTrans(s[0], record, langs[record.LastTimeLanUsed], record.MulitModeUsed == 1, WindowManager.GetInstance().isPlan, currentUserId));
         }

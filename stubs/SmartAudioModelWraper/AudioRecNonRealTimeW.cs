@@ -47,7 +47,8 @@ namespace SmartAudioModelWraper
         }
 
         /// <summary>
-        /// Copies a WAV file to outFilePath. Answers "errCode:timeMs,errorCode,outFilePath";
+        /// Copies a WAV file to outFilePath, and the transcript beside it (same name, .txt) beside
+        /// the copy, where the offline recognizer reads it. Answers "errCode:timeMs,errorCode,outFilePath";
         /// errCode is 0 on success and -1 when the input is not WAV or the copy fails (errorCode
         /// then holds the Windows code of the failure, or 0).
         /// </summary>
@@ -63,6 +64,10 @@ namespace SmartAudioModelWraper
                 if (ReadWav(filePath, out byteRate, out dataSize))
                 {
                     File.Copy(filePath, outFilePath, true);
+                    if (File.Exists(Path.ChangeExtension(filePath, ".txt")))
+                    {
+                        File.Copy(Path.ChangeExtension(filePath, ".txt"), Path.ChangeExtension(outFilePath, ".txt"), true);
+                    }
                     errCode = 0;
                 }
             }

@@ -42,10 +42,11 @@ namespace Tests.RaldeTro
         public void OfflineResultTakesTimesFromVadInfo()
         {
             NonRealTimeData data = JsonUtils.MultiPersNonRealTimeDataPares(
-                "{\"result\":[{\"bg\":\"1\",\"ed\":\"2\",\"speakerInfo\":[{\"vadInfo\":\"[12, 34]\"},{\"vadInfo\":\"[56, 78]\"},{\"bg\":\"5\",\"vadInfo\":\"[9]\"}]},"
+                "{\"result\":[{\"bg\":\"1\",\"ed\":\"2\",\"text\":\"Hello all.\",\"speaker\":\"2\",\"speakerInfo\":[{\"vadInfo\":\"[12, 34]\"},{\"vadInfo\":\"[56, 78]\"},{\"bg\":\"5\",\"vadInfo\":\"[9]\"}]},"
                 + "{\"bg\":\"7\",\"ed\":\"8\"}]}");
 
             NonRealTimeData.ResultItem first = data.result[0];
+            Assert.Equal(("Hello all.", "2"), (first.text, first.speaker));
             Assert.Equal(("340", "120"), (first.bg, first.ed));
             Assert.Equal(("340", "120"), (first.speakerInfo[0].bg, first.speakerInfo[0].ed));
             Assert.Equal(("780", "560"), (first.speakerInfo[1].bg, first.speakerInfo[1].ed));

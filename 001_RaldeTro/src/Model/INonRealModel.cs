@@ -249,6 +249,11 @@ namespace RaldeTro.Model
                 // records just update storage.
                 if (returnNonRealTimeId == currentOpenedNonRealTimeId)
                 {
+                    // A wait the user has already given up (stop, close) shows nothing.
+                    if (cancelTokenSource?.IsCancellationRequested != true)
+                    {
+                        window.ShowNonRealTimeResult(returnNonRealTimeResult);
+                    }
                     if (cancelTokenSource != null)
                     {
                         cancelTokenSource.Cancel();
