@@ -2,13 +2,6 @@ using System.Windows;
 
 namespace RaldeTro.Common
 {
-    internal interface IWindowBase
-    {
-        bool Start();
-        bool Stop();
-        bool IsRunning();
-    }
-
     /// <summary>
     /// Base of the mode windows that WindowManager holds in windowBase, and root element of
     /// PaymentInterface.xaml and PrivacyWebPage.xaml. WindowManager calls Start after Show and

@@ -3,6 +3,13 @@ using System.Windows;
 
 namespace RaldeTro.Common
 {
+    internal interface IWindowBase
+    {
+        bool Start();
+        bool Stop();
+        bool IsRunning();
+    }
+
     /// <summary>
     /// Process-wide singleton that holds at most one mode window at a time in windowBase.
     /// </summary>
