@@ -88,20 +88,12 @@ namespace Tests.RaldeTro
         }
 
         [Fact]
-        public void SummaryAndOfflineResultFindTheirRecord()
+        public void OfflineResultFindsItsRecord()
         {
             DataSaveHelper store = NewStore();
             long id = store.InsertVaule(Record("u1", "a", DateTime.Now, "task-7"));
-            SummaryData summary = new SummaryData { subject = "Budget", summary = "Costs go down.", keyWords = new List<string> { "cost" } };
 
-            Assert.True(store.UpdateSummaryData(id, summary));
-            store.UpdateSummaryButtonState(id, 2);
-            Assert.False(store.UpdateSummaryData(id + 1, summary));
-
-            TableParam found = store.GetOneByNonRealTimeId("task-7");
-            Assert.Equal(id, found.Id);
-            Assert.Equal(2, found.SummaryButtonState);
-            Assert.Equal("Budget", JsonUtils.SummaryDataDeserialize(found.SummaryData).subject);
+            Assert.Equal(id, store.GetOneByNonRealTimeId("task-7").Id);
             Assert.Null(store.GetOneByNonRealTimeId("task-8"));
         }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using RaldeTro.Common;
 using Xunit;
 
@@ -6,26 +5,6 @@ namespace Tests.RaldeTro
 {
     public class JsonUtilsTests
     {
-        [Fact]
-        public void RolesAndSummaryRoundTrip()
-        {
-            List<DataSaveHelper.UserInfo> roles = JsonUtils.ParseRoleInfo(JsonUtils.RoleInfoSerialize(new List<DataSaveHelper.UserInfo>
-            {
-                new DataSaveHelper.UserInfo { User = "Alice", UserColor = 3, IsSelect = true, UserReplaced = true },
-            }));
-            Assert.Equal("Alice", roles[0].User);
-            Assert.Equal(3, roles[0].UserColor);
-            Assert.True(roles[0].IsSelect && roles[0].UserReplaced);
-
-            SummaryData summary = JsonUtils.SummaryDataDeserialize(JsonUtils.SummaryDataSerialize(new SummaryData
-            {
-                subject = "预算", summary = "Costs go down.", keyWords = new List<string> { "cost", "plan" },
-            }));
-            Assert.Equal("预算", summary.subject);
-            Assert.Equal(new[] { "cost", "plan" }, summary.keyWords);
-            Assert.Null(JsonUtils.SummaryDataDeserialize("{not json"));
-        }
-
         [Fact]
         public void SummaryResultIsParsedByServiceType()
         {
@@ -36,6 +15,20 @@ namespace Tests.RaldeTro
             Assert.Equal("Budget", summary.subject);
             Assert.Equal("Costs go down.", summary.summary);
             Assert.Equal(new[] { "cost", "plan" }, summary.keyWords);
+        }
+
+        /// <summary>An engine result or a stored summary that cannot be read gives no summary.</summary>
+        [Theory]
+        [InlineData("{not json")]
+        [InlineData("null")]
+        public void MalformedSummaryGivesNothing(string text)
+        {
+            SummaryData summary = JsonUtils.ParseSummaryResult(text);
+
+            Assert.Null(summary.subject);
+            Assert.Null(summary.keyWords);
+            Assert.Null(summary.summary);
+            Assert.Null(JsonUtils.SummaryDataDeserialize(text));
         }
 
         [Fact]

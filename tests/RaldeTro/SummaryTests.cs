@@ -67,6 +67,8 @@ namespace Tests.RaldeTro
             // As SummaryModel.OnResult stores it: the summary, then the button state ALREADY_GENERATED.
             Assert.True(store.UpdateSummaryData(id, summary));
             store.UpdateSummaryButtonState(id, 2);
+            // A record deleted while its summary was made is not written.
+            Assert.False(store.UpdateSummaryData(id + 1, summary));
             DataSaveHelper reopened = new DataSaveHelper(storePath);
             reopened.Init();
             TableParam record = reopened.QueryValue(id);
@@ -75,18 +77,6 @@ namespace Tests.RaldeTro
             Assert.Equal(summary.subject, stored.subject);
             Assert.Equal(summary.keyWords, stored.keyWords);
             Assert.Equal(summary.summary, stored.summary);
-        }
-
-        [Theory]
-        [InlineData("{not json")]
-        [InlineData("null")]
-        public void MalformedResultGivesAnEmptySummary(string result)
-        {
-            SummaryData summary = JsonUtils.ParseSummaryResult(result);
-
-            Assert.Null(summary.subject);
-            Assert.Null(summary.keyWords);
-            Assert.Null(summary.summary);
         }
     }
 }
