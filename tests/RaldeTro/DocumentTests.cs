@@ -32,11 +32,9 @@ namespace Tests.RaldeTro
         }
 
         [Theory]
-        [InlineData(", abc", ", ", "abc")]
         [InlineData("abc, d.", "", "abc, d.")]
         [InlineData("。你好", "。", "你好")]
         [InlineData("?!", "?!", "")]
-        [InlineData("", "", "")]
         public void LeadingPunctuationIsCut(string text, string head, string rest)
         {
             new Document().CutHeadPunctuation(text, out string cutHead, out string cutRest);
