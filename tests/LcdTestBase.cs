@@ -63,12 +63,6 @@ namespace Tests
             return File.Exists(path) ? File.ReadAllText(path) : "";
         }
 
-        protected string Log()
-        {
-            string path = Path.Combine(dir, "log.txt");
-            return File.Exists(path) ? File.ReadAllText(path) : "";
-        }
-
         public void Dispose()
         {
             Environment.CurrentDirectory = oldDir;
