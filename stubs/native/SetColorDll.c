@@ -87,3 +87,9 @@ int IsLcdChanged(int mode, int setType)
     trace("IsLcdChanged(%d,%d)", mode, setType);
     return setting("SETCOLOR_LCD_CHANGED", 0) ? 0 : 1;
 }
+
+/* NatureColorUtils (LCDUtil's library surface, called as README's example shows). */
+void SetNatureColorAll(int frameCount, int frameTime, int isNewMethod, float dimmingThreshold, float ctLowLuma, float luminanceThresh)
+{
+    trace("SetNatureColorAll(%d,%d,%d,%g,%g,%g)", frameCount, frameTime, isNewMethod, dimmingThreshold, ctLowLuma, luminanceThresh);
+}
