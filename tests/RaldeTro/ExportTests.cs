@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
-using PdfSharp.Fonts;
+using NAudio.Wave;
 using RaldeTro.Export;
 using Xunit;
 
@@ -32,7 +32,7 @@ namespace Tests.RaldeTro
             string[] rows =
             {
                 Row(multi ? "Tom" : null, "Hello there", "5:1000:1800|6:1800:2500"),
-                Row(multi ? "Ann" : null, "Good morning everyone", "4:3000:3600|17:3600:4200"),
+                Row(multi ? "Ann" : null, "大家早上好", "4:3000:3600|17:3600:4200"),
             };
             string path = Path.Combine(folder, "record.txt");
             File.WriteAllText(path,
@@ -60,7 +60,7 @@ namespace Tests.RaldeTro
         [InlineData(false, true, true, null, "Tom >    [00:00:01]  Hello there", 51)]
         [InlineData(false, false, true, null, "Tom >    Hello there", 51)]
         [InlineData(false, true, false, null, "[00:00:01]  Hello there", 46)]
-        [InlineData(false, false, true, "Ann >", "Ann >    Good morning everyone", 0)]
+        [InlineData(false, false, true, "Ann >", "Ann >    大家早上好", 0)]
         [InlineData(true, false, false, null, "Hello there", 46)]
         public void TxtWritesTopicAndSpeechLines(bool single, bool time, bool person, string onlyUser, string firstSpeech, int topicDashes)
         {
@@ -90,7 +90,7 @@ namespace Tests.RaldeTro
 
             // The topic item is skipped but keeps its number.
             Assert.Equal("2\r\n00:00:01,000 --> 00:00:02,500\r\nHello there\r\n\r\n" +
-                "3\r\n00:00:03,000 --> 00:00:04,200\r\nGood morning everyone\r\n\r\n", File.ReadAllText(output));
+                "3\r\n00:00:03,000 --> 00:00:04,200\r\n大家早上好\r\n\r\n", File.ReadAllText(output));
             Assert.Equal(new[] { "out.srt", "record.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
         }
 
@@ -102,15 +102,13 @@ namespace Tests.RaldeTro
             string output = Path.Combine(folder, "out." + extension);
             ExportTypes type = extension == "doc" ? ExportTypes.WORD : ExportTypes.PDF;
             ExportParam param = new ExportParam { ExportType = type, IsExportTime = true, IsExportPerson = true, IsExportAllUsers = true };
-            if (GlobalFontSettings.FontResolver == null)
-            {
-                // The app takes Microsoft YaHei from the Windows fonts folder; here a font PDFsharp ships.
-                GlobalFontSettings.FontResolver = new PdfSharp.Snippets.Font.FailsafeFontResolver();
-            }
+            // The app draws with the font collection msyh.ttc of the fonts folder, which is the
+            // current folder here: a collection with Chinese glyphs stands in place of it.
+            File.Copy("/usr/share/fonts/truetype/wqy/wqy-microhei.ttc", "msyh.ttc", true);
 
             Assert.Equal(ExportErr.SUCCESS, Export(type, param, WriteTranscript(true), output));
 
-            string[] lines = { "Meeting", "Tom >  [00:00:01]  Hello there", "Ann >  [00:00:03]  Good morning everyone" };
+            string[] lines = { "Meeting", "Tom >  [00:00:01]  Hello there", "Ann >  [00:00:03]  大家早上好" };
             if (type == ExportTypes.WORD)
             {
                 using (WordprocessingDocument document = WordprocessingDocument.Open(output, false))
@@ -128,16 +126,26 @@ namespace Tests.RaldeTro
             }
         }
 
-        [Fact]
-        public void AudioCopiesTheRecordedMp3()
+        /// <summary>An mp3 recording is copied; other audio needs Media Foundation, which Linux lacks.</summary>
+        [Theory]
+        [InlineData("mp3", true)]
+        [InlineData("wav", false)]
+        public void AudioCopiesMp3AndReportsAFailedEncode(string extension, bool exported)
         {
-            string input = Path.Combine(folder, "record.mp3");
+            string input = Path.Combine(folder, "record." + extension);
             string output = Path.Combine(folder, "out.mp3");
             File.WriteAllBytes(input, new byte[] { 0x49, 0x44, 0x33, 3, 0, 0, 1, 2 });
+            if (!exported)
+            {
+                using (WaveFileWriter writer = new WaveFileWriter(input, new WaveFormat(8000, 16, 1)))
+                {
+                    writer.Write(new byte[1600], 0, 1600);
+                }
+            }
 
-            Assert.Equal(ExportErr.SUCCESS, Export(ExportTypes.AUDIO, new ExportParam { ExportType = ExportTypes.AUDIO }, input, output));
+            Assert.Equal(exported ? ExportErr.SUCCESS : ExportErr.ERR_INVALID_PARAM, Export(ExportTypes.AUDIO, new ExportParam { ExportType = ExportTypes.AUDIO }, input, output));
 
-            Assert.Equal(File.ReadAllBytes(input), File.ReadAllBytes(output));
+            Assert.Equal(exported ? File.ReadAllBytes(input) : null, File.Exists(output) ? File.ReadAllBytes(output) : null);
         }
 
         [Theory]

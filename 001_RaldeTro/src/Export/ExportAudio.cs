@@ -61,6 +61,7 @@ namespace RaldeTro.Export
             catch (Exception e)
             {
                 Logger.Debug("[Export] exprot audio file failed" + e.ToString() + "\r\n");
+                ret = ExportErr.ERR_INVALID_PARAM;
             }
             return ret;
         }

@@ -5,6 +5,7 @@ using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using RaldeTro.Common;
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -146,6 +147,8 @@ namespace RaldeTro.Export
         /// <summary>
         /// Gives PDFsharp the Microsoft YaHei face (msyh.ttc, which has the Chinese glyphs) from the
         /// Windows fonts folder. Without that file no font resolves and the PDF export fails.
+        /// msyh.ttc is a font collection, which PDFsharp does not read, so the collection's first
+        /// font is handed on as a plain TrueType font.
         /// </summary>
         private class YaHeiFontResolver : IFontResolver
         {
@@ -158,7 +161,24 @@ namespace RaldeTro.Export
 
             public byte[] GetFont(string faceName)
             {
-                return File.ReadAllBytes(fontPath);
+                // The first font's table directory (its offset follows the "ttcf" tag, version and
+                // count), then its tables, each 4-byte aligned, with the offsets rewritten.
+                byte[] collection = File.ReadAllBytes(fontPath);
+                int directory = (int)BinaryPrimitives.ReadUInt32BigEndian(collection.AsSpan(12));
+                int tableCount = BinaryPrimitives.ReadUInt16BigEndian(collection.AsSpan(directory + 4));
+                int position = 12 + 16 * tableCount;
+                byte[] font = new byte[position + Enumerable.Range(0, tableCount).Sum(i =>
+                    ((int)BinaryPrimitives.ReadUInt32BigEndian(collection.AsSpan(directory + 24 + 16 * i)) + 3) & ~3)];
+                Array.Copy(collection, directory, font, 0, position);
+                for (int i = 0; i < tableCount; i++)
+                {
+                    Span<byte> record = font.AsSpan(12 + 16 * i);
+                    int length = (int)BinaryPrimitives.ReadUInt32BigEndian(record.Slice(12));
+                    Array.Copy(collection, BinaryPrimitives.ReadUInt32BigEndian(record.Slice(8)), font, position, length);
+                    BinaryPrimitives.WriteUInt32BigEndian(record.Slice(8), (uint)position);
+                    position += (length + 3) & ~3;
+                }
+                return font;
             }
         }
     }
