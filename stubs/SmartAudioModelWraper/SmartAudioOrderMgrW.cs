@@ -1,9 +1,13 @@
 // Stand-in for the engine wrapper SmartAudioModelWraper, which cannot be had here:
 // the order and billing server. It answers unpaid: the plans on sale come from the settings
-// file (SkuN), a user has no rights and no orders, and no claim, payment or feedback upload
-// succeeds. Only GrantRightForTest, called by a test, gives a user rights.
+// file (SkuN), a user has no rights and no orders, no claim succeeds, and a paid plan's order
+// leads to a payment page (the PaymentUrl setting) whose payment never completes. Only
+// GrantRightForTest, called by a test, gives a user rights. Feedback is taken: each upload is
+// recorded in the FeedbackLog file.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace SmartAudioModelWraper
 {
@@ -65,18 +69,8 @@ namespace SmartAudioModelWraper
         public string QueryAllMemberPrice()
         {
             List<object> skus = new List<object>();
-            for (int n = 1; ; n++)
+            foreach (string[] f in Skus())
             {
-                string sku = Engine.Setting("Sku" + n);
-                if (sku.Length == 0)
-                {
-                    break;
-                }
-                string[] f = sku.Split(',');
-                if (f.Length < 6)
-                {
-                    continue;
-                }
                 skus.Add(new
                 {
                     autoRenewState = "0",
@@ -135,9 +129,26 @@ namespace SmartAudioModelWraper
             });
         }
 
+        /// <summary>
+        /// For a signed-in user and a plan on sale whose amount is above 0, an order in the reply
+        /// QueryUserSkuRight.AnalyzePurchaseResult reads, whose paymentUrl is the PaymentUrl
+        /// setting; the failure otherwise: a free plan's claim does not succeed.
+        /// </summary>
         public string GetFreePurchase(string skuId, string groupId)
         {
-            return Failure();
+            string[] sku = Skus().FirstOrDefault(f => f[0] == skuId);
+            double amount;
+            if (uid.Length == 0 || sku == null || !double.TryParse(sku[2], NumberStyles.Float, CultureInfo.InvariantCulture, out amount) || amount <= 0)
+            {
+                return Failure();
+            }
+            return Engine.Json(new
+            {
+                resultIntent = new
+                {
+                    abilities = Abilities(new[] { new { orders = new[] { new { skuId = skuId, paymentUrl = Engine.Setting("PaymentUrl") } } } })
+                }
+            });
         }
 
         public string PurchasePaidMember(string skuId, string groupId)
@@ -167,12 +178,33 @@ namespace SmartAudioModelWraper
         }
 
         /// <summary>
-        /// There is no server to take the feedback: the reply is the failure, not the "0" the app
-        /// counts as success.
+        /// Records "uid&lt;TAB&gt;chosen tags&lt;TAB&gt;text" in the FeedbackLog file and answers "0",
+        /// which the app counts as success; the failure when nobody is signed in.
         /// </summary>
         public string UploadUserFeedbackInfo(string chooseContent, string content)
         {
-            return Failure();
+            if (uid.Length == 0)
+            {
+                return Failure();
+            }
+            Engine.AppendLine(Engine.PathOf("FeedbackLog", "feedback.log"), uid + "\t" + chooseContent + "\t" + content);
+            return "0";
+        }
+
+        /// <summary>
+        /// The settings SkuN=skuId,skuName,amount,currency,rightId,rightName, N from 1 until a key
+        /// is missing; entries with fewer fields are left out.
+        /// </summary>
+        private static IEnumerable<string[]> Skus()
+        {
+            for (int n = 1; Engine.Setting("Sku" + n).Length > 0; n++)
+            {
+                string[] f = Engine.Setting("Sku" + n).Split(',');
+                if (f.Length >= 6)
+                {
+                    yield return f;
+                }
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using RaldeTro.Model;
 using RaldeTro.ParseHagData;
@@ -47,7 +48,7 @@ namespace Tests.RaldeTro
         }
 
         [Fact]
-        public void UnpaidUserHasNoRightsNoOrdersAndNoPaymentPage()
+        public void UnpaidUserHasNoRightsAndNoOrders()
         {
             List<UserSkuRight> rights = new List<UserSkuRight>();
             Assert.False(QueryUserSkuRight.UserRightDatePares(new SmartAudioOrderMgr().QueryMemberUseSkuRight(), ref rights));
@@ -58,9 +59,31 @@ namespace Tests.RaldeTro
             List<OrderRecord> orders = new List<OrderRecord>();
             Assert.True(QueryOrderRecord.OrderRecordParse(orderMgr.QueryOrderRecord(), ref orders));
             Assert.Empty(orders);
+        }
+
+        /// <summary>As HagBuyMainPage buys a plan whose price is above 0: the order's payment page, which never completes.</summary>
+        [Fact]
+        public void PaidPlanOrderLeadsToThePaymentPageAndGivesNoRights()
+        {
+            SmartAudioOrderMgr orderMgr = SignIn("hag-paid");
             string url = "";
-            Assert.False(QueryUserSkuRight.AnalyzePurchaseResult(orderMgr.ChargingOrderBuild("sku.transcription.10h", "sku.transcription.10h"), ref url));
-            Assert.Null(url);
+            Assert.True(QueryUserSkuRight.AnalyzePurchaseResult(orderMgr.ChargingOrderBuild("sku.transcription.10h", "sku.transcription.10h"), ref url));
+            Assert.Equal("https://localhost/pay", url);
+
+            List<UserSkuRight> rights = new List<UserSkuRight>();
+            Assert.True(QueryUserSkuRight.UserRightDatePares(orderMgr.QueryMemberUseSkuRight(), ref rights));
+            Assert.Empty(rights);
+        }
+
+        /// <summary>As ProposeFeedbackPage uploads a dislike; HagProcess counts only the reply "0" as success.</summary>
+        [Fact]
+        public void FeedbackIsTakenFromASignedInUserOnly()
+        {
+            string uid = "hag-feedback-" + Guid.NewGuid().ToString("N");
+            Assert.NotEqual("0", new SmartAudioOrderMgr().UploadUserFeedbackInfo("attitude&Impolite-", "Too short"));
+
+            Assert.Equal("0", SignIn(uid).UploadUserFeedbackInfo("attitude&Impolite#Unfriendly-", "Too short"));
+            Assert.Contains(uid + "\tattitude&Impolite#Unfriendly-\tToo short", File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "feedback.log")));
         }
 
         [Fact]
