@@ -18,7 +18,13 @@ namespace RaldeTro
         private PrivacyPage()
         {
             InitializeComponent();
-            Closed += (object sender, EventArgs e) => instance = null;
+            // Leaving the page starts the idle exit, as closing a mode window does; agreeing opens
+            // the mode window right after the close, which stops it again.
+            Closed += (object sender, EventArgs e) =>
+            {
+                instance = null;
+                GlobalTimeTrigger.GetInstance().StartTrigger();
+            };
         }
 
         /// <summary>

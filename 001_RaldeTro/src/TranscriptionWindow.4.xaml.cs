@@ -144,12 +144,13 @@ namespace RaldeTro
                 // Records whose TextRevArray[2] is "0", whose TextRevArray[3] is "-1" and whose
                 // noRealTimeTransMode is 1 are deleted from storage while the list loads. The
                 // entry stays in recordParamList for this pass, so the newest-card search below
-                // can still look at it.
+                // can still look at it. This method runs off the UI thread and the delete
+                // touches the window, so it runs on the window's dispatcher.
                 if (recordParamList[i].TextRevArray[2] == "0")
                 {
                     if (recordParamList[i].TextRevArray[3] == (-1).ToString() && recordParamList[i].noRealTimeTransMode == 1)
                     {
-                        DeleteRecordParam(true, recordParamList[i].Id);
+                        this.Dispatcher.Invoke(new Action(() => DeleteRecordParam(true, recordParamList[i].Id)));
                     }
                 }
                 if (recordParamList[i].IsWelcomeCard != 1

@@ -170,8 +170,9 @@ namespace RaldeTro.Model
                 if (window != null)
                 {
                     // Stage "4" versus "3" follows the record-detail visibility, the same split
-                    // that TransCompletedProcess and UploadCompletedProcess use.
-                    window.LocalStagesDataReporter(window.RecordDetail.Visibility == Visibility.Visible ? "4" : "3", "1", window.DateTimeDiffMilliseconds(DateTime.Now, window.localDateTime), errCode.ToString());
+                    // that TransCompletedProcess and UploadCompletedProcess use. This runs on the
+                    // engine's thread, so the visibility is read on the window's dispatcher.
+                    window.LocalStagesDataReporter(window.Dispatcher.Invoke(() => window.RecordDetail.Visibility) == Visibility.Visible ? "4" : "3", "1", window.DateTimeDiffMilliseconds(DateTime.Now, window.localDateTime), errCode.ToString());
                     window.QueryDurationForUser();
                     if (cancelTokenSource != null)
                     {
