@@ -197,9 +197,14 @@ namespace SmartAudioModelWraper
         /// </summary>
         private static IEnumerable<string[]> Skus()
         {
-            for (int n = 1; Engine.Setting("Sku" + n).Length > 0; n++)
+            for (int n = 1; ; n++)
             {
-                string[] f = Engine.Setting("Sku" + n).Split(',');
+                string sku = Engine.Setting("Sku" + n);
+                if (sku.Length == 0)
+                {
+                    yield break;
+                }
+                string[] f = sku.Split(',');
                 if (f.Length >= 6)
                 {
                     yield return f;

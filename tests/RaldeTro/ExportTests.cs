@@ -134,8 +134,11 @@ namespace Tests.RaldeTro
         {
             string input = Path.Combine(folder, "record." + extension);
             string output = Path.Combine(folder, "out.mp3");
-            File.WriteAllBytes(input, new byte[] { 0x49, 0x44, 0x33, 3, 0, 0, 1, 2 });
-            if (!exported)
+            if (exported)
+            {
+                File.WriteAllBytes(input, new byte[] { 0x49, 0x44, 0x33, 3, 0, 0, 1, 2 });
+            }
+            else
             {
                 using (WaveFileWriter writer = new WaveFileWriter(input, new WaveFormat(8000, 16, 1)))
                 {
