@@ -42,7 +42,7 @@ namespace Tests
         [InlineData("<whitePoint support=\"True\"/><esd support=\" true \"/>", "eye=False white=False field=False:0 esd=True")]
         [InlineData("<whitePoint/><esd support=\"true\"/>", "eye=False white=False field=False:0 esd=False")]
         [InlineData("<protectEye><item type=\"x\" priority=\"false\">-1</item></protectEye>", "eye=True:0 white=False field=False:0 esd=False")]
-        [InlineData("<colorField support=\"true\"><colorFieldMode mode=\"P3\">/p3.icm</colorFieldMode></colorField>", "eye=False white=False field=True:0 esd=False")]
+        [InlineData("<colorField support=\"true\"><colorFieldMode mode=\"P3\">/p3.icm</colorFieldMode></colorField>", "eye=False white=False field=True:1 esd=False")]
         public void DeviceConfigRules(string features, string expected)
         {
             File.WriteAllText(DataDir + "devices.xml", "<deviceCollection><device type=\"STANDIN-LCD\">" + features + "</device></deviceCollection>");

@@ -42,7 +42,7 @@ namespace Tests
         /// <summary>A missing key stops stage 1 (NVIDIA: before any colour call) but not the later stages.</summary>
         [Theory]
         [InlineData(DISPLAY_TYPE.DISPLAY_TYPE_NVIDIA, "StopLogger()\nGetDeviceType()\n")]
-        [InlineData(DISPLAY_TYPE.DISPLAY_TYPE_AMD, "StopLogger()\nEnterColorObject()\nInitAdlGamut()\nExitColorObject()\nGetDeviceType()\n")]
+        [InlineData(DISPLAY_TYPE.DISPLAY_TYPE_AMD, "StopLogger()\nEnterColorObject()\nInitAdlGamut()\nUninitAdlGamut()\nExitColorObject()\nGetDeviceType()\n")]
         [InlineData(DISPLAY_TYPE.DISPLAY_TYPE_INTEL_OLD, "StopLogger()\nEnterColorObject()\nExitColorObject()\nGetDeviceType()\n")]
         public void MissingIniKeySkipsTheColourStep(DISPLAY_TYPE type, string calls)
         {

@@ -14,7 +14,7 @@ namespace LCDAssistant
         public const uint monitorExtendFlag = 0x84;
 
         [DllImport("user32.dll", EntryPoint = "SetDisplayConfig")]
-        static extern long SetDisplayConfig(uint numPathArrayElements, IntPtr pathArray, uint numModeArrayElements, IntPtr modeArray, uint flag);
+        static extern int SetDisplayConfig(uint numPathArrayElements, IntPtr pathArray, uint numModeArrayElements, IntPtr modeArray, uint flag);
 
         /// <summary>
         /// 切换双屏拓展模式
@@ -24,7 +24,7 @@ namespace LCDAssistant
             Logger.LoggerInfo("SetMonitorExtendMode");
             // With no path or mode arrays, Windows picks the extend layout itself. Zero means
             // success.
-            long result = SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, monitorExtendFlag);
+            int result = SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, monitorExtendFlag);
             return result == 0;
         }
     }

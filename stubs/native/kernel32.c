@@ -42,7 +42,7 @@ static char *key_of(char *line, char **value)
 
 /* Fills ret with the value, or with def when the file, section or key is missing; returns the
  * length written, at most size - 1. */
-int64_t GetPrivateProfileString(const char *section, const char *key, const char *def, char *ret, int size, const char *file)
+int32_t GetPrivateProfileString(const char *section, const char *key, const char *def, char *ret, int size, const char *file)
 {
     char line[4096], *name, *value, *found = NULL;
     int in_section = 0;
@@ -61,12 +61,12 @@ int64_t GetPrivateProfileString(const char *section, const char *key, const char
     ret[length] = '\0';
     if (in)
         fclose(in);
-    return (int64_t)length;
+    return (int32_t)length;
 }
 
 /* Sets key=value in the section (adding the section or key where missing, creating the file);
  * a NULL value deletes the key, a NULL key deletes the section. Returns 0 on failure. */
-int64_t WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
+int32_t WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
 {
     char *text = NULL;
     FILE *in = fopen(file, "rb");

@@ -3,7 +3,7 @@
 #include <stdint.h>
 #include "trace.h"
 
-int64_t SetDisplayConfig(uint32_t numPaths, void *paths, uint32_t numModes, void *modes, uint32_t flags)
+int32_t SetDisplayConfig(uint32_t numPaths, void *paths, uint32_t numModes, void *modes, uint32_t flags)
 {
     trace("SetDisplayConfig(%u,%p,%u,%p,0x%x)", numPaths, paths, numModes, modes, flags);
     return 0;

@@ -16,9 +16,9 @@ namespace MonitorManageStart
         /// The return value is non-zero on success; Write relies on this.
         /// </summary>
         [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
         [DllImport("kernel32")]
-        private static extern long GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         public static int IsEnableWhitePointAdjust { set; get; }
         public static int IsFirstDefaultAdjust { set; get; }
@@ -200,7 +200,7 @@ namespace MonitorManageStart
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
+                Logger.LoggerError("SetColorDll Exception:" + ex.Message);
             }
 
             ExitColorObject();
@@ -208,21 +208,25 @@ namespace MonitorManageStart
 
         private static void SetColorForAmdNew(string strIniFilePath)
         {
-            // AMD gamut calls must sit between InitAdlGamut and UninitAdlGamut. A parse exception
-            // here skips UninitAdlGamut.
+            // AMD gamut calls must sit between InitAdlGamut and UninitAdlGamut, which also runs
+            // when a value does not parse.
             InitAdlGamut();
+            try
+            {
+                // Any non-zero value in the ini counts as enabled and is sent as 255.
+                int colorBlue = int.Parse(Read("EYEPROTECT", "IsEnableEyeProtect", "", strIniFilePath)) == 0 ? 0 : 255;
+                double protectValue = double.Parse(Read("BLUEPROTECT", "CurrentBlueProtect", "", strIniFilePath));
+                float r = float.Parse(Read("CIRCLE", "R", "", strIniFilePath));
+                float g = float.Parse(Read("CIRCLE", "G", "", strIniFilePath));
+                float b = float.Parse(Read("CIRCLE", "B", "", strIniFilePath));
+                protectValue /= 1000.0;
 
-            // Any non-zero value in the ini counts as enabled and is sent as 255.
-            int colorBlue = int.Parse(Read("EYEPROTECT", "IsEnableEyeProtect", "", strIniFilePath)) == 0 ? 0 : 255;
-            double protectValue = double.Parse(Read("BLUEPROTECT", "CurrentBlueProtect", "", strIniFilePath));
-            float r = float.Parse(Read("CIRCLE", "R", "", strIniFilePath));
-            float g = float.Parse(Read("CIRCLE", "G", "", strIniFilePath));
-            float b = float.Parse(Read("CIRCLE", "B", "", strIniFilePath));
-            protectValue /= 1000.0;
-
-            SetTemperatureForAMD(r, g, b, (uint)colorBlue, protectValue);
-
-            UninitAdlGamut();
+                SetTemperatureForAMD(r, g, b, (uint)colorBlue, protectValue);
+            }
+            finally
+            {
+                UninitAdlGamut();
+            }
         }
 
         public class SetMouseRightMenuName
@@ -278,6 +282,8 @@ namespace MonitorManageStart
                     {
                         Logger.LoggerError("GetCurrentLanguage Exception:" + ex.Message);
                     }
+                    if (rkey != null)
+                        rkey.Close();
                 }
                 software.Close();
                 // Stays empty when the fallback path is taken, even though a locale was written to

@@ -362,10 +362,8 @@ namespace LCDUtil
         /// <returns></returns>
         public static bool UpdateIccFlag(int iccUpdateFlag)
         {            
-            // Compares with the cached value without loading the file first, so before
-            // GetIccUpdateFlag runs the cache is 0 and writing 0 returns without touching the
-            // file.
-            if (FeatureManager.iccFileUpdatedFalg == iccUpdateFlag)
+            // Compares with the stored value, loading it from the file first if it was not read yet.
+            if (FeatureManager.GetIccUpdateFlag() == iccUpdateFlag)
             {
                 // 标记值与已存储的一致
                 return true;
@@ -690,7 +688,11 @@ namespace LCDUtil
                     FeatureManager.isCheckDisplayerChange = true;
             }
             // 色彩系统运行检测文件
-            iccCheckFilePath = colorFieldNode.Attributes["iccCheckFile"].InnerText.Trim();
+            XmlAttribute iccCheckFileAttr = colorFieldNode.Attributes["iccCheckFile"];
+            if (iccCheckFileAttr != null)
+            {
+                iccCheckFilePath = iccCheckFileAttr.InnerText.Trim();
+            }
             // 获取当前颜色场iccPn文件
             XmlNodeList nodeList = colorFieldNode.SelectNodes("colorFieldMode");
             for (int index = 0; index < nodeList.Count; index++)
@@ -873,7 +875,7 @@ namespace LCDUtil
                 {
                     // If the resource name does not match, GetManifestResourceStream returns null
                     // and the resulting exception is caught below.
-                    XmlTextReader rader = new XmlTextReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(deviceXml));
+                    using XmlTextReader rader = new XmlTextReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(deviceXml));
                     doc.Load(rader);
                     FeatureManager.InitDeviceInfoImpl(ref doc);
                     Logger.LoggerInfo("use device xml:" + deviceXml);
