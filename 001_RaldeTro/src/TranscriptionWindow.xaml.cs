@@ -434,42 +434,55 @@ namespace RaldeTro
             }
             //便于文件操作增加文件读写锁
             isAudioMergeing = true;
-            string tempPath = CombineFile.GetTempFilePath(targetAudioPath,"temp");
-            List<string> audios = new List<string>();
-
-            FileInfo fileInfo = new FileInfo(targetAudioPath);
-            // The existing recording is moved aside so CombineWav can write the result under the
-            // original name. If the move throws, the target file stays in place.
-            fileInfo.MoveTo(tempPath);
-
-            // Order matters here. The old recording goes first and the new take is appended after
-            // it.
-            audios.Add(tempPath);
-            audios.Add(samplerPath);
-
-            NAudioRecordHelper record = new NAudioRecordHelper();
-            if (record.CombineWav(audios, targetAudioPath, m_recordType))
+            try
             {
-                Logger.Warn("CombineWav sucess");
-                // The resampled take is kept if another handle still has it open. The temporary
-                // copy of the old recording is always removed once the combine has succeeded.
-                if (!CombineFile.IsFileInUse(samplerPath))
+                string tempPath = CombineFile.GetTempFilePath(targetAudioPath,"temp");
+                List<string> audios = new List<string>();
+
+                FileInfo fileInfo = new FileInfo(targetAudioPath);
+                // The existing recording is moved aside so CombineWav can write the result under the
+                // original name. If the move throws, the target file stays in place.
+                fileInfo.MoveTo(tempPath);
+
+                // Order matters here. The old recording goes first and the new take is appended after
+                // it.
+                audios.Add(tempPath);
+                audios.Add(samplerPath);
+
+                NAudioRecordHelper record = new NAudioRecordHelper();
+                if (record.CombineWav(audios, targetAudioPath, m_recordType))
                 {
-                    File.Delete(samplerPath);
+                    Logger.Warn("CombineWav sucess");
+                    // The resampled take is kept if another handle still has it open. The temporary
+                    // copy of the old recording is always removed once the combine has succeeded.
+                    if (!CombineFile.IsFileInUse(samplerPath))
+                    {
+                        File.Delete(samplerPath);
+                    }
+                    File.Delete(tempPath);
+                    return true;
                 }
-                File.Delete(tempPath);
-                isAudioMergeing = false;
-                return true;
+                else
+                {
+                    // On failure the partial output is removed and the old recording is moved back
+                    // under its own name; the resampled take is deleted.
+                    File.Delete(targetAudioPath);
+                    File.Move(tempPath, targetAudioPath);
+                    File.Delete(samplerPath);
+                    Logger.Debug("CombineWav Failed");
+                    return false;
+                }
             }
-            else
+            catch (Exception e)
             {
-                // On failure both intermediate files are deleted. The combined output at
-                // targetAudioPath is whatever CombineWav left there.
-                File.Delete(samplerPath);
-                File.Delete(tempPath);
-                Logger.Debug("CombineWav Failed");
-                isAudioMergeing = false;
+                // A move or delete that throws (file locked, temp name taken) fails the merge;
+                // the busy flag is still cleared below so later takes can be merged.
+                Logger.Error("MergeAudio Failed " + e.ToString());
                 return false;
+            }
+            finally
+            {
+                isAudioMergeing = false;
             }
         }
         #endregion
