@@ -201,6 +201,11 @@ namespace RaldeTro.Common
                     QuitWindow();
                     //create window
                     windowBase = WindowCreateFactory.CreateWindow(str);
+                    if (windowBase == null)
+                    {
+                        Logger.Error("[windowManage]get windowBase fail!");
+                        return;
+                    }
                     windowBase.Show();
                     windowBase.Start();
                     windowBase.CurrentWindowsName = str;
