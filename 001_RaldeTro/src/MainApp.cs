@@ -298,7 +298,7 @@ namespace RaldeTro
                     if (handle == IntPtr.Zero)
                     {
                         WindowManager.GetInstance().mainWindow = new MainWindow();
-                        handle = new WindowInteropHelper(WindowManager.GetInstance().mainWindow).Handle;
+                        handle = new WindowInteropHelper(WindowManager.GetInstance().mainWindow).EnsureHandle();
                     }
                     bool ret = CommonTools.ForceSetForegroundWindow(handle);
                     Common.Logger.Debug("[MainApp]force foreground ret" + ret.ToString());

@@ -710,8 +710,8 @@ namespace RaldeTro
                     MemoryStream MemoryStream = new MemoryStream(bytes);
                     _ = MemoryStream.Seek(0, SeekOrigin.Begin);
                     bitMap.StreamSource = MemoryStream;
-                    bitMap.EndInit();
                     bitMap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitMap.EndInit();
                     // Freezing makes the image read-only, so it can be shared by the list and
                     // gallery controls.
                     bitMap.Freeze();

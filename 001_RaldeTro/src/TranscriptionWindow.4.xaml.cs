@@ -568,7 +568,6 @@ namespace RaldeTro
                 Logger.Debug("[RenameSureButton_Click] RenameText is null");
                 return;
             }
-            DataReporter.OnBuinessClick(ClickFunctionCode.CFP_CHANGE_ROLE);
             UpdateRoleInformation();
             SetEditCardForFirst();
             Logger.Debug("[RenameSureButton_Click] End.");
