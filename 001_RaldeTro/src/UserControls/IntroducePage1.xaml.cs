@@ -197,7 +197,6 @@ namespace RaldeTro.UserControls
             // After unload, any call to a page setter throws until Loaded runs again.
             introducePageData = null;
             this.DataContext = null;
-            this.Loaded -= new RoutedEventHandler(UserControl_Loaded);
         }
 
     }
