@@ -329,19 +329,19 @@ namespace RaldeTro.UserControls
             {
                 // jump to next sentence
                 Logger.Debug($"[AudioPlayer] move to next sentence with count: " + wordInfoListRecord.Count);
-                // Each entry is dropped once the slider has passed its end, so the list shrinks by
-                // one per segment until it is empty. Then the branch at the top of this method
-                // stops playback.
-                wordInfoListRecord.RemoveAt(0);
+                // Every entry whose end the slider has passed is dropped, so the list shrinks
+                // until it is empty. Then the branch at the top of this method stops playback.
+                wordInfoListRecord.RemoveAll(w => w.endTime / ConversionTime < SliderPosition.Value);
 
                 if (wordInfoListRecord.Count != 0)
                 {
                     // jump to next speaker
                     double nextStartTimePos = wordInfoListRecord[0].startTime / ConversionTime;
-                    // This moves the slider only. Media_Element.Position follows only while
+                    // This moves the slider only, and only forward, so a next segment that has
+                    // already begun is not replayed. Media_Element.Position follows only while
                     // SliderPosition_ValueChanged is subscribed, and that happens only while
                     // playing.
-                    SliderPosition.Value = nextStartTimePos;
+                    SliderPosition.Value = Math.Max(nextStartTimePos, SliderPosition.Value);
                     TimeSpan mediaPos = TimeSpan.Parse(Media_Element.Position.ToString());
                     TimeSpan curMediaPositionTimeSpan = new TimeSpan(mediaPos.Hours, mediaPos.Minutes, mediaPos.Seconds);
                     Schedule.Content = curMediaPositionTimeSpan + "/" + spliceTime[1];
@@ -630,16 +630,17 @@ namespace RaldeTro.UserControls
 
             wordInfoListRecord.Clear();
             var startTimes = new HashSet<int>();
-            var endTimes = new HashSet<int>();
+            var endTimes = new List<int>();
             foreach (var wordInfo in wordInfos)
             {
-                startTimes.Add(wordInfo.startTime);
-                endTimes.Add(wordInfo.endTime);
+                if (startTimes.Add(wordInfo.startTime))
+                {
+                    endTimes.Add(wordInfo.endTime);
+                }
             }
 
-            // The two sets are built separately, so any duplicate start or end time is dropped on
-            // its own. The lists can then differ in length or pair a start with an unrelated end,
-            // and endTimeList[i] throws if there are fewer distinct ends than starts.
+            // A word whose start time is already listed is dropped together with its own end
+            // time, so each start stays paired with the end of the same word.
             var startTimeList = new List<int>(startTimes);
             var endTimeList = new List<int>(endTimes);
             int wordCnt = startTimeList.Count;
@@ -652,9 +653,9 @@ namespace RaldeTro.UserControls
                 Logger.Debug($"[AudioPlayer] start:" + newRecord.startTime + ":" + newRecord.endTime);
             }
 
-            // This is always set to true, so the timer tick always takes PlayAllUsers and the
-            // segment list built above is never walked.
-            isPlayerAllUser = true;
+            // For a partial selection the timer tick takes PlayPartialUsers, which walks the
+            // segment list built above.
+            isPlayerAllUser = isAll;
             Logger.Debug("[AudioPlayer] isPlayerAllUser:" + isPlayerAllUser.ToString());
             string[] spliceTime = Schedule.Content.ToString().Split(new char[] { '/' });
             // For a partial selection it seeks to the first word's start. For the whole recording
