@@ -631,6 +631,7 @@ namespace RaldeTro.UserControls
                         if (allPackageMessage.PackageList[i].SkuId.CompareTo(this.currentSkuId) == 0)
                         {
                             allPackageMessage.PackageList.Remove(allPackageMessage.PackageList[i]);
+                            i--;
                         }
                     }
                     // Reloads records and selects the first remaining package, or shows the
@@ -694,13 +695,13 @@ namespace RaldeTro.UserControls
                 Logger.Debug("Has Poll For");
                 return;
             }
+            hasPollFor = true;
             Task.Run(() =>
             {
                 // Each pass starts a fresh fetch thread through UpdateCloudTestInfo. One pass
                 // every 3 s for 60 minutes is about 1200 refreshes.
                 while (true)
                 {
-                    hasPollFor = true;
                     this.UpdateCloudTestInfo();
                     // MINUTE_BY_HOUR doubles here as the 60-minute polling limit.
                     if (System.DateTime.Now.Subtract(dateTime).TotalMinutes > MINUTE_BY_HOUR)
