@@ -31,8 +31,10 @@ namespace RaldeTro.Views
             InitializeComponent();
             this.Height = height;
             this.Width = width;
-            // Each instance adds another Tick handler to the shared static loadingTimer.
+            // Each instance adds another Tick handler to the shared static loadingTimer and
+            // removes it again when it closes.
             loadingTimer.Tick += new EventHandler(TimerLoadingElapsed);
+            Closed += (object sender, EventArgs e) => loadingTimer.Tick -= TimerLoadingElapsed;
             SetGridVisibility("LoadPage");
         }
 
@@ -60,8 +62,12 @@ namespace RaldeTro.Views
             }
             else
             {
-                // A new WebBrowser is built for each Url value; the old one is removed from the
-                // panel here.
+                // A new WebBrowser is built for each Url value; the old one is disposed and removed
+                // from the panel here.
+                foreach (UIElement child in page.MyWebPag.Children)
+                {
+                    (child as WebBrowser)?.Dispose();
+                }
                 page.MyWebPag.Children.Clear();
                 loadingTimer.Start();
                 page.SetGridVisibility("LoadPage");
@@ -79,8 +85,10 @@ namespace RaldeTro.Views
                 myWeb.Navigate(new Uri(e.NewValue.ToString()));
 
                 // Polls connectivity every second from 1000 ms; on loss it shows ErrPage and stops
-                // itself. It keeps running while online.
-                timer = new System.Threading.Timer(delegate (object state)
+                // itself. It keeps running while online, until a newer Url replaces it.
+                timer?.Dispose();
+                Timer netTimer = null;
+                timer = netTimer = new System.Threading.Timer(delegate (object state)
                 {
                     if (!Utils.GetNetConStatus())
                     {
@@ -89,7 +97,7 @@ namespace RaldeTro.Views
                         {
                             loadingTimer.Stop();
                             page.SetGridVisibility("ErrPage");
-                            timer.Dispose();
+                            netTimer.Dispose();
                         });
                     }
                 },
