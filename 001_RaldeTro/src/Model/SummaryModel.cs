@@ -53,39 +53,40 @@ namespace RaldeTro.Model
 
         /// <summary>
         /// Runs on the recognizer's callback thread. A currentRecordId of -1 means the run was
-        /// already stopped, so a late result is dropped.
+        /// already stopped, so a late result is dropped. The id is read once on entry, since Stop
+        /// may clear it while this runs.
         /// </summary>
         public override void OnResult(SmartAudioModelWraper.RecognizeResultW result)
         {
-            Logger.Warn("[summary]OnResult enter currentRecordId:" + currentRecordId);
-            if (currentRecordId == -1)
+            long recordId = currentRecordId;
+            Logger.Warn("[summary]OnResult enter currentRecordId:" + recordId);
+            if (recordId == -1)
             {
                 return;
             }
             SummaryData summaryData = JsonUtils.ParseSummaryResult(result.GetResult());
             // The record is read before the UI hop so the dispatched lambda and the reporting
-            // below use the same snapshot.
-            DataSaveHelper.TableParam callBackRecord = DataSaveHelper.GetInstance().QueryValue(currentRecordId);
+            // below use the same snapshot. It is null when the record was deleted meanwhile.
+            DataSaveHelper.TableParam callBackRecord = DataSaveHelper.GetInstance().QueryValue(recordId);
             DateTime nowTime = DateTime.Now;
             if (WindowManager.GetInstance().mainWindow == null)
             {
                 Logger.Error("mainWindow is null!");
-                return;
             }
             // UI updates are queued to the main window's dispatcher. The database writes below run
             // at once on this thread, so they may finish before the list is redrawn.
-            WindowManager.GetInstance().mainWindow.Dispatcher.InvokeAsync(() =>
+            WindowManager.GetInstance().mainWindow?.Dispatcher.InvokeAsync(() =>
             {
                 DataSaveHelper.TableParam openParam = SummaryWindow.GetInstance().GetRecordParam();
                 // The summary page is refreshed only if it still shows the record that was
                 // summarised. The list row is updated in every case.
-                if (openParam != null && openParam.Id == currentRecordId)
+                if (openParam != null && openParam.Id == recordId)
                 {
                     SummaryWindow.GetInstance().OnSuccess(summaryData);
                 }
-                SummaryWindow.GetInstance().UpdateListSummaryData(callBackRecord.Id, summaryData);
-                SummaryWindow.GetInstance().UpdateListLastAccessTime(callBackRecord.Id, nowTime);
-                SummaryWindow.GetInstance().UpdateListSummaryButtonState(callBackRecord.Id, (int)UserControls.SummaryButtonState.ALREADY_GENERATED);
+                SummaryWindow.GetInstance().UpdateListSummaryData(recordId, summaryData);
+                SummaryWindow.GetInstance().UpdateListLastAccessTime(recordId, nowTime);
+                SummaryWindow.GetInstance().UpdateListSummaryButtonState(recordId, (int)UserControls.SummaryButtonState.ALREADY_GENERATED);
                 WindowBase activeWindow = WindowManager.GetInstance().windowBase;
                 if (activeWindow != null && activeWindow.GetType() == typeof(TranscriptionWindow))
                 {
@@ -100,16 +101,16 @@ namespace RaldeTro.Model
             });
             // Index 1 is read only when there are more than two entries. For example, with 3
             // entries it sends entry 1, and with 2 entries it sends "".
-            string paragraphCount = callBackRecord.TextRevArray != null && callBackRecord.TextRevArray.Count > 2
+            string paragraphCount = callBackRecord?.TextRevArray != null && callBackRecord.TextRevArray.Count > 2
                 ? callBackRecord.TextRevArray[1]
                 : "";
             DataReporter.OnBuinessTimeLong(TransModelType.SUMMARY, paragraphCount, startTime, nowTime);
             DataReporter.OnBuinessResult(TransModelType.SUMMARY, BusinessResult.SUCCESS, 0);
-            DataSaveHelper.GetInstance().UpdateSummaryData(currentRecordId, summaryData);
-            DataSaveHelper.GetInstance().UpdateLastAccessTime(currentRecordId, DateTime.Now);
+            DataSaveHelper.GetInstance().UpdateSummaryData(recordId, summaryData);
+            DataSaveHelper.GetInstance().UpdateLastAccessTime(recordId, DateTime.Now);
             // A value of 2 is written here, while the list gets ALREADY_GENERATED on the UI
             // thread.
-            DataSaveHelper.GetInstance().UpdateSummaryButtonState(currentRecordId, 2);
+            DataSaveHelper.GetInstance().UpdateSummaryButtonState(recordId, 2);
 
             // Stop takes startLocker and calls base.Stop, so it runs on its own thread rather than
             // inside the recognizer callback.
@@ -126,22 +127,26 @@ namespace RaldeTro.Model
 
         public override void OnError(int businessErr, int winErr)
         {
-            Logger.Warn("[summary]OnError enter currentRecordId:" + currentRecordId);
-            if (currentRecordId == -1)
+            // The id and the reload flag are read once on entry, since Stop may clear them while
+            // this runs.
+            long recordId = currentRecordId;
+            bool reload = isReload;
+            Logger.Warn("[summary]OnError enter currentRecordId:" + recordId);
+            if (recordId == -1)
             {
                 return;
             }
-            DataSaveHelper.TableParam callBackRecord = DataSaveHelper.GetInstance().QueryValue(currentRecordId);
             // On failure a regenerate falls back to ALREADY_GENERATED, since the earlier summary
             // still exists. A first run falls back to GENERATE.
-            int btnState = isReload ? (int)UserControls.SummaryButtonState.ALREADY_GENERATED : (int)UserControls.SummaryButtonState.GENERATE;
-            // This callback does not check mainWindow for null, unlike OnResult.
-            WindowManager.GetInstance().mainWindow.Dispatcher.InvokeAsync(() =>
+            int btnState = reload ? (int)UserControls.SummaryButtonState.ALREADY_GENERATED : (int)UserControls.SummaryButtonState.GENERATE;
+            // Without a main window the UI is not updated, but the state is still saved and the
+            // run stopped.
+            WindowManager.GetInstance().mainWindow?.Dispatcher.InvokeAsync(() =>
             {
                 DataSaveHelper.TableParam openParam = SummaryWindow.GetInstance().GetRecordParam();
-                if (openParam != null && openParam.Id == currentRecordId)
+                if (openParam != null && openParam.Id == recordId)
                 {
-                    if (isReload)
+                    if (reload)
                     {
                         SummaryWindow.GetInstance().OnReloadError(businessErr, winErr);
                     }
@@ -160,9 +165,9 @@ namespace RaldeTro.Model
                         transcriptionWindow.ShowToastTip(UITools.GetResourceValue("AVB_MESSAGE_TIPS_SUMMARY_NETWORK_ERROR").ToString());
                     }
                 }
-                SummaryWindow.GetInstance().UpdateListSummaryButtonState(callBackRecord.Id, btnState);
+                SummaryWindow.GetInstance().UpdateListSummaryButtonState(recordId, btnState);
             });
-            DataSaveHelper.GetInstance().UpdateSummaryButtonState(callBackRecord.Id, btnState);
+            DataSaveHelper.GetInstance().UpdateSummaryButtonState(recordId, btnState);
             // When businessErr is 8000 the Windows error code is reported instead.
             int tmp = businessErr == 8000 ? winErr : businessErr;
             DataReporter.OnBuinessResult(TransModelType.SUMMARY, BusinessResult.FAIL, tmp);
