@@ -37,7 +37,7 @@ namespace RaldeTro.Model
         public System.Windows.Threading.Dispatcher Dispacher { get; set; }
         /// <summary>
         /// INITING guards against re-entry. On any failure the start is still reported, with its
-        /// error code, and the state stays INITING.
+        /// error code, and the state goes back to STOP so a later Start tries again.
         /// </summary>
         public override long Start()
         {
@@ -52,6 +52,7 @@ namespace RaldeTro.Model
                 Logger.Warn("[input] Start recognize failed, errCode " + errCode);
                 DataReporter.OnStart(BusinessId.INPUT, RecognizeParams.GetSrcLan(), RecognizeParams.GetTargetLan(),
                             RecognizeParams.GetCaptureSrc(), errCode);
+                SetRunningState(RunningState.STOP);
                 return errCode;
             }
             if (inputStateMgr == null)
@@ -68,6 +69,7 @@ namespace RaldeTro.Model
                 base.Stop();
                 DataReporter.OnStart(BusinessId.INPUT, RecognizeParams.GetSrcLan(), RecognizeParams.GetTargetLan(),
                             RecognizeParams.GetCaptureSrc(), errCode);
+                SetRunningState(RunningState.STOP);
                 return errCode;
             }
             DataReporter.OnStart(BusinessId.INPUT, RecognizeParams.GetSrcLan(), RecognizeParams.GetTargetLan(),

@@ -135,8 +135,8 @@ namespace RaldeTro.Model
         }
 
         /// <summary>
-        /// Unlike InputModel, this sets RUNNING even when the base start failed, and it returns
-        /// that error code.
+        /// A failed base start goes back to STOP, so a later Start tries again, and its error code
+        /// is returned.
         /// </summary>
         public override long Start()
         {
@@ -150,7 +150,7 @@ namespace RaldeTro.Model
             
             DataReporter.OnStart(Bid, recParams.GetSrcLan(), recParams.GetTargetLan(),
                             recParams.GetCaptureSrc(), errCode);
-            SetRunningState(RunningState.RUNNING);
+            SetRunningState(errCode == 0 ? RunningState.RUNNING : RunningState.STOP);
             return errCode;
         }
 
