@@ -34,7 +34,7 @@ namespace RaldeTro
         private static SummaryWindow instance = null;
         private static object locker = new object();
         private static object refreshUI = new object();
-        private static DispatcherTimer loadingTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 30) };
+        private DispatcherTimer loadingTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 30) };
         private SummaryButton summaryButton = null;
         private ProposeFeedbackPage proposeFeedbackPage = ProposeFeedbackPage.GetInstance();
         private SummaryModel summaryModel = SummaryModel.GetInstance();
@@ -104,8 +104,7 @@ namespace RaldeTro
         public SummaryWindow()
         {
             InitializeComponent();
-            // loadingTimer is static and shared by all instances, while this handler is attached
-            // per instance.
+            // Each window has its own loadingTimer, so a closed window's handler is not kept.
             loadingTimer.Tick += new EventHandler(TimerLoadingElapsed);
             // 获取DPI
             dpi = VisualTreeHelper.GetDpi(this).DpiScaleX;

@@ -52,10 +52,9 @@ namespace RaldeTro.UserControls
         };
 
         /// <summary>
-        /// Static, so every SummaryButton shares one timer; starting or stopping it in one button
-        /// affects all of them.
+        /// One timer per button, so starting or stopping it in one button leaves the others alone.
         /// </summary>
-        private static DispatcherTimer loadingTimer = new DispatcherTimer()
+        private DispatcherTimer loadingTimer = new DispatcherTimer()
         {
             Interval = new TimeSpan(0, 0, 0, 0, 30)
         };
@@ -137,8 +136,7 @@ namespace RaldeTro.UserControls
         public SummaryButton()
         {
             InitializeComponent();
-            // Each instance adds its own handler to the shared timer, so every created button
-            // steps its frames on each tick.
+            // Each instance steps its frames only on its own timer.
             loadingTimer.Tick += TimerLoadingElapsed;
             //初始化自定义属性
             this.DataContext = btnData;
@@ -539,15 +537,15 @@ namespace RaldeTro.UserControls
             // only after layout.
             WelcomPopup.PlacementTarget = this.SummaryBtn;
             WelcomPopup.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
-            WelcomPopup.Opened += (sender, args) =>
+            EventHandler onOpened = null;
+            onOpened = (sender, args) =>
             {
                 // Lifts the popup by half the text height plus 50; text 40 high gives an offset of
                 // -70.
                 WelcomPopup.VerticalOffset = -WelcomTextBlock.ActualHeight / 2 - 50;
-                WelcomPopup.Opened -= (sender2, args2) =>
-                {
-                };
+                WelcomPopup.Opened -= onOpened;
             };
+            WelcomPopup.Opened += onOpened;
             WelcomPopup.IsOpen = true;
         }
 
