@@ -168,7 +168,7 @@ namespace SmartAudioModelWraper
         /// <summary>
         /// {"result":[{"bg","ed","speaker","text","speakerInfo":[{"bg","ed","speaker","text","vadInfo"}]}]}
         /// with one item a sentence. bg and ed are milliseconds, the audio's duration shared out by
-        /// sentence length; vadInfo "ed:E,bg:B" holds them in 10 ms units, the order
+        /// sentence length; vadInfo "bg:B,ed:E" holds them in 10 ms units, the order
         /// JsonUtils.MultiPersNonRealTimeDataPares reads. Null when the transcript is missing or
         /// empty.
         /// </summary>
@@ -196,7 +196,7 @@ namespace SmartAudioModelWraper
                     ed = (ed * 10).ToString(),
                     speaker = speaker,
                     text = line.Text,
-                    vadInfo = "ed:" + ed + ",bg:" + bg
+                    vadInfo = "bg:" + bg + ",ed:" + ed
                 };
                 items.Add(new { bg = info.bg, ed = info.ed, speaker = speaker, text = line.Text, speakerInfo = new[] { info } });
             }

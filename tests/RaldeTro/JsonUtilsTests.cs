@@ -40,9 +40,9 @@ namespace Tests.RaldeTro
 
             NonRealTimeData.ResultItem first = data.result[0];
             Assert.Equal(("Hello all.", "2"), (first.text, first.speaker));
-            Assert.Equal(("340", "120"), (first.bg, first.ed));
-            Assert.Equal(("340", "120"), (first.speakerInfo[0].bg, first.speakerInfo[0].ed));
-            Assert.Equal(("780", "560"), (first.speakerInfo[1].bg, first.speakerInfo[1].ed));
+            Assert.Equal(("120", "340"), (first.bg, first.ed));
+            Assert.Equal(("120", "340"), (first.speakerInfo[0].bg, first.speakerInfo[0].ed));
+            Assert.Equal(("560", "780"), (first.speakerInfo[1].bg, first.speakerInfo[1].ed));
             Assert.Equal("5", first.speakerInfo[2].bg);
             Assert.Equal(("7", "8"), (data.result[1].bg, data.result[1].ed));
         }

@@ -48,14 +48,14 @@ namespace RaldeTro.Common
                     // Entries with fewer than two numbers are left as they were.
                     if (strs.Count() >= timestampsCount)
                     {
-                        imageData.result[i].speakerInfo[j].ed = strs[0].Groups[0].Value + "0";
-                        imageData.result[i].speakerInfo[j].bg = strs[1].Groups[0].Value + "0";
+                        imageData.result[i].speakerInfo[j].bg = strs[0].Groups[0].Value + "0";
+                        imageData.result[i].speakerInfo[j].ed = strs[1].Groups[0].Value + "0";
                         // Only the first speaker of a result also sets the result's own
                         // timestamps.
                         if (j == 0)
                         {
-                            imageData.result[i].ed = strs[0].Groups[0].Value + "0";
-                            imageData.result[i].bg = strs[1].Groups[0].Value + "0";
+                            imageData.result[i].bg = strs[0].Groups[0].Value + "0";
+                            imageData.result[i].ed = strs[1].Groups[0].Value + "0";
                         }
                     }
                 }
