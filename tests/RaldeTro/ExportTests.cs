@@ -94,6 +94,34 @@ namespace Tests.RaldeTro
             Assert.Equal(new[] { "out.srt", "record.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
         }
 
+        /// <summary>An exporter used again writes only the second export's text.</summary>
+        [Theory]
+        [InlineData((int)ExportTypes.TXT, "txt")]
+        [InlineData((int)ExportTypes.SRT, "srt")]
+        public void ExporterUsedTwiceWritesEachFileOnce(int type, string extension)
+        {
+            IExport export = new ExportFactory().ExportFile((ExportTypes)type);
+            ExportParam param = new ExportParam { ExportType = (ExportTypes)type, IsExportAllUsers = true };
+            string input = WriteTranscript(true);
+            string first = Path.Combine(folder, "first." + extension);
+            string second = Path.Combine(folder, "second." + extension);
+
+            Assert.Equal(ExportErr.SUCCESS, export.ExportFile(param, new List<string> { input }, first));
+            Assert.Equal(ExportErr.SUCCESS, export.ExportFile(param, new List<string> { input }, second));
+
+            Assert.Equal(File.ReadAllText(first), File.ReadAllText(second));
+        }
+
+        [Fact]
+        public void SrtOfChosenSpeakersWithoutAListIsRefused()
+        {
+            string output = Path.Combine(folder, "out.srt");
+            ExportParam param = new ExportParam { ExportType = ExportTypes.SRT, IsExportAllUsers = false };
+
+            Assert.Equal(ExportErr.ERR_NULL_LIST, Export(ExportTypes.SRT, param, WriteTranscript(true), output));
+            Assert.False(File.Exists(output));
+        }
+
         [Theory]
         [InlineData("doc")]
         [InlineData("pdf")]

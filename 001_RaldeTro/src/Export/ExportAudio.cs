@@ -39,9 +39,9 @@ namespace RaldeTro.Export
             }
             try
             {
-                // Any path containing ".mp3" is copied over an existing output. Other formats are
+                // A path ending in ".mp3" is copied over an existing output. Other formats are
                 // re-encoded to MP3 at 192000 bps through Media Foundation.
-                if (inputFilePaths[0].Contains(".mp3"))
+                if (inputFilePaths[0].EndsWith(".mp3"))
                 {
                     FileInfo fileInfo = new FileInfo(inputFilePaths[0]);
                     fileInfo.CopyTo(outFilePath, true);
@@ -56,7 +56,7 @@ namespace RaldeTro.Export
 
                 ProcessStartInfo startInfo = new ProcessStartInfo("explorer.exe");
                 startInfo.Arguments = "/select,\"" + outFilePath + "\"";
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
             }
             catch (Exception e)
             {

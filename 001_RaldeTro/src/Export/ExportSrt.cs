@@ -15,7 +15,7 @@ namespace RaldeTro.Export
     {
         StringBuilder strBuild = new StringBuilder();
         List<string> userNames;
-        private void TransToSrt(string outFilePath)
+        private ExportErr TransToSrt(string outFilePath)
         {
             int count = tuples.Count;
             #region 拆分
@@ -71,7 +71,9 @@ namespace RaldeTro.Export
             catch (Exception ex)
             {
                 Logger.Debug("[Export]  export srt failed!" + ex.ToString());
+                return ExportErr.ERR_INVALID_PARAM;
             }
+            return ExportErr.ERR_OK;
 
         }
 
@@ -84,7 +86,13 @@ namespace RaldeTro.Export
                 Logger.Error("[Export] in SRT mode, the export type must be SRT\r\n");
                 return ret;
             }
+            if (!param.IsExportAllUsers && param.UserList == null)
+            {
+                Logger.Error("[Export] in SRT mode, when we want to export partial user, the userList can't be null\r\n");
+                return ExportErr.ERR_NULL_LIST;
+            }
 
+            strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
             OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
 
@@ -114,8 +122,12 @@ namespace RaldeTro.Export
             }
 
 
-            TransToSrt(outFilePath);
-            Process.Start("explorer.exe", "/select,\"" + outFilePath + "\"");
+            ret = TransToSrt(outFilePath);
+            if (ret != ExportErr.ERR_OK)
+            {
+                return ret;
+            }
+            Process.Start("explorer.exe", "/select,\"" + outFilePath + "\"")?.Dispose();
 
             return ret;
         }

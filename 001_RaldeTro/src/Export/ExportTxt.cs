@@ -300,6 +300,10 @@ namespace RaldeTro.Export
             foreach (string str in inputFilePaths)
             {
                 res = CheckExportParam(param, str);
+                if (res != ExportErr.ERR_OK)
+                {
+                    break;
+                }
             }
             if (res != ExportErr.ERR_OK)
             {
@@ -308,8 +312,9 @@ namespace RaldeTro.Export
             isExportTime = param.IsExportTime;
             isExportUser = param.IsExportPerson;
             isSingle = param.IsSingle;
-            // Both lists are rebuilt on each export, so items from an earlier call are not carried
-            // over.
+            // Both lists and the text are rebuilt on each export, so nothing from an earlier call is
+            // carried over.
+            strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string,string>>();
             OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
             res = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
@@ -354,7 +359,7 @@ namespace RaldeTro.Export
             }
             // Opens Explorer with the output file selected. This runs whatever TransToTxt
             // returned.
-            Process.Start("explorer.exe", "/select," + outFilePath);
+            Process.Start("explorer.exe", "/select," + outFilePath)?.Dispose();
             return res;
         }
         

@@ -79,7 +79,7 @@ namespace RaldeTro.Export
                 {
                     SavePdf(paragraphs, outFilePath);
                 }
-                Process.Start("explorer.exe", "/select,\"" + outFilePath + "\"");
+                Process.Start("explorer.exe", "/select,\"" + outFilePath + "\"")?.Dispose();
             }
             catch (Exception e)
             {
