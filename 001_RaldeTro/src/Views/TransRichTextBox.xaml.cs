@@ -221,6 +221,7 @@ namespace RaldeTro.Views
 
         TableRowGroup tableRowGroup = new TableRowGroup();
         private DispatcherTimer xamlShow = new DispatcherTimer();
+        private EventHandler xamlShowTick = null;
 
         private Button doRoleButton = new Button();
         public int maxDocumentNum = 10;
@@ -408,8 +409,8 @@ namespace RaldeTro.Views
                     }
                 }
                 documentXaml = XamlWriter.Save(richTextBoxCopy.Document);
-                // The flag is cleared before the file is written. If the write fails, that content
-                // is not saved again until another edit sets the flag.
+                // The flag is cleared before the file is written. If the write fails, the catch
+                // sets it again so a later save writes that content.
                 isNeedSave = false;
                 Logger.Debug("SaveDocumentSync fileName:" + mFilePath + ";data:" + documentXaml);
                 if (mFilePath == null)
@@ -418,14 +419,15 @@ namespace RaldeTro.Views
                     return;
                 }
                 // FileMode.Create truncates the file, so each save replaces the whole file.
-                FileStream fileStream = new FileStream(mFilePath, FileMode.Create, FileAccess.ReadWrite);
-                StreamWriter streamWriter = new StreamWriter(fileStream);
+                using FileStream fileStream = new FileStream(mFilePath, FileMode.Create, FileAccess.ReadWrite);
+                using StreamWriter streamWriter = new StreamWriter(fileStream);
                 streamWriter.WriteLine(documentXaml);
                 streamWriter.Close();
                 fileStream.Close();
             }
             catch (Exception ex)
             {
+                isNeedSave = true;
                 Logger.Debug("[SaveDocumentSync]error:message:" + ex.Message + "StackTrace:" + ex.StackTrace);
             }
         }
@@ -542,7 +544,7 @@ namespace RaldeTro.Views
             try
             {
                 appendTextStatus = AppendTextStatus.LOAD_DOC;
-                FileStream fileStream = new FileStream(mFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                using FileStream fileStream = new FileStream(mFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 // LOAD_DOC stops TextChanged bookkeeping while the XAML is parsed.
                 FlowDocument document = (FlowDocument)XamlReader.Load(fileStream);
                 appendTextStatus = AppendTextStatus.DEFAULT;
@@ -554,6 +556,7 @@ namespace RaldeTro.Views
             catch (Exception ex)
             {
                 isCanSave = true;
+                appendTextStatus = AppendTextStatus.DEFAULT;
                 Logger.Debug("[LoadDocument]error:message:" + ex.Message);
             }
             return rowRoleTimes;
@@ -687,7 +690,7 @@ namespace RaldeTro.Views
         /// <summary>
         /// Reads the role name from the button's TextBlock. Rows of deselected roles are queued for
         /// removal (descending). Selected roles produce a "start:end" string from the first word of
-        /// the first block and the first word of the last block.
+        /// the first block and the last word of the last block.
         /// </summary>
         private void JudgmentDisplayRole(Common.DataSaveHelper.TableParam tableParam, Button button, Table table, List<int> rows, int rowIndex, List<RowRoleTime> rowRoleTimes)
         {
@@ -710,7 +713,7 @@ namespace RaldeTro.Views
                 {
                     wordInfoListRecord.Add(wordInfo);
                 }
-                WordInfo lastWordInfo = GetWordInfoList(contentBlocks?.LastBlock.Tag?.ToString())[0];
+                WordInfo lastWordInfo = GetWordInfoList(contentBlocks?.LastBlock.Tag?.ToString()).Last();
                 timeStr = timeStr + lastWordInfo?.endTime.ToString();
                 rowRoleTimes.Add(new RowRoleTime() { RoleInfo = selectedRole, TimeStr = timeStr });
             }

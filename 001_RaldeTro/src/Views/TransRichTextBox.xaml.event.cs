@@ -92,8 +92,8 @@ namespace RaldeTro.Views
                     return;
                 }
 
-                // The text is moved first; UpdateMergedWordInfo then uses the new length of the
-                // previous paragraph when it has no tag.
+                // The text is moved first; UpdateMergedWordInfo then takes the moved text back out
+                // of the previous paragraph's new length when that paragraph has no tag.
                 preParagraph.ContentEnd.InsertTextInRun(GetTextFromParagraph(selectedParagraph));
 
                 UpdateMergedWordInfo(selectedParagraph, preParagraph);
@@ -127,7 +127,7 @@ namespace RaldeTro.Views
                 TextRange preRange = new TextRange(preParagraph.ContentStart, preParagraph.ContentEnd);
                 List<WordInfo> selectedWordInfoList = GetWordInfoList(selectedParagraph.Tag.ToString());
                 WordInfo selectedWordInfo = selectedWordInfoList.First();
-                selectedWordInfo.strLen += preRange.Text.Length;
+                selectedWordInfo.strLen += preRange.Text.Length - GetTextFromParagraph(selectedParagraph).Length;
                 UpdateWordInfoTag(preParagraph, selectedWordInfoList);
             }
             else if (selectedParagraph.Tag == null)
@@ -397,11 +397,11 @@ namespace RaldeTro.Views
             if (enterLocation == EnterLocation.BEFORE)
             {
                 pWordInfo = GetWordInfoList(GetPreTextParagraph(selectedParagraph)?.Tag?.ToString())?.LastOrDefault();
-                nWordInfo = GetWordInfoList(selectedParagraph.Tag.ToString()).FirstOrDefault();
+                nWordInfo = GetWordInfoList(selectedParagTag).FirstOrDefault();
             }
             else if (enterLocation == EnterLocation.AFTER)
             {
-                pWordInfo = GetWordInfoList(selectedParagraph.Tag.ToString())?.LastOrDefault();
+                pWordInfo = GetWordInfoList(selectedParagTag)?.LastOrDefault();
                 nWordInfo = GetWordInfoList(GetNextTextParagraph(selectedParagraph)?.Tag?.ToString())?.FirstOrDefault();
             }
 
@@ -1012,12 +1012,14 @@ namespace RaldeTro.Views
         }
         #endregion
         /// <summary>
-        /// A zero interval defers showing the document to the next dispatcher pass. Each call adds
-        /// another Tick handler, and each Tick stops the timer.
+        /// A zero interval defers showing the document to the next dispatcher pass. Each call
+        /// replaces the previous Tick handler, and each Tick stops the timer.
         /// </summary>
         public void XamlShowTimer(FlowDocument document)
         {
-            xamlShow.Tick += (s, e) => OnTimedEvent(s, e, document);
+            xamlShow.Tick -= xamlShowTick;
+            xamlShowTick = (s, e) => OnTimedEvent(s, e, document);
+            xamlShow.Tick += xamlShowTick;
             xamlShow.Interval = new TimeSpan(0, 0, 0, 0);
 
             // 开始计时
@@ -1045,7 +1047,7 @@ namespace RaldeTro.Views
             }
             //根据光标获取整个段落的字符数量 而不是Document所有字符数量
             Paragraph paragraph = Selection.Start.Paragraph;
-            TextRange textRange = new TextRange(paragraph.ElementStart, paragraph.ElementEnd);
+            TextRange textRange = new TextRange(paragraph.ContentStart, paragraph.ContentEnd);
             return textRange.Text.Length;
         }
 

@@ -761,6 +761,7 @@ namespace RaldeTro.Views
                 GetRoleBorder(button, roleName, colorId);
                 lastUserNameParagraph.Inlines.Add(button);
                 lastRoleButton = button;
+                appendTextStatus = AppendTextStatus.DEFAULT;
                 return;
             }
             //1、Check上一个段落，若没有数据依然为空，则删除上一个
@@ -858,8 +859,9 @@ namespace RaldeTro.Views
         }
         /// <summary>
         /// Ends live display. Non-empty middleText replaces the last word's text timing with a
-        /// final run, or is added as a new final result when nothing has been shown. Then the data
-        /// rows are built and the document is force-saved.
+        /// final run, or is added as a new final result when nothing has been shown or the last
+        /// paragraph has no words yet. Then the data rows are built and the document is
+        /// force-saved.
         /// </summary>
         public void StopShowText(string middleText = "")
         {
@@ -880,6 +882,10 @@ namespace RaldeTro.Views
                         wordInfoList.RemoveAt(wordInfoList.Count - 1);
                         UpdateWordInfoTag(lastWordParagraph, wordInfoList);
                         AppendFinalText(middleText, lastWordInfo.startTime, lastWordInfo.endTime);
+                    }
+                    else
+                    {
+                        AppendFinalText(middleText, GetTime("0"), GetTime("1000"));
                     }
                 }
             }
