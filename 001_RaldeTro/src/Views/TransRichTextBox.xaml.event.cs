@@ -173,9 +173,9 @@ namespace RaldeTro.Views
                 Logger.Debug("[DelSelectedTableRow] The paragraph selected is the first and can't delete tablerow.");
 
                 RemoveRoleButtonInTableRow(selectedTableRow);
-                // Index 0 matches the RowsIndex entry for the first block, which is where this
-                // view keeps its table.
-                RemoveRow(Document.Blocks.First() as Table, selectedTableRow, 0);
+                // The row's own table and the RowsIndex entry holding it; a mode or language
+                // switch adds further tables after the first block.
+                RemoveRow(selectedRowGroup.Parent as Table, selectedTableRow, rowsIndexList.FirstOrDefault(a => a.Rows.Contains(selectedTableRow))?.Index ?? 0);
                 EndParagraphEdit();
                 return;
             }
@@ -197,7 +197,7 @@ namespace RaldeTro.Views
             }
 
             RemoveRoleButtonInTableRow(selectedTableRow);
-            RemoveRow(Document.Blocks.First() as Table, selectedTableRow, 0);
+            RemoveRow(selectedRowGroup.Parent as Table, selectedTableRow, rowsIndexList.FirstOrDefault(a => a.Rows.Contains(selectedTableRow))?.Index ?? 0);
 
             SetLastParagraphAndTableRow(selectedParagraph);
 
@@ -421,8 +421,8 @@ namespace RaldeTro.Views
         }
 
         /// <summary>
-        /// Inserts in both rowsIndexList[0] and the visible row group. The two indexes are found
-        /// separately because filtered rows make them differ.
+        /// Inserts in both the rowsIndexList entry holding the row and the visible row group. The two
+        /// indexes are found separately because filtered rows make them differ.
         /// </summary>
         private bool InsertBeforeOrAfterRow(TableRow tableRow, TableRow newTableRow, EnterLocation enterLocation = EnterLocation.AFTER)
         {
@@ -435,9 +435,9 @@ namespace RaldeTro.Views
             }
 
             bool isInsertToDataSucceed = true;
-            if (rowsIndexList.Count > 0)
+            RowsIndex rowsIndex = rowsIndexList.FirstOrDefault(a => a.Rows.Contains(tableRow));
+            if (rowsIndex != null)
             {
-                RowsIndex rowsIndex = rowsIndexList.First();
                 int IndexOFRowInData = GetIndexOfRowInData(tableRow, rowsIndex) + plusIndex;
                 isInsertToDataSucceed = InsertRowToData(newTableRow, rowsIndex, IndexOFRowInData);
             }
