@@ -11,8 +11,8 @@ namespace RaldeTro.Common
     {
         private const int bufferSize = 1024 * 100;
         /// <summary>
-        /// Returns false only for an empty list or a missing chunk; a copy error is logged and true
-        /// is still returned.
+        /// Returns false for an empty list, a missing chunk or a copy error; on false every chunk is
+        /// left as it was.
         /// </summary>
         public static bool Combine(List<string> filePaths)
         {
@@ -50,14 +50,16 @@ namespace RaldeTro.Common
                     for (int i = 0; i < filePaths.Count; i++)
                     {
                         //不断从每个文件流中读取
-                        readStream = new FileStream(filePaths[i], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                        while ((readLength = readStream.Read(buffer, 0, buffer.Length)) > 0)
+                        using (readStream = new FileStream(filePaths[i], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
                         {
-                            //写入合并流
-                            combineStream.Write(buffer, 0, readLength);
+                            while ((readLength = readStream.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                //写入合并流
+                                combineStream.Write(buffer, 0, readLength);
+                            }
+                            //关闭该文件的流
+                            readStream.Close();
                         }
-                        //关闭该文件的流
-                        readStream.Close();
                     }
                     combineStream.Flush();
                     combineStream.Close();
@@ -66,9 +68,8 @@ namespace RaldeTro.Common
             catch (Exception e)
             {
                 Logger.Debug("Concat Error:" + e.Message.ToString());
+                return false;
             }
-            // Runs even after a copy error, so the chunks are deleted and a partial temp file may
-            // replace the first chunk.
             RemoveFiles(tempFilename, firstFilePath,filePaths);
             return true;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NAudio;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
-using System.Windows.Forms;
 using RaldeTro.Common;
 using System.IO;
 
@@ -35,7 +34,8 @@ namespace RaldeTro.Mp3Model
         private ZJWaveFormat zjFormat;
         /// <summary>
         /// 1024 * 1024 * 1024 = 1,073,741,824 bytes, the size of the read buffer CombineWav
-        /// allocates.
+        /// allocates, cut down to whole blocks of the first input (WaveFileReader reads only
+        /// whole blocks).
         /// </summary>
         private const long MAX_STREAM_LENGTH = 1024 * 1024 * 1024;
 
@@ -135,9 +135,9 @@ namespace RaldeTro.Mp3Model
         }
 
         /// <summary>
-        /// Appends every input, converted to PCM, into one file whose header copies the first
-        /// input's format; bytes are copied as read, so inputs are expected to share that format. A
-        /// null or empty list returns true and creates no file.
+        /// Appends every input into one file whose header copies the first input's format; bytes
+        /// are copied as read, so inputs are expected to share that format. A null or empty list
+        /// returns true and creates no file.
         /// </summary>
         public bool CombineWav(List<string> inputFiles, string outputfullName, RecordType recordType)
         {
@@ -151,14 +151,15 @@ namespace RaldeTro.Mp3Model
             {
                 // 以第一个文件wav头为准
                 WaveStream reader = new WaveFileReader(inputFiles[0]);
-                byte[] bys = new byte[MAX_STREAM_LENGTH];
+                byte[] bys = new byte[MAX_STREAM_LENGTH - MAX_STREAM_LENGTH % reader.BlockAlign];
                 BextChunkInfo bext = new BextChunkInfo();
+                using (reader)
                 using (var writer = new BwfWriter(outputfullName, reader.WaveFormat, bext))
                 {
                     foreach (var inputFile in inputFiles)
                     {
                         Logger.Debug("current read filepath is : " + inputFile);
-                        WaveStream waveStream = WaveFormatConversionStream.CreatePcmStream(new WaveFileReader(inputFile));
+                        WaveStream waveStream = new WaveFileReader(inputFile);
                         if (waveStream == null || bys == null)
                         {
                             Logger.Error("waveStream or bytes is null");
