@@ -67,9 +67,9 @@ namespace RaldeTro.Model
         {
             int beforeSaveId = document.GetTextId();
             Logger.Debug("[FileSaveAsModel]Click Button TexeId is: " + beforeSaveId);
-            // Runs on a pool thread so the click handler returns at once; the dialog and the write
-            // both happen here.
-            Task.Run(() =>
+            // Queued on the UI dispatcher so the click handler returns at once; the dialog needs
+            // that STA thread, and the write happens here too.
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 // 创建 "另存为" 文件对话框
                 SaveFileDialog dialog = new SaveFileDialog();
@@ -109,7 +109,7 @@ namespace RaldeTro.Model
                 {
                     DataReporter.OnSaveAsStop(0, SaveErrorCode.SAVE_ERROR_USER_CANCEL);
                 }
-            });
+            }));
         }
 
         // 接收识别后的内容
