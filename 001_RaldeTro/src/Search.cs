@@ -318,8 +318,9 @@ namespace RaldeTro
             }
 
             Logger.Debug(SEARCH_TAG + "End hight key word!");
-            // The position is reported 1-based, so the first match is shown as 1.
-            retData.CurrentPosition = currentPosition + 1;
+            // The position is reported 1-based, so the first match is shown as 1; with no match it
+            // is 0.
+            retData.CurrentPosition = searchList.Count > 0 ? currentPosition + 1 : 0;
             retData.TotalNum = (int)searchList.Count;
             return retData;
         }
