@@ -295,7 +295,7 @@ namespace RaldeTro.Common
 
         //释放内存
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-        public static extern int SetProcessWorkingSetSize(IntPtr process, int minSize, int maxSize);
+        public static extern int SetProcessWorkingSetSize(IntPtr process, IntPtr minSize, IntPtr maxSize);
 
         /// <summary>
         /// Collects and finalizes first so freed managed memory is released before the working set
@@ -312,7 +312,7 @@ namespace RaldeTro.Common
                 Logger.Warn("[ReleaseMemory] PlatformID.Win32NT");
                 // Passing -1 for both sizes asks Windows to trim the working set; pages come back
                 // on demand, so this only lowers the reported footprint.
-                SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, new IntPtr(-1), new IntPtr(-1));
             }
         }
 
