@@ -130,9 +130,9 @@ namespace RaldeTro.Model.DataBinding
             }
             bool rightsFlags = false;
             RightCount = 0;
-            // Names are appended comma-separated onto the current RightNames value, so calling
-            // this twice on one object concatenates the lists. For example, rights A and B give
-            // "A,B" with RightCount 2.
+            RightNames = string.Empty;
+            // Names are joined comma-separated, starting over on each call. For example, rights A
+            // and B give "A,B" with RightCount 2.
             foreach (SkuRight right in userSkuInfos.userInfo.skuRights)
             {
                 if (rightsFlags)
