@@ -146,7 +146,7 @@ namespace RaldeTro.UserControls
         }
         private int picIndex = 1;
         /// <summary>
-        /// picIndex cycles 1..72, so the frame suffix index-1 runs 0..71 after "00"; picIndex 1
+        /// picIndex cycles 1..72, so the three-digit frame number index-1 runs 000..071; picIndex 1
         /// gives loading_dark_000.png.
         /// </summary>
         private const int LOADING_PIC_TOTAL = 72;
@@ -154,7 +154,7 @@ namespace RaldeTro.UserControls
         {
             Action<int> action = (index) =>
             {
-                btnData.BtnImage = new BitmapImage(new Uri("pack://SiteOfOrigin:,,,/res/drawable/smartaudio/loading_dark/loading_dark_00" + (index - 1) + ".png"));
+                btnData.BtnImage = new BitmapImage(new Uri("pack://SiteOfOrigin:,,,/res/drawable/smartaudio/loading_dark/loading_dark_" + (index - 1).ToString("000") + ".png"));
             };
             // The current index is passed by value, so the later increment does not change the
             // queued frame.
