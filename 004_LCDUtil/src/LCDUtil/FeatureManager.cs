@@ -82,12 +82,12 @@ namespace LCDUtil
         /// <summary>
         /// IccPn配置项标识，0，没有改动，1，改动了
         /// </summary>
-        private static int iccFileUpdatedFalg = 0;
+        private static int iccFileUpdatedFlag = 0;
 
         /// <summary>
         /// 护眼功能是否支持
         /// </summary>
-        private static bool isSupportEyePortect = false;
+        private static bool isSupportEyeProtect = false;
         /// <summary>
         /// 护眼参数列表，护眼参数，护眼类型，护眼功能是否最高优先级 三元组
         /// 比如，<护眼值, 护眼类型, 护眼功能是否最高优先级>
@@ -154,7 +154,7 @@ namespace LCDUtil
         /// <summary>
         /// 解析设备信息表是否初始化
         /// </summary>
-        private static bool isParseXmlDircInit = false;
+        private static bool isParseXmlDictInit = false;
 
         /// <summary>
         /// 内部初始化xml配置解析项，具体配置项和解析函数对应表
@@ -178,7 +178,7 @@ namespace LCDUtil
                 Logger.LoggerError("InitParseXmlDictImpl Exception:" + e.Message);
             }
             // Set even after an exception so the table is built at most once per Reset.
-            isParseXmlDircInit = true;
+            isParseXmlDictInit = true;
         }
         /// <summary>
         /// 初始化xml配置解析项，具体配置项和解析函数对应表
@@ -187,7 +187,7 @@ namespace LCDUtil
         {
             // The dictionary and flag are static and unguarded, so concurrent first calls from
             // several threads can race here.
-            if (FeatureManager.isParseXmlDircInit)
+            if (FeatureManager.isParseXmlDictInit)
             {
                 return;
             }
@@ -203,7 +203,7 @@ namespace LCDUtil
             // ICC update flag from disk.
             FeatureManager.isIccUpdateFlagInit = false;
             FeatureManager.isInitDeviceInfo = false;
-            FeatureManager.isSupportEyePortect = false;
+            FeatureManager.isSupportEyeProtect = false;
             // Lists are cleared in place, so any list previously handed out by GetProtectInfo or
             // GetColorFileInfo empties too, because those return this same instance.
             FeatureManager.eyeProtectList.Clear();
@@ -221,7 +221,7 @@ namespace LCDUtil
             // The parse table is rebuilt on the next InitDeviceInfo because its init flag is reset
             // with it.
             FeatureManager.parseXmlDict.Clear();
-            FeatureManager.isParseXmlDircInit = false;
+            FeatureManager.isParseXmlDictInit = false;
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace LCDUtil
                 // disk.
                 FeatureManager.InitIccUpdateFlag(iccUpdateXml);
             }
-            return FeatureManager.iccFileUpdatedFalg;
+            return FeatureManager.iccFileUpdatedFlag;
         }
         /// <summary>
         /// 初始化IccPn文件是否改动过的标记
@@ -346,7 +346,7 @@ namespace LCDUtil
                 else
                 {
                     // A non-integer value throws and is logged, leaving the previous flag value.
-                    FeatureManager.iccFileUpdatedFalg = Int32.Parse(updateNode.InnerText.ToString());
+                    FeatureManager.iccFileUpdatedFlag = Int32.Parse(updateNode.InnerText);
                 }
             }
             catch (Exception e)
@@ -405,7 +405,7 @@ namespace LCDUtil
             xmlDoc.Save(iccUpdateXml);
             // The cache is updated only after a successful save, so a failed write leaves it
             // unchanged.
-            FeatureManager.iccFileUpdatedFalg = iccUpdateFlag;
+            FeatureManager.iccFileUpdatedFlag = iccUpdateFlag;
             return true;
         }
 
@@ -419,7 +419,7 @@ namespace LCDUtil
             {
                 FeatureManager.InitDeviceInfo();
             }
-            return FeatureManager.isSupportEyePortect;
+            return FeatureManager.isSupportEyeProtect;
         }
         /// <summary>
         /// 底座护眼值列表
@@ -432,7 +432,7 @@ namespace LCDUtil
             {
                 FeatureManager.InitDeviceInfo();
             }
-            if (!isSupportEyePortect)
+            if (!isSupportEyeProtect)
             {                
                 return false;
             }                
@@ -583,7 +583,7 @@ namespace LCDUtil
                 }
                 FeatureManager.eyeProtectList.Add(protectInfo);
             }
-            FeatureManager.isSupportEyePortect = true;
+            FeatureManager.isSupportEyeProtect = true;
         }
 
         /// <summary>
@@ -604,7 +604,7 @@ namespace LCDUtil
         /// </summary>
         /// <param name="modeName">颜色场模式</param>
         /// <returns></returns>
-        private static ColorFieldMode GetColorFiledModeByName(string modeName)
+        private static ColorFieldMode GetColorFieldModeByName(string modeName)
         {
             // Matching is case-sensitive; any unknown name, including "srgb", falls back to
             // DEFAULT_MODE.
@@ -668,7 +668,7 @@ namespace LCDUtil
             XmlAttribute defaultModeAttr = colorFieldNode.Attributes["defaultMode"];
             if (defaultModeAttr != null)
             {
-                FeatureManager.colorFieldDefaultMode = GetColorFiledModeByName(defaultModeAttr.InnerText.Trim());
+                FeatureManager.colorFieldDefaultMode = GetColorFieldModeByName(defaultModeAttr.InnerText.Trim());
             }
 
             // 更新颜色场的reset模式 
@@ -677,7 +677,7 @@ namespace LCDUtil
             XmlAttribute resetModeAttr = colorFieldNode.Attributes["resetMode"];
             if (resetModeAttr != null)
             {
-                FeatureManager.colorFieldResetMode = GetColorFiledModeByName(resetModeAttr.InnerText.Trim());
+                FeatureManager.colorFieldResetMode = GetColorFieldModeByName(resetModeAttr.InnerText.Trim());
             }
 
             // 颜色场功能是否检测主屏变化
@@ -698,8 +698,7 @@ namespace LCDUtil
             for (int index = 0; index < nodeList.Count; index++)
             {
                 ColorFieldInfo colorField = new ColorFieldInfo();
-                String tmp_mode = nodeList[index].Attributes["mode"].InnerText.Trim();
-                colorField.mode = FeatureManager.GetColorFiledModeByName(tmp_mode);
+                colorField.mode = FeatureManager.GetColorFieldModeByName(nodeList[index].Attributes["mode"].InnerText.Trim());
                 colorField.iccFile = nodeList[index].InnerText.Trim();
                 // Duplicate modes are all kept; ColorFieldUtil uses only the first match.
                 FeatureManager.colorFieldList.Add(colorField);
@@ -875,8 +874,8 @@ namespace LCDUtil
                 {
                     // If the resource name does not match, GetManifestResourceStream returns null
                     // and the resulting exception is caught below.
-                    using XmlTextReader rader = new XmlTextReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(deviceXml));
-                    doc.Load(rader);
+                    using XmlTextReader reader = new XmlTextReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(deviceXml));
+                    doc.Load(reader);
                     FeatureManager.InitDeviceInfoImpl(ref doc);
                     Logger.LoggerInfo("use device xml:" + deviceXml);
                 }

@@ -111,20 +111,20 @@ namespace LCDUtil.TitleManager
 
                 // The language is inserted into the XPath as it is, so a name containing a single
                 // quote makes the query throw; that exception is caught and logged.
-                XmlNode deviceNode = xmlDoc.SelectSingleNode("//language[@name='" + language.ToString().Trim() + "']");
-                if (deviceNode != null)
+                XmlNode languageNode = xmlDoc.SelectSingleNode("//language[@name='" + language.Trim() + "']");
+                if (languageNode != null)
                 {
-                    XmlNode disPlayNode = deviceNode.SelectSingleNode("display");
-                    if(disPlayNode != null)
+                    XmlNode displayNode = languageNode.SelectSingleNode("display");
+                    if(displayNode != null)
                     {
-                        displayTitle = disPlayNode.InnerText.Trim();
+                        displayTitle = displayNode.InnerText.Trim();
                     }
                     else
                     {
                         Logger.LoggerError("GetTitleByLanguage get display title faild!");
                     }
 
-                    XmlNode dpInoutNode = deviceNode.SelectSingleNode("modeswitch");
+                    XmlNode dpInoutNode = languageNode.SelectSingleNode("modeswitch");
                     if (dpInoutNode != null)
                     {
                         dpInOutTitle = dpInoutNode.InnerText.Trim();
