@@ -78,14 +78,14 @@ namespace MonitorManageStart
                 }
 
                 //源目录
-                String workDir = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;//获取工作目录
-                String fileName = Path.GetFileName(workDir);//获取工作目录下的件名--XXXX.exe
+                String programPath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;//获取工作目录
+                String fileName = Path.GetFileName(programPath);//获取工作目录下的件名--XXXX.exe
                 // Strips the file name and the separator before it, so "D:\App\x.exe" gives
                 // "D:\App". The relative names added to it below are expected to start with a
                 // separator.
-                String destDir = workDir.Substring(0, workDir.Length - fileName.Length - 1);//获取工作目录文件夹
+                String workDir = programPath.Substring(0, programPath.Length - fileName.Length - 1);//获取工作目录文件夹
 
-                Logger.LoggerDebug("Get work directory:" + destDir);
+                Logger.LoggerDebug("Get work directory:" + workDir);
 
                 String fullDestIccFileName = "";
                 //复制icc文件
@@ -102,12 +102,12 @@ namespace MonitorManageStart
 
                     // Overwrites any existing file. An exception here aborts the whole update, so
                     // the flag stays unset and the copy is retried on the next run.
-                    File.Copy(destDir + colorFileInfo.iccFile, fullDestIccFileName, true);
+                    File.Copy(workDir + colorFileInfo.iccFile, fullDestIccFileName, true);
                 }
 
                 //复制IccCheck文件
                 String destIccCheckFile = FeatureManager.GetIccDestPath() + Path.GetFileName(FeatureManager.GetIccCheckFilePath());
-                File.Copy(destDir + FeatureManager.GetIccCheckFilePath(), destIccCheckFile, true);
+                File.Copy(workDir + FeatureManager.GetIccCheckFilePath(), destIccCheckFile, true);
 
                 //更新成功
                 FeatureManager.UpdateIccFlag(1);
@@ -132,7 +132,7 @@ namespace MonitorManageStart
             StringBuilder strIccCheckFilePath = new StringBuilder(FeatureManager.GetIccDestPath() + Path.GetFileName(FeatureManager.GetIccCheckFilePath()));
             if (0 == SetColorFieldMode((int)resetMode, strIccFilePath, strIccCheckFilePath))
             {
-                ColorConfig.SetGetCurrentColorFieldMode((int)resetMode);
+                ColorConfig.SetCurrentColorFieldMode((int)resetMode);
             }
         }
 
@@ -155,7 +155,7 @@ namespace MonitorManageStart
             StringBuilder strIccCheckFilePath = new StringBuilder(FeatureManager.GetIccDestPath() + Path.GetFileName(FeatureManager.GetIccCheckFilePath()));
             if (0 == SetColorFieldMode((int)defaultMode, strIccFilePath, strIccCheckFilePath))
             {
-                ColorConfig.SetGetCurrentColorFieldMode((int)defaultMode);
+                ColorConfig.SetCurrentColorFieldMode((int)defaultMode);
                 // The first-install flag is cleared only after a successful set, so a failed
                 // attempt is repeated on the next start.
                 ColorConfig.SetIsColorFieldFirstDefaultAdjust(0);

@@ -84,9 +84,9 @@ namespace MonitorManageStart
                 StopLogger();
 
                 // Records the user's display language for other components to use.
-                SetMouseRightMenuName SetMouseRightMenuName = new SetMouseRightMenuName();
+                SetMouseRightMenuName setMouseRightMenuName = new SetMouseRightMenuName();
                 // 执行完后检查注册表中语言设置是否修改
-                SetMouseRightMenuName.MofifyMouseRightMenuName();
+                setMouseRightMenuName.ModifyMouseRightMenuName();
 
                 SetColorTemperatureForNvidia();
 
@@ -125,7 +125,7 @@ namespace MonitorManageStart
                 return;
             }
 
-            string strIniFilePath = ConfigurationManager.AppSettings["StartCommUri"] + @"\SetColor.ini";
+            string strIniFilePath = INIFilePath;
 
             if (!File.Exists(strIniFilePath))
             {
@@ -166,7 +166,7 @@ namespace MonitorManageStart
             EnterColorObject();
             try
             {
-                string strIniFilePath = ConfigurationManager.AppSettings["StartCommUri"] + @"\SetColor.ini";
+                string strIniFilePath = INIFilePath;
 
                 if (!File.Exists(strIniFilePath))
                 {
@@ -231,7 +231,7 @@ namespace MonitorManageStart
 
         public class SetMouseRightMenuName
         {
-            public void MofifyMouseRightMenuName()
+            public void ModifyMouseRightMenuName()
             {
                 if (!File.Exists(ConfigurationManager.AppSettings["StartUri"] + @"\Language.xml"))
                 {
@@ -300,19 +300,19 @@ namespace MonitorManageStart
         {
             if (File.Exists(iniFilePath))
             {
-                StringBuilder temp = new StringBuilder(1024);
+                StringBuilder value = new StringBuilder(1024);
                 // The buffer is 1024 characters, so longer values are cut off.
-                GetPrivateProfileString(Section, Key, NoText, temp, 1024, iniFilePath);
-                return temp.ToString();
+                GetPrivateProfileString(Section, Key, NoText, value, 1024, iniFilePath);
+                return value.ToString();
             }
             else
             {
                 string defaultIniFilePath = @"C:\Program Files\Galvorio\HwLcdEnhancement\SetColor.ini";
                 if (File.Exists(defaultIniFilePath))
                 {
-                    StringBuilder temp = new StringBuilder(1024);
-                    GetPrivateProfileString(Section, Key, NoText, temp, 1024, defaultIniFilePath);
-                    return temp.ToString();
+                    StringBuilder value = new StringBuilder(1024);
+                    GetPrivateProfileString(Section, Key, NoText, value, 1024, defaultIniFilePath);
+                    return value.ToString();
                 }
             }
             return String.Empty;
@@ -449,8 +449,7 @@ namespace MonitorManageStart
         {
             get
             {
-                String IniFilePath = ConfigurationManager.AppSettings["StartCommUri"] + @"\SetColor.ini";
-                return IniFilePath;
+                return ConfigurationManager.AppSettings["StartCommUri"] + @"\SetColor.ini";
             }
         }
     }

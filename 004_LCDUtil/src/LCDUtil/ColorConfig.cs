@@ -21,7 +21,7 @@ namespace LCDUtil
         public static void SetIsEnableWhitePoint(int value) { Set("IsEnableWhitePoint", value); }
         public static int GetIsColorFieldFirstDefaultAdjust(int defaultValue) { return Get("IsColorFieldFirstDefaultAdjust", defaultValue); }
         public static void SetIsColorFieldFirstDefaultAdjust(int value) { Set("IsColorFieldFirstDefaultAdjust", value); }
-        public static void SetGetCurrentColorFieldMode(int mode) { Set("CurrentColorFieldMode", mode); }
+        public static void SetCurrentColorFieldMode(int mode) { Set("CurrentColorFieldMode", mode); }
         public static void SetColorFieldSetType(int setType) { Set("ColorFieldSetType", setType); }
         public static void SetResetColorFieldMode(int mode) { Set("ResetColorFieldMode", mode); }
 
