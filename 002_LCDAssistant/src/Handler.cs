@@ -24,8 +24,7 @@ namespace LCDAssistant
             Logger.LoggerInfo("SetMonitorExtendMode");
             // With no path or mode arrays, Windows picks the extend layout itself. Zero means
             // success.
-            int result = SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, monitorExtendFlag);
-            return result == 0;
+            return SetDisplayConfig(0, IntPtr.Zero, 0, IntPtr.Zero, monitorExtendFlag) == 0;
         }
     }
 }

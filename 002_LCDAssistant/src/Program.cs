@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using LCDUtil;
+using LCDUtil.constant;
 
 namespace LCDAssistant
 {
@@ -18,7 +19,7 @@ namespace LCDAssistant
             }
             // Lowercasing and trimming lets variants such as " LCD_MONITOR_MODE#0" match.
             string command = args[0].ToLower().Trim();
-            if ("lcd_monitor_mode#0".Equals(command))
+            if (ArgsConstant.MonitorMode.Equals(command))
             {
                 // Extending needs at least two physical monitors; with fewer, nothing happens.
                 if (GetPhyMonitorCount() >= 2)
