@@ -89,9 +89,9 @@ namespace RaldeTro
             // switches when no real-time page is active.
             if (IsRealTranPage())
             {
-                string text = UITools.GetResourceValue("AVB_MESSAGE_TIPS_STOP_TRANSCRIBE_TO_DETAILS").ToString();
-                string text2 = UITools.GetResourceValue("AVB_MESSAGE_TIPS_STOP").ToString().ToUpper();
-                ShowHintPopUps(text, text2, recordParam);
+                string message = UITools.GetResourceValue("AVB_MESSAGE_TIPS_STOP_TRANSCRIBE_TO_DETAILS").ToString();
+                string confirmButton = UITools.GetResourceValue("AVB_MESSAGE_TIPS_STOP").ToString().ToUpper();
+                ShowHintPopUps(message, confirmButton, recordParam);
                 Logger.Debug("RealTime is doing");
             }
             else
@@ -199,8 +199,7 @@ namespace RaldeTro
             if (SummaryButtonObj.CheckSummaryRunning() != 0)
             {
                 summaryTipsCode = 1;
-                string text2 = UITools.GetResourceValue("AVB_MESSAGE_TIPS_SUMMARY_APP_CLOSE").ToString();
-                SummaryRunningTipText.Text = text2;
+                SummaryRunningTipText.Text = UITools.GetResourceValue("AVB_MESSAGE_TIPS_SUMMARY_APP_CLOSE").ToString();
                 SummaryRunningTipPopup.IsOpen = true;
                 gridMasking.Visibility = Visibility.Visible;
                 return true;
@@ -251,17 +250,17 @@ namespace RaldeTro
             // Duration is read from the audio at AudioPath and turned into an estimate; a null
             // nonRealModel makes the inner call yield null, whose ToString is empty, so long.Parse
             // throws before the outer call is reached.
-            long num = nonRealModel.GetTransDuration(long.Parse(nonRealModel?.GetDurationOfAudio(recordParam.AudioPath).ToString()));
+            long estimatedTime = nonRealModel.GetTransDuration(long.Parse(nonRealModel?.GetDurationOfAudio(recordParam.AudioPath).ToString()));
             // The estimate is clamped to int.MaxValue so Convert.ToInt32 below cannot overflow;
             // e.g. 3000000000 becomes 2147483647.
-            if (num > 2147483647L)
+            if (estimatedTime > int.MaxValue)
             {
-                num = 2147483647L;
+                estimatedTime = int.MaxValue;
             }
 
             // The resource string takes its numbers as an int array, so the single estimate is
             // wrapped in a one-element array.
-            int[] args = new int[1] { Convert.ToInt32(num) };
+            int[] args = new int[1] { Convert.ToInt32(estimatedTime) };
             recordParam.EstimatedTime = UITools.GetMultiVarString(UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONFIRM_ESTIEATEDTIEM").ToString(), args);
             Estimated.Visibility = Visibility.Visible;
             pathLoading.Visibility = Visibility.Visible;
@@ -359,21 +358,21 @@ namespace RaldeTro
 
         public void UpdateLastAudioTime()
         {
-            int num = int.MaxValue;
+            int audioTime = int.MaxValue;
             lastAudioTime = int.MaxValue;
             // Walks the text boxes from last to first and stops at the first box whose last audio
             // time is below int.MaxValue; lastAudioTime then holds that value minus one. If no box
             // reports a smaller time, lastAudioTime stays int.MaxValue.
-            for (int num2 = richTextBoxList.Count - 1; num2 >= 0; num2--)
+            for (int i = richTextBoxList.Count - 1; i >= 0; i--)
             {
-                TransRichTextBox transRichTextBox = richTextBoxList[num2];
+                TransRichTextBox transRichTextBox = richTextBoxList[i];
                 // Row indexes are refreshed before asking for the last audio time, which is read
                 // right after.
                 transRichTextBox.UpdateRowsIndexInData();
-                num = transRichTextBox.GetLastAudioTime();
-                if (num < lastAudioTime)
+                audioTime = transRichTextBox.GetLastAudioTime();
+                if (audioTime < lastAudioTime)
                 {
-                    lastAudioTime = num - 1;
+                    lastAudioTime = audioTime - 1;
                     break;
                 }
             }
