@@ -143,11 +143,11 @@ namespace RaldeTro
         /// </summary>
         public void SetTextMaxWidth()
         {
-            var FormattedText1 = Utils.GetNormalStringWidth(StartText.Text, StartText, 36);
-            FileNameSTextBlock.MaxWidth = StartStackPanel.Width - FormattedText1.Width - 136;
+            var formattedStartText = Utils.GetNormalStringWidth(StartText.Text, StartText, 36);
+            FileNameSTextBlock.MaxWidth = StartStackPanel.Width - formattedStartText.Width - 136;
 
-            var FormattedText2 = Utils.GetNormalStringWidth(UploadText.Text, UploadText, 36);
-            FileNameCTextBlock.MaxWidth = ColumnFirst.MaxWidth - FormattedText2.Width - ColumnLast.MaxWidth;
+            var formattedUploadText = Utils.GetNormalStringWidth(UploadText.Text, UploadText, 36);
+            FileNameCTextBlock.MaxWidth = ColumnFirst.MaxWidth - formattedUploadText.Width - ColumnLast.MaxWidth;
         }
         /// <summary>
         /// 设置Tooltip文本
@@ -304,16 +304,16 @@ namespace RaldeTro
         /// </summary>
         private void FileDrop(object sender, DragEventArgs e)
         {
-            string[] s = (string[])e.Data.GetData(DataFormats.FileDrop);
+            string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
             // A file dropped on the import page is transcribed into the record AddNonRealTime added.
-            if (s == null || LocalFile.Visibility != Visibility.Visible || nonRealModel.IsSupportAudioAndVideo(s[0]) != 0 || !NonRealTimeIsSufficent(s[0]))
+            if (files == null || LocalFile.Visibility != Visibility.Visible || nonRealModel.IsSupportAudioAndVideo(files[0]) != 0 || !NonRealTimeIsSufficent(files[0]))
             {
                 return;
             }
             nonRealModel.SetWindow(this);
             SetGridVisibility("Local");
             var record = recordParam;
-            Task.Run(() => nonRealModel.StartLocalTrans(s[0], record, langs[record.LastTimeLanUsed], record.MulitModeUsed == 1, WindowManager.GetInstance().isPlan, currentUserId));
+            Task.Run(() => nonRealModel.StartLocalTrans(files[0], record, langs[record.LastTimeLanUsed], record.MulitModeUsed == 1, WindowManager.GetInstance().isPlan, currentUserId));
         }
         /// <summary>
         /// 重命名手绘按键
@@ -372,7 +372,7 @@ namespace RaldeTro
         {
             // Tag holds the ExperiencePopupTag given when the popup opened. Tag 1 resumes
             // real-time start and any other value resumes local upload.
-            if ((int)ExperiencePopup.Tag == 1)
+            if ((ExperiencePopupTag)ExperiencePopup.Tag == ExperiencePopupTag.REALTIMETAG)
             {
                 RealTimeStart();
                 return;
@@ -618,7 +618,7 @@ namespace RaldeTro
             RichTextBoxList.Children.Add(rich);
             rich.StartTextTrans(MultiPersonMode.IsChecked == true);
             // 设置电脑休眠状态
-            CommonTools.SetThreadExecutionState(2147483650u);
+            CommonTools.SetThreadExecutionState(ES_CONTINUOUS | ES_DISPLAY_REQUIRED);
             richTextBoxList.Add(rich);
             Logger.Debug("[RealTimeStartClick] End.");
         }
@@ -784,7 +784,7 @@ namespace RaldeTro
             recordParam.FilePath = textPath + richNum + ".xaml";
             // For a local upload the media path is given a .wav name from the title timestamp;
             // real-time recordings use .mp3.
-            recordParam.AudioPath = baseHelperInstance.GetSmartAudioMediaSavePath() + $"" + recordParam.TitleName + ".wav";
+            recordParam.AudioPath = baseHelperInstance.GetSmartAudioMediaSavePath() + recordParam.TitleName + ".wav";
             recordParam.RealTimeTransMode = 0;
             recordParam.NoRealTimeTransMode = 1;
             recordParam.LastTimeModeUsed = -1;
@@ -808,7 +808,7 @@ namespace RaldeTro
             cardColorIndex = cardColorIndex + 1 > 5 ? 0 : cardColorIndex + 1;
             InsertRecordParamList(0, recordParam);
 
-            var param1 = new Dictionary<string, string>()
+            var param = new Dictionary<string, string>()
             {
                 {"onLinePerson",recordParam.MulitModeUsed.ToString()},
                 {"language",ReportDataLange(recordParam.LastTimeLanUsed)},
@@ -816,7 +816,7 @@ namespace RaldeTro
                 {"transModel","1"},//0:实时,1:非实时
                 {"dataReflow",WindowManager.GetInstance().isPlan?"1":"0"}
             };
-            DataReporter.ReportMsg("646000107", param1);
+            DataReporter.ReportMsg("646000107", param);
             Logger.Debug("[NonTimeStartClick] End.");
         }
         /// <summary>
