@@ -522,10 +522,10 @@ namespace RaldeTro
             // In every case the poll is stopped and the take is merged.
             if (BusinessMgr.GetInstance().CurrentModel == transcriptionModel)
             {
-                long ret1 = transcriptionModel.Stop();
-                if (ret1 != 0)
+                long retStop = transcriptionModel.Stop();
+                if (retStop != 0)
                 {
-                    Logger.Error("[transcriptionModel] Close SubTitles Model Error ret = " + ret1);
+                    Logger.Error("[transcriptionModel] Close SubTitles Model Error ret = " + retStop);
                 }
 
                 transcriptionModel = null;
@@ -619,7 +619,7 @@ namespace RaldeTro
 				long retInit = transcriptionModel.Start();
                 // The second entry of TextRevArray is only read when the array has more than two
                 // items. Otherwise an empty string is reported.
-                String multipersonmode = recordParam?.TextRevArray.Count > 2? recordParam?.TextRevArray[1]:"";
+                String uuid = recordParam?.TextRevArray.Count > 2? recordParam?.TextRevArray[1]:"";
                 if (retInit != 0)
 				{
 					int ret, subRet;
@@ -627,10 +627,10 @@ namespace RaldeTro
 					// The packed error code is split into main and sub codes for display. The
 					// method then returns false without starting the duration query.
 					ErrorOccur(ret, subRet, false);
-                    DataReporter.OnRealTimeBuinessResult(BusinessResult.FAIL, ret, multipersonmode);
+                    DataReporter.OnRealTimeBuinessResult(BusinessResult.FAIL, ret, uuid);
                     return false;
                 }
-                DataReporter.OnRealTimeBuinessResult(BusinessResult.SUCCESS, 0, multipersonmode);
+                DataReporter.OnRealTimeBuinessResult(BusinessResult.SUCCESS, 0, uuid);
                 // Remaining duration is polled every 35 seconds only while a session started
                 // successfully. CloseBusinessModel stops the poll.
                 queryDuration.Start();
