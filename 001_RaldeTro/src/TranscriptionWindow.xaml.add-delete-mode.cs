@@ -98,11 +98,11 @@ namespace RaldeTro
                     item.LoadDocument(recordParam, 0);
                 }
                 var tempWordInfoList = new List<TransRichTextBox.WordInfo>();
-                foreach (var dd in richTextBoxList)
+                foreach (var tran in richTextBoxList)
                 {
                     // Union drops duplicate entries while merging the word lists of all text boxes
                     // into one playback list.
-                    tempWordInfoList = tempWordInfoList.Union(dd.wordInfoListRecord).ToList();
+                    tempWordInfoList = tempWordInfoList.Union(tran.wordInfoListRecord).ToList();
                 }
                 // Playback is limited to the selected speakers' words, paused, then restarted
                 // through the normal-play handler with playFlag set. With no words left, the
@@ -707,9 +707,9 @@ namespace RaldeTro
                         return bitMap;
                     }
                     bitMap.BeginInit();
-                    MemoryStream MemoryStream = new MemoryStream(bytes);
-                    _ = MemoryStream.Seek(0, SeekOrigin.Begin);
-                    bitMap.StreamSource = MemoryStream;
+                    MemoryStream memoryStream = new MemoryStream(bytes);
+                    _ = memoryStream.Seek(0, SeekOrigin.Begin);
+                    bitMap.StreamSource = memoryStream;
                     bitMap.CacheOption = BitmapCacheOption.OnLoad;
                     bitMap.EndInit();
                     // Freezing makes the image read-only, so it can be shared by the list and
@@ -743,10 +743,10 @@ namespace RaldeTro
             }
             else
             {
-                var DefaultUserHeaderSource = new BitmapImage(
+                var defaultUserHeaderSource = new BitmapImage(
                    new System.Uri(@"pack://SiteOfOrigin:,,,/res/drawable/smartaudio/ic_account_user_new_1.png"));
-                userHeadImage.Source = DefaultUserHeaderSource;
-                GalleryView.userHeadImage.Source = DefaultUserHeaderSource;
+                userHeadImage.Source = defaultUserHeaderSource;
+                GalleryView.userHeadImage.Source = defaultUserHeaderSource;
             }
         }
         /// <summary>
