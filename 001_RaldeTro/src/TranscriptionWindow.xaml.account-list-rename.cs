@@ -78,7 +78,7 @@ namespace RaldeTro
             // that signs in.
             BaseHelper.SetCurUserWelcomeCardInt(0);
         }
-        private void SetAccountUIInfo(MessageAccountFun message, ImageSource souce)
+        private void SetAccountUIInfo(MessageAccountFun message, ImageSource source)
         {
 
             loginUserID = message.UserId;
@@ -86,7 +86,7 @@ namespace RaldeTro
 
             if (message.Status)
             {
-                LoginInSuccess(message, souce);
+                LoginInSuccess(message, source);
             }
             else
             {
@@ -637,31 +637,31 @@ namespace RaldeTro
         {
             int color = oldRole.UserColor;
             int oldCount = 0;
-            if (TransRichTextBox.roleInfoDict.GetValue(oldRole.User, out HashSet<Button> HashSet))
+            if (TransRichTextBox.roleInfoDict.GetValue(oldRole.User, out HashSet<Button> buttons))
             {
-                oldCount = HashSet.Count;
+                oldCount = buttons.Count;
                 Logger.Debug($"old Role Count is {oldCount}.");
             }
 
-            // yonlyone is true when this is a single rename and the old name occurs on at most one
+            // isOnlyOne is true when this is a single rename and the old name occurs on at most one
             // button. Such a rename is handled like a rename-all, and the old role is removed.
-            bool yonlyone = !RenameCheckBox.IsChecked.Value && !(oldCount > 1);
+            bool isOnlyOne = !RenameCheckBox.IsChecked.Value && !(oldCount > 1);
             Logger.Debug("[RenameSureButton_Click] Rename:" + RenameTextBox.Text + ";"
                          + $"oldName{oldRole.User};oldRoleCount{oldCount};"
-                         + $"IsChecked{RenameCheckBox.IsChecked};isPageOne{yonlyone}");
+                         + $"IsChecked{RenameCheckBox.IsChecked};isPageOne{isOnlyOne}");
 
             if (role != null)
             {
                 // When the target name already exists, the renamed text takes that role's colour,
                 // so the two speakers merge into one.
-                if (RenameCheckBox.IsChecked.Value | yonlyone)
+                if (RenameCheckBox.IsChecked.Value | isOnlyOne)
                 {
                     recordParam.RoleInfo.Remove(oldRole);
                     Logger.Debug("[RenameSureButton_Click] batch modification or only one and existing.");
                 }
                 color = role.UserColor;
             }
-            else if (RenameCheckBox.IsChecked.Value | yonlyone)
+            else if (RenameCheckBox.IsChecked.Value | isOnlyOne)
             {
                 Logger.Debug("[RenameSureButton_Click] batch modification or only one and not existing.");
                 // 如果一个都不选的话，批量名字修改时老名字不会被删除。
