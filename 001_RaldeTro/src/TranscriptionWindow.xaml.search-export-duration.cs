@@ -82,10 +82,10 @@ namespace RaldeTro
                     searchResult = search.SearchKeyWord(word);
                 }
                 recordParamList.Clear();
-                foreach (TableParam recoedPeram in searchResult)
+                foreach (TableParam record in searchResult)
                 {
-                    Common.Logger.Debug("tables id is : " + recoedPeram.Id);
-                    recordParamList.Add(recoedPeram);
+                    Common.Logger.Debug("tables id is : " + record.Id);
+                    recordParamList.Add(record);
                 }
                 GalleryView.collectionView = (CollectionView)CollectionViewSource.GetDefaultView(recordParamList);
                 // The first result is selected and opened. With no results, the no-search page is
@@ -181,9 +181,9 @@ namespace RaldeTro
         {
             string hwPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             byte[] pData = new byte[256];
-            bool isSuncces = Common.BaseHelper.GetCurUserRegistValue("\\SOFTWARE\\Galvorio\\PCManager\\RaldeTro\\setting", "RaldeTroPath", pData, 256);
+            bool isSuccess = Common.BaseHelper.GetCurUserRegistValue("\\SOFTWARE\\Galvorio\\PCManager\\RaldeTro\\setting", "RaldeTroPath", pData, 256);
             string tmpPath = string.Empty;
-            if (isSuncces)
+            if (isSuccess)
             {
                 // The buffer is a fixed 256 bytes of UTF-16, and the padding NUL characters are
                 // stripped. A stored path that no longer exists falls back to the Documents
@@ -290,7 +290,6 @@ namespace RaldeTro
             if (exportType != "mp3")
             {
                 Dictionary<string, string> reportInfo = new Dictionary<string, string>();
-                reportInfo = new Dictionary<string, string>();
                 reportInfo["outFormat"] = exportType;
                 DataReporter.ReportMsg("646000113", reportInfo);
             }
