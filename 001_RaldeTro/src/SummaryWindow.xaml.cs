@@ -647,16 +647,16 @@ namespace RaldeTro
                 Logger.Error("[summary] recordParam is null");
                 return;
             }
-            var RecParamsW = new SmartAudioModelWraper.AudioRecParamsW();
-            RecParamsW.SetIsTranslate(true);
-            RecParamsW.SetFilePath(transcriptionWindow.GetTranscriptionModelResult());
-            RecParamsW.SetUserId(transcriptionWindow.loginUserID);
-            RecParamsW.SetAudioModel(SmartAudioModelWraper.AudioModelW.MODE_LARGE);
+            var recognizeParams = new SmartAudioModelWraper.AudioRecParamsW();
+            recognizeParams.SetIsTranslate(true);
+            recognizeParams.SetFilePath(transcriptionWindow.GetTranscriptionModelResult());
+            recognizeParams.SetUserId(transcriptionWindow.loginUserID);
+            recognizeParams.SetAudioModel(SmartAudioModelWraper.AudioModelW.MODE_LARGE);
             int value = 0;
             BaseHelper.GetCurUserExperienceImprovementRegistInt(ref value);
             // The experience-plan flag is on for any nonzero registry value.
-            RecParamsW.SetExperiencePlan(value != 0);
-            summaryModel.RecognizeParams = RecParamsW;
+            recognizeParams.SetExperiencePlan(value != 0);
+            summaryModel.RecognizeParams = recognizeParams;
             summaryModel.Start();
         }
 
