@@ -415,7 +415,7 @@ namespace RaldeTro
         private async void CloseErrorToast()
         {
             // 错误提示框3s后自动关闭
-            await Task.Delay(AUDIO_INPUT_ERR_BASE);
+            await Task.Delay(3000);
             ErrorToastBox.Visibility = Visibility.Hidden;
         }
 
