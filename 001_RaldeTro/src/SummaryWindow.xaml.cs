@@ -415,7 +415,7 @@ namespace RaldeTro
         private async void CloseErrorToast()
         {
             // 错误提示框3s后自动关闭
-            await Task.Delay(AUDIO_INPUT_ERR_BASE);
+            await Task.Delay(3000);
             ErrorToastBox.Visibility = Visibility.Hidden;
         }
 
@@ -647,16 +647,16 @@ namespace RaldeTro
                 Logger.Error("[summary] recordParam is null");
                 return;
             }
-            var RecParamsW = new SmartAudioModelWraper.AudioRecParamsW();
-            RecParamsW.SetIsTranslate(true);
-            RecParamsW.SetFilePath(transcriptionWindow.GetTranscriptionModelResult());
-            RecParamsW.SetUserId(transcriptionWindow.loginUserID);
-            RecParamsW.SetAudioModel(SmartAudioModelWraper.AudioModelW.MODE_LARGE);
+            var recognizeParams = new SmartAudioModelWraper.AudioRecParamsW();
+            recognizeParams.SetIsTranslate(true);
+            recognizeParams.SetFilePath(transcriptionWindow.GetTranscriptionModelResult());
+            recognizeParams.SetUserId(transcriptionWindow.loginUserID);
+            recognizeParams.SetAudioModel(SmartAudioModelWraper.AudioModelW.MODE_LARGE);
             int value = 0;
             BaseHelper.GetCurUserExperienceImprovementRegistInt(ref value);
             // The experience-plan flag is on for any nonzero registry value.
-            RecParamsW.SetExperiencePlan(value != 0);
-            summaryModel.RecognizeParams = RecParamsW;
+            recognizeParams.SetExperiencePlan(value != 0);
+            summaryModel.RecognizeParams = recognizeParams;
             summaryModel.Start();
         }
 
