@@ -98,15 +98,15 @@ namespace RaldeTro.UserControls
             
             // Defaults to empty when the sender is not a TextBox, which then acts like clearing
             // the search.
-            var tmp = string.Empty;
+            var inputText = string.Empty;
             var textbox = sender as TextBox;
-            if (null != textbox as TextBox)
+            if (null != textbox)
             {
-                tmp = textbox.Text;
+                inputText = textbox.Text;
             }
 
             // 检查 searchWord 是否与文本框内容相同
-            if (tmp == searchWord)
+            if (inputText == searchWord)
             {
                 // 如果相同，则返回
                 return;
@@ -114,7 +114,7 @@ namespace RaldeTro.UserControls
             else
             {
                 // 否则更新 searchWord
-                searchWord = tmp;
+                searchWord = inputText;
             }
 
             // 获取默认视图
@@ -128,8 +128,8 @@ namespace RaldeTro.UserControls
             {
                 NoSearchPage.Visibility = Visibility.Hidden;
                 GalleryBorder.Visibility = Visibility.Visible; 
-                var temp = collectionView.GetItemAt(0) as TableParam;
-                transcriptionWindow.SingleDisplay(TranscriptionWindow.TransExpV2<TableParam, TableParam>.Trans(temp));
+                var firstMatch = collectionView.GetItemAt(0) as TableParam;
+                transcriptionWindow.SingleDisplay(TranscriptionWindow.TransExpV2<TableParam, TableParam>.Trans(firstMatch));
             }
             else
             {
@@ -220,9 +220,9 @@ namespace RaldeTro.UserControls
             GalleryModeOtherView();
             var item = (TableParam)(sender as SingleCardTemplate).DataContext;
             // Opens a converted TableParam rather than the card's own data item.
-            var temp = TranscriptionWindow.TransExpV2<TableParam, TableParam>.Trans(item);
-            Logger.Debug($"[TipItemClick] Start:{temp.TitleName}");
-            transcriptionWindow.SingleDisplay(temp);
+            var convertedItem = TranscriptionWindow.TransExpV2<TableParam, TableParam>.Trans(item);
+            Logger.Debug($"[TipItemClick] Start:{convertedItem.TitleName}");
+            transcriptionWindow.SingleDisplay(convertedItem);
         }
 
         /// <summary>
