@@ -17,10 +17,10 @@ namespace RaldeTro.UserControls
         /// Sets both the visible text and its tooltip, so a message cut off with an ellipsis can
         /// still be read in full on hover.
         /// </summary>
-        public void ShowMessage(string str)
+        public void ShowMessage(string message)
         {
-            txt.Text = str;
-            textTip.Content = str;
+            txt.Text = message;
+            textTip.Content = message;
         }
 
         public string GetMessage()

@@ -21,9 +21,9 @@ namespace RaldeTro.UserControls
             InitializeComponent();
         }
 
-        public void SetSwitchMenu(string str)
+        public void SetSwitchMenu(string mode)
         {
-            currentSelection = str;
+            currentSelection = mode;
             List<ImageItem> items = new List<ImageItem>();
             // Transcription is offered in every mode unless the feature check reports that it is
             // unsupported.
@@ -34,11 +34,11 @@ namespace RaldeTro.UserControls
 
             // Only the mode other than the current one is added; any other value adds no second
             // entry.
-            if (str == "input")
+            if (mode == "input")
             {
                 items.Add(new ImageItem(UITools.GetResourceValue("AVB_MESSAGE_TIPS_AI_SUBTITLE").ToString(), WorkingMode.WM_SUBTITLEMODE, new BitmapImage(new Uri("pack://SiteOfOrigin:,,,/res/drawable/smartaudio/icon_3.png"))));
             }
-            else if (str == "subtitle")
+            else if (mode == "subtitle")
             {
                 items.Add(new ImageItem(UITools.GetResourceValue("AVB_MESSAGE_TIPS_VOICE_INPUT").ToString(), WorkingMode.WM_INPUTMODE, new BitmapImage(new Uri("pack://SiteOfOrigin:,,,/res/drawable/smartaudio/icon_4.png"))));
             }
