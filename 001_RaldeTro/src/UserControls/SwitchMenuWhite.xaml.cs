@@ -95,7 +95,7 @@ namespace RaldeTro.UserControls
 
                         // Assumes the current mode is either subtitle (0) or input (1); any other
                         // selection string is reported as 1.
-                        WorkingMode currentWorkMode = (WorkingMode)((currentSelection == "subtitle") ? 0 : 1);
+                        WorkingMode currentWorkMode = (currentSelection == "subtitle") ? WorkingMode.WM_SUBTITLEMODE : WorkingMode.WM_INPUTMODE;
                         DataReporter.OnBuinessSwitchMode(currentWorkMode, selectedWorkMode, SwitchingMode.SM_TOPLEFTCORNER);
 
                     }
