@@ -15,7 +15,7 @@ namespace RaldeTro.UserControls
         private LinearGradientBrush expandCardBackground;
         private string needExpandIndex;
         private string needCollapseIndex;
-        private Storyboard tempStoryboard;
+        private Storyboard runningStoryboard;
 
         private const string VIEW_DETAIL_BUTTON = "ViewDetail";
         private const string COLLAPSE_DETAIL_BUTTON = "CollapseDetail";
@@ -96,12 +96,12 @@ namespace RaldeTro.UserControls
             DetailThreeToOne.Text = UITools.GetMultiVarString(UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONTENT_INSTRUCTIONS_THREE_TO_ONE").ToString(), first);
             DetailThreeToTwo.Text = UITools.GetMultiVarString(UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONTENT_INSTRUCTIONS_THREE_TO_TWO").ToString(), second);
             DetailThreeToThree.Text = UITools.GetMultiVarString(UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONTENT_INSTRUCTIONS_THREE_TO_THIRD").ToString(), third);
-            string times = "{0}";
+            string placeholder = "{0}";
             string content = UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONTENT_INSTRUCTIONS_TEXT").ToString();
             // Splits the localized sentence at its "{0}" placeholder into the text before and
             // after it. A resource without "{0}" makes IndexOf return -1 and Substring throws.
-            textFront.Text = content.Substring(0, content.IndexOf(times));
-            textAfter.Text = content.Substring(content.IndexOf(times) + times.Length); ;
+            textFront.Text = content.Substring(0, content.IndexOf(placeholder));
+            textAfter.Text = content.Substring(content.IndexOf(placeholder) + placeholder.Length);
 
         }
 
@@ -151,7 +151,7 @@ namespace RaldeTro.UserControls
             SetCollapseCardAni(storyboard);
             SetExpandTextStackAni(storyboard);
             SetCollapseTextStackAni(storyboard);
-            // Runs after the animations are built, so that GetExpannCardHeight still measures the
+            // Runs after the animations are built, so that GetExpandCardHeight still measures the
             // title before its margin changes and the detection by button visibility is already
             // done.
             SetControlsVisibilityBeforeExpand();
@@ -159,7 +159,7 @@ namespace RaldeTro.UserControls
             storyboard.Completed += ExpandStoryboard_Completed;
             // Kept so InitIndexOfExpandAndCollapseCard can stop and remove it. Removing clears the
             // animated Height and Margin, which then fall back to their local values.
-            tempStoryboard = storyboard;
+            runningStoryboard = storyboard;
             Logger.Debug("ExpandStoryboard start.");
             storyboard.Begin(this);
         }
@@ -179,7 +179,7 @@ namespace RaldeTro.UserControls
             SetCollapseCardAni(storyboard);
             SetCollapseTextStackAni(storyboard);
             storyboard.Completed += CollapseStoryboard_Completed;
-            tempStoryboard = storyboard;
+            runningStoryboard = storyboard;
 
             // Background and the Collapse button and image are reset at once, before the height
             // shrinks, so the image does not overflow the shrinking card.
@@ -237,9 +237,9 @@ namespace RaldeTro.UserControls
             {
                 cardBorder.Background = expandCardBackground;
             }
-            if (FindName(CARD_BORDER + needCollapseIndex) is Border firstCardBorder)
+            if (FindName(CARD_BORDER + needCollapseIndex) is Border collapseCardBorder)
             {
-                firstCardBorder.Background = ORIGIN_CARD_BACKGROUND;
+                collapseCardBorder.Background = ORIGIN_CARD_BACKGROUND;
             }
         }
 
@@ -266,14 +266,14 @@ namespace RaldeTro.UserControls
             DoubleAnimation heightAni = new DoubleAnimation
             {
                 Duration = TOTAL_ANI_TIME,
-                To = GetExpannCardHeight()
+                To = GetExpandCardHeight()
             };
             Storyboard.SetTarget(heightAni, FindName(CARD_GRID + needExpandIndex) as Grid);
             Storyboard.SetTargetProperty(heightAni, new PropertyPath(HeightProperty));
             storyboard.Children.Add(heightAni);
         }
 
-        private double GetExpannCardHeight()
+        private double GetExpandCardHeight()
         {
             // Measures a deep copy rather than the live DetailText stack. The live one is still
             // Collapsed and would measure to zero, and changing its Visibility here would show it
@@ -424,9 +424,9 @@ namespace RaldeTro.UserControls
         {
             needExpandIndex = null;
             needCollapseIndex = null;
-            tempStoryboard?.Stop();
-            tempStoryboard?.Remove();
-            tempStoryboard = null;
+            runningStoryboard?.Stop();
+            runningStoryboard?.Remove();
+            runningStoryboard = null;
             Monitor.Exit(animationLock);
         }
 
