@@ -232,8 +232,8 @@ namespace RaldeTro.UserControls
             double end = TimeEntity(DateTime.Parse(spliceTime[1]));
             double start = TimeEntity(DateTime.Parse(spliceTime[0]));
 
-            DateTime end2 = DateTime.Parse(spliceTime[1]);
-            DateTime start2 = DateTime.Parse(spliceTime[0]);
+            DateTime endDateTime = DateTime.Parse(spliceTime[1]);
+            DateTime startDateTime = DateTime.Parse(spliceTime[0]);
             // Position is round-tripped through text and truncated to whole seconds, so it can be
             // compared with the readout halves.
             DateTime curDateTime = DateTime.Parse(Convert.ToDateTime(Media_Element.Position.ToString()).ToString("HH:mm:ss"));
@@ -242,8 +242,8 @@ namespace RaldeTro.UserControls
             // whole span is no longer than one tick's advance (the speed ratio), when the readout
             // start has reached the end, or when the media position is at or before the readout
             // start and within one speed step of the end.
-            if (end - start <= curSpeed || DateTime.Compare(start2, end2) >= 0 ||
-                (DateTime.Compare(curDateTime, start2) <= 0 && (end - TimeEntity(curDateTime)) <= curSpeed))
+            if (end - start <= curSpeed || DateTime.Compare(startDateTime, endDateTime) >= 0 ||
+                (DateTime.Compare(curDateTime, startDateTime) <= 0 && (end - TimeEntity(curDateTime)) <= curSpeed))
             {
                 Logger.Debug("[AudioPlayer ] Time annomaly!");
                 return false;
@@ -474,9 +474,9 @@ namespace RaldeTro.UserControls
                 if (TimeEntity(DateTime.Parse(spliceTime[1])) - SliderPosition.Value > fastForwardRewindSec)
                 {
                     SliderPosition.Value = TimeEntity(DateTime.Parse(spliceTime[0])) + fastForwardRewindSec;
-                    TimeSpan backTime = new TimeSpan(0, 0, int.Parse(SliderPosition.Value.ToString()));
-                    Schedule.Content = backTime + "/" + spliceTime[1];
-                    Logger.Debug($"[AudioPlayer] fast forward 15 {backTime}");
+                    TimeSpan forwardTime = new TimeSpan(0, 0, int.Parse(SliderPosition.Value.ToString()));
+                    Schedule.Content = forwardTime + "/" + spliceTime[1];
+                    Logger.Debug($"[AudioPlayer] fast forward 15 {forwardTime}");
                 }
                 else
                 {
@@ -703,8 +703,8 @@ namespace RaldeTro.UserControls
                 // The readout is rewritten only while paused. While playing, the timer tick owns
                 // it. The total is rebuilt from Maximum, which must be a whole number of seconds
                 // for int.Parse to succeed.
-                TimeSpan backTime = new TimeSpan(0, 0, int.Parse(SliderPosition.Maximum.ToString()));
-                Schedule.Content = Convert.ToDateTime(Media_Element.Position.ToString()).ToString("HH:mm:ss") + "/" + backTime;
+                TimeSpan totalTime = new TimeSpan(0, 0, int.Parse(SliderPosition.Maximum.ToString()));
+                Schedule.Content = Convert.ToDateTime(Media_Element.Position.ToString()).ToString("HH:mm:ss") + "/" + totalTime;
                 Logger.Debug("[AudioPlayer] content:" + Schedule.Content);
             }
 
