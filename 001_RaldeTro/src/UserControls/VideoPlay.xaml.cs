@@ -189,7 +189,7 @@ namespace RaldeTro.UserControls
         /// <param name="e"></param>
         public void MediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
-            Media_Element.Volume = (double)this.SliderVolume.Value;
+            Media_Element.Volume = this.SliderVolume.Value;
             if (dispatcherTimer.IsEnabled)
             {
                 dispatcherTimer.Stop();
@@ -510,7 +510,7 @@ namespace RaldeTro.UserControls
         /// <param name="e"></param>
         private void SliderVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            Media_Element.Volume = (double)this.SliderVolume.Value;
+            Media_Element.Volume = this.SliderVolume.Value;
             // The volume slider hides itself after each change, so whatever shows it again must
             // set it visible.
             SliderVolume.Visibility = Visibility.Collapsed;
