@@ -450,13 +450,13 @@ namespace RaldeTro.UserControls
             allPackageMessage.ServiceDescription = service;
             allPackageMessage.BenefitsDetails = string.Format(UITools.GetResourceValue("AVB_MESSAGE_TIPS_BENEFITS_DETAILS").ToString(),
                                                                 packageName);
-            String temp = UITools.GetResourceValue("AVB_MESSAGE_TIPS_MULTIPLE_PRIVILEGES").ToString();
+            String privilegesTemplate = UITools.GetResourceValue("AVB_MESSAGE_TIPS_MULTIPLE_PRIVILEGES").ToString();
             // GetMultiVarString picks the text for this count. The {1} placeholder is then moved
             // to {0} so string.Format can insert the privilege name.
             int[] counts = { count };
-            String tempCount = UITools.GetMultiVarString(temp, counts);
-            tempCount = tempCount.Replace("{1}", "{0}");
-            allPackageMessage.PrivilegeDescription = string.Format(tempCount, privilege);
+            String privilegesFormat = UITools.GetMultiVarString(privilegesTemplate, counts);
+            privilegesFormat = privilegesFormat.Replace("{1}", "{0}");
+            allPackageMessage.PrivilegeDescription = string.Format(privilegesFormat, privilege);
         }
 
         // 更新剩余时长
