@@ -483,11 +483,11 @@ namespace RaldeTro.UserControls
                 UITools.GetResourceValue("AVB_MESSAGE_TIPS_TIMES").ToString(), times);
             // The formatted text is split at spaces into value and unit. With fewer than two parts
             // the display keeps its previous value.
-            string[] times_spile = times_value.Split(' ');
-            if (times_spile.Length >= 2)
+            string[] times_split = times_value.Split(' ');
+            if (times_split.Length >= 2)
             {
-                string hour_value = times_spile[0];
-                string hour_unit = times_spile[1];
+                string hour_value = times_split[0];
+                string hour_unit = times_split[1];
                 this.SetDurationMode(DurationMode.MUTILHOUR, hour_value, hour_unit);
             }
         }
@@ -505,13 +505,13 @@ namespace RaldeTro.UserControls
                 int[] hours = { hour };
                 string hours_value = UITools.GetMultiVarString(
                     UITools.GetResourceValue("AVB_MESSAGE_TIPS_RUN_HOURS").ToString(), hours);
-                string[] hours_spile = hours_value.Split(' ');
+                string[] hours_split = hours_value.Split(' ');
                 // The text must split into exactly value and unit. Otherwise that field keeps its
                 // previous value.
-                if (hours_spile.Length == HagBuyMainPage.SPLIT_LENGTH)
+                if (hours_split.Length == HagBuyMainPage.SPLIT_LENGTH)
                 {
                     this.SetDurationMode((mode.CompareTo("singleTime") == 0) ?
-                        DurationMode.SINGLEHOUR : DurationMode.MUTILHOUR, hours_spile[0], hours_spile[1]);
+                        DurationMode.SINGLEHOUR : DurationMode.MUTILHOUR, hours_split[0], hours_split[1]);
                 }
             }
             else
@@ -526,11 +526,11 @@ namespace RaldeTro.UserControls
                 int[] minutes = { minute };
                 string minutes_value = UITools.GetMultiVarString(
                     UITools.GetResourceValue("AVB_MESSAGE_TIPS_RUN_MINUTES").ToString(), minutes);
-                string[] minute_spile = minutes_value.Split(' ');
-                if (minute_spile.Length == HagBuyMainPage.SPLIT_LENGTH)
+                string[] minute_split = minutes_value.Split(' ');
+                if (minute_split.Length == HagBuyMainPage.SPLIT_LENGTH)
                 {
                     this.SetDurationMode((mode.CompareTo("singleTime") == 0) ?
-                        DurationMode.SINGLEMINUTE : DurationMode.MUTILMINUTE, minute_spile[0], minute_spile[1]);
+                        DurationMode.SINGLEMINUTE : DurationMode.MUTILMINUTE, minute_split[0], minute_split[1]);
                 }
             }
             else
@@ -545,11 +545,11 @@ namespace RaldeTro.UserControls
                 int[] minutes = { 0 };
                 string minutes_value = UITools.GetMultiVarString(
                        UITools.GetResourceValue("AVB_MESSAGE_TIPS_RUN_MINUTES").ToString(), minutes);
-                string[] minute_spile = minutes_value.Split(' ');
-                if (minute_spile.Length == HagBuyMainPage.SPLIT_LENGTH)
+                string[] minute_split = minutes_value.Split(' ');
+                if (minute_split.Length == HagBuyMainPage.SPLIT_LENGTH)
                 {
                     this.SetDurationMode((mode.CompareTo("singleTime") == 0) ?
-                          DurationMode.SINGLEMINUTE : DurationMode.MUTILMINUTE, minute_spile[0], minute_spile[1]);
+                          DurationMode.SINGLEMINUTE : DurationMode.MUTILMINUTE, minute_split[0], minute_split[1]);
                 }
             }
         }
