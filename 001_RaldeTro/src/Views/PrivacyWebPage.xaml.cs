@@ -38,19 +38,19 @@ namespace RaldeTro.Views
             SetGridVisibility("LoadPage");
         }
 
-        public static readonly DependencyProperty DefaultTextProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register(
             nameof(Url),
             typeof(string),
             typeof(PrivacyWebPage),
-            new PropertyMetadata(string.Empty, OnDefaultTextChanged));
+            new PropertyMetadata(string.Empty, OnUrlChanged));
 
         public string Url
         {
-            get { return (string)GetValue(DefaultTextProperty); }
-            set { SetValue(DefaultTextProperty, value); }
+            get { return (string)GetValue(UrlProperty); }
+            set { SetValue(UrlProperty, value); }
         }
 
-        private static void OnDefaultTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnUrlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             PrivacyWebPage page = d as PrivacyWebPage;
             // A null Url tears down the browser and both timers.
