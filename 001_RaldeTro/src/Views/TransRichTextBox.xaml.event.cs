@@ -438,8 +438,8 @@ namespace RaldeTro.Views
             RowsIndex rowsIndex = rowsIndexList.FirstOrDefault(a => a.Rows.Contains(tableRow));
             if (rowsIndex != null)
             {
-                int IndexOFRowInData = GetIndexOfRowInData(tableRow, rowsIndex) + plusIndex;
-                isInsertToDataSucceed = InsertRowToData(newTableRow, rowsIndex, IndexOFRowInData);
+                int indexOfRowInData = GetIndexOfRowInData(tableRow, rowsIndex) + plusIndex;
+                isInsertToDataSucceed = InsertRowToData(newTableRow, rowsIndex, indexOfRowInData);
             }
 
             int indexOfRowOnInterface = GetIndexOfRowOnInterface(tableRow) + plusIndex;
@@ -972,14 +972,14 @@ namespace RaldeTro.Views
 
             // When the last visible content paragraph is not the cached lastWordParagraph, the
             // last row is dropped and false is returned, so the caller appends a new row.
-            var lastTestBox = tableCells[1].Blocks.LastBlock;
+            var lastContentBlock = tableCells[1].Blocks.LastBlock;
             //暂停并修改角色转写之后，最后一个段落会被删除
-            if (lastWordParagraph != lastTestBox)
+            if (lastWordParagraph != lastContentBlock)
             {
                 RemoveEmptyModules(rowCollection);
             }
 
-            return lastWordParagraph == lastTestBox;
+            return lastWordParagraph == lastContentBlock;
         }
 
 

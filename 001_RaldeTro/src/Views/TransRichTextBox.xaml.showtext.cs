@@ -800,17 +800,17 @@ namespace RaldeTro.Views
             {
                 Name = APPEND_PARAGRAPH_WORD_TAG + suffix
             };
-            TableCell cell1 = new TableCell(userTextPar)
+            TableCell userCell = new TableCell(userTextPar)
             {
                 Focusable = false
             };
-            TableCell cell2 = new TableCell(contentTextPar)
+            TableCell contentCell = new TableCell(contentTextPar)
             {
                 Padding = new Thickness(20, 4, 0, 20)
             };
 
-            tableRow.Cells.Add(cell1);
-            tableRow.Cells.Add(cell2);
+            tableRow.Cells.Add(userCell);
+            tableRow.Cells.Add(contentCell);
 
             //3、将行对象添加到TableRows中
             tableRowGroup.Rows.Add(tableRow);
