@@ -745,10 +745,7 @@ namespace RaldeTro.Views
 
         private string GetTextFromParagraph(Paragraph paragraph)
         {
-            TextPointer textPointer1 = paragraph.ContentStart;
-            TextPointer textPointer2 = paragraph.ContentEnd;
-
-            TextRange textRange = new TextRange(textPointer1, textPointer2);
+            TextRange textRange = new TextRange(paragraph.ContentStart, paragraph.ContentEnd);
             return textRange.Text;
         }
 
