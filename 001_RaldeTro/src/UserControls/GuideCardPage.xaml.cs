@@ -63,7 +63,7 @@ namespace RaldeTro.UserControls
             this.DataContext = guidCardInfo;
 
             // For example, 14 March 2024 at 09:05 renders as "2024-03-14 09:05".
-            guidCardInfo.CardDateTime = @"" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+            guidCardInfo.CardDateTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm");
             // 摘要数据
             var transData = new SummaryData();
             transData.subject = UITools.GetResourceValue("AVB_MESSAGE_TIPS_CONTENT_LEAD_SUMMARY_TITLE").ToString();

@@ -54,14 +54,14 @@ namespace RaldeTro.UserControls
             }
 
             str1.Text = contentArray[firstIndex];
-            string[] conArray = contentArray[secondIndex].Split(new string[] { "{1}" }, StringSplitOptions.None); ;
+            string[] conArray = contentArray[secondIndex].Split(new string[] { "{1}" }, StringSplitOptions.None);
             if (conArray.GetLength(0) != splitLength)
             {
                 Logger.Debug("[introducepage2]introduce scentence split %2%$ fail");
                 return;
             }
             str2.Text = conArray[firstIndex];
-            string[] con1Array = conArray[secondIndex].Split(new string[] { "{2}" }, StringSplitOptions.None); ;
+            string[] con1Array = conArray[secondIndex].Split(new string[] { "{2}" }, StringSplitOptions.None);
             if (con1Array.GetLength(0) != splitLength)
             {
                 Logger.Debug("[introducepage2]introduce scentence split %3%$ fail");
