@@ -108,9 +108,9 @@ namespace RaldeTro.Model
             DataReporter.OnBuinessResult(TransModelType.SUMMARY, BusinessResult.SUCCESS, 0);
             DataSaveHelper.GetInstance().UpdateSummaryData(recordId, summaryData);
             DataSaveHelper.GetInstance().UpdateLastAccessTime(recordId, DateTime.Now);
-            // A value of 2 is written here, while the list gets ALREADY_GENERATED on the UI
+            // ALREADY_GENERATED is written here at once, while the list gets it on the UI
             // thread.
-            DataSaveHelper.GetInstance().UpdateSummaryButtonState(recordId, 2);
+            DataSaveHelper.GetInstance().UpdateSummaryButtonState(recordId, (int)UserControls.SummaryButtonState.ALREADY_GENERATED);
 
             // Stop takes startLocker and calls base.Stop, so it runs on its own thread rather than
             // inside the recognizer callback.
@@ -169,8 +169,8 @@ namespace RaldeTro.Model
             });
             DataSaveHelper.GetInstance().UpdateSummaryButtonState(recordId, btnState);
             // When businessErr is 8000 the Windows error code is reported instead.
-            int tmp = businessErr == 8000 ? winErr : businessErr;
-            DataReporter.OnBuinessResult(TransModelType.SUMMARY, BusinessResult.FAIL, tmp);
+            int reportedErr = businessErr == SummaryWindow.LLM_RESPONSE_ERR ? winErr : businessErr;
+            DataReporter.OnBuinessResult(TransModelType.SUMMARY, BusinessResult.FAIL, reportedErr);
 
             Thread thread = new Thread(() =>
             {
@@ -234,8 +234,8 @@ namespace RaldeTro.Model
                 Logger.Warn("[summary] start check is run");
                 if (openParam == null || openParam.Id != currentRecordId)
                 {
-                    DataSaveHelper.TableParam temp = DataSaveHelper.GetInstance().QueryValue(currentRecordId);
-                    SummaryWindow.GetInstance().OnRunningError(SummaryWindow.SummaryErrorCode.ERROR_OTHER_LOADING, temp.TitleName);
+                    DataSaveHelper.TableParam runningRecord = DataSaveHelper.GetInstance().QueryValue(currentRecordId);
+                    SummaryWindow.GetInstance().OnRunningError(SummaryWindow.SummaryErrorCode.ERROR_OTHER_LOADING, runningRecord.TitleName);
                     return -1;
                 }
                 else
