@@ -16,7 +16,7 @@ namespace RaldeTro.Model
         private string tempFinalResult = string.Empty;
         private string audioPathConcat = string.Empty;
         private string audioPath = "";
-        private readonly string finalTyple = "final";
+        private readonly string finalType = "final";
 
         public override BusinessId Bid
         {
@@ -44,10 +44,10 @@ namespace RaldeTro.Model
                 return;
             }
 
-            var temtype = result.GetAsrType();
+            var asrType = result.GetAsrType();
             // A final result first appends an empty string to the window, then goes to
             // RealTimeAsrDataProcess. Any other type appends its own text.
-            if (temtype.Equals(finalTyple))
+            if (asrType.Equals(finalType))
             {
                 window.AppendText("");
 
