@@ -156,17 +156,17 @@ namespace RaldeTro.Model
                 reg.CreateRoot();
                 key = hkcu.OpenSubKey(@"SOFTWARE\Galvorio\PCManager", true);
             }
-            var soub = key.OpenSubKey("SmartAudio", true);
-            if (soub == null)
+            var subKey = key.OpenSubKey("SmartAudio", true);
+            if (subKey == null)
             {
-                var soubkey = key.CreateSubKey("SmartAudio");
-                soubkey.SetValue("currentModel", currentModel, RegistryValueKind.String);
-                soubkey.Close();
+                var newSubKey = key.CreateSubKey("SmartAudio");
+                newSubKey.SetValue("currentModel", currentModel, RegistryValueKind.String);
+                newSubKey.Close();
             }
             else
             {
-                soub.SetValue("currentModel", currentModel, RegistryValueKind.String);
-                soub.Close();
+                subKey.SetValue("currentModel", currentModel, RegistryValueKind.String);
+                subKey.Close();
             }
             key.Close();
             hkcu.Close();
