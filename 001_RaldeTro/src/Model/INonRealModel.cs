@@ -285,19 +285,19 @@ namespace RaldeTro.Model
         }
         private void RefreshRecordParamInWindow(string returnNonRealTimeResult, string returnNonRealTimeId)
         {
-            foreach (TableParam table1 in window.recordParamList)
+            foreach (TableParam record in window.recordParamList)
             {
                 // Index 2 of TextRevArray holds the non-real-time id that the result is matched
                 // against.
-                if (table1.TextRevArray[2] == returnNonRealTimeId)
+                if (record.TextRevArray[2] == returnNonRealTimeId)
                 {
-                    if (table1.TextRevArray.Count < window.dataOperationInstance.nonRealResultIndex)
+                    if (record.TextRevArray.Count < window.dataOperationInstance.nonRealResultIndex)
                     {
-                        table1.TextRevArray.Add(returnNonRealTimeResult);
+                        record.TextRevArray.Add(returnNonRealTimeResult);
                     }
                     else
                     {
-                        table1.TextRevArray[6] = returnNonRealTimeResult;
+                        record.TextRevArray[6] = returnNonRealTimeResult;
                     }
                 }
             }
@@ -342,8 +342,7 @@ namespace RaldeTro.Model
             errCode = recognizer.DownloadResult(strArr[0], strArr[1], strArr[2]);
             if (errCode != 0)
             {
-                string msg = "DownloadResult error :" + errCode;
-                Logger.Error(msg);
+                Logger.Error("DownloadResult error :" + errCode);
             }
             return errCode;
         }
@@ -366,8 +365,7 @@ namespace RaldeTro.Model
             errCode = recognizer.ReDownloadResult(strArr[0], strArr[1], strArr[2]);
             if (errCode != 0)
             {
-                string msg = "ReDownloadResult error :" + errCode;
-                Logger.Error(msg);
+                Logger.Error("ReDownloadResult error :" + errCode);
             }
             return errCode;
         }
@@ -424,16 +422,16 @@ namespace RaldeTro.Model
         }
 
         /// <summary>
-        /// audioDurarion: 媒体文件文件时长
+        /// audioDuration: 媒体文件文件时长
         /// 获取媒体文件的转写时长
         /// 返回转写时长 = 转写时长 / 60; 如果为0，返回1分钟
         /// </summary>
-        /// <param name="audioDurarion"></param>
+        /// <param name="audioDuration"></param>
         /// <returns></returns>
-        public long GetTransDuration(long audioDurarion)
+        public long GetTransDuration(long audioDuration)
         {
             AudioRecNonRealTimeW nonRealTimeW = new AudioRecNonRealTimeW();
-            var transDuration = nonRealTimeW.GetTransTime(audioDurarion);
+            var transDuration = nonRealTimeW.GetTransTime(audioDuration);
             var transDurationMinute = transDuration / 60;
             if(transDurationMinute != 0)
             {
@@ -471,12 +469,12 @@ namespace RaldeTro.Model
             long errCode = Convert.ToInt64(strArr[0]);
 
             TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - dateTime.Ticks);
-            Dictionary<string, string> myParam = new Dictionary<string, string>();
-            myParam["offLineStage"] = "1";
-            myParam["result"] = errCode == 0 ? "0" : "1";
-            myParam["timeLong"] = ((int)ts.TotalMilliseconds).ToString();
-            myParam["codeError"] = errCode == 0 ? "0" : "-1";
-            DataReporter.ReportMsg("646000115", myParam);
+            Dictionary<string, string> reportInfo = new Dictionary<string, string>();
+            reportInfo["offLineStage"] = "1";
+            reportInfo["result"] = errCode == 0 ? "0" : "1";
+            reportInfo["timeLong"] = ((int)ts.TotalMilliseconds).ToString();
+            reportInfo["codeError"] = errCode == 0 ? "0" : "-1";
+            DataReporter.ReportMsg("646000115", reportInfo);
             return result;
         }
 
