@@ -25,7 +25,7 @@ namespace RaldeTro.Mp3Model
         /// With the parameterless constructor this stays MIC and audioFile stays empty, so
         /// StartRecordAudio does nothing.
         /// </summary>
-        private RecordType t;
+        private RecordType recordType;
         private WaveInEvent waveIn;
         private WasapiCapture capture;
         private WaveFileWriter writer;
@@ -43,9 +43,9 @@ namespace RaldeTro.Mp3Model
         {
         }
 
-        public NAudioRecordHelper(RecordType x, string filePath)
+        public NAudioRecordHelper(RecordType type, string filePath)
         {
-            t = x;
+            recordType = type;
             audioFile = filePath;
         }
 
@@ -60,7 +60,7 @@ namespace RaldeTro.Mp3Model
                     return;
                 }
 
-                if (t == RecordType.MIC)
+                if (recordType == RecordType.MIC)
                 {
 #pragma warning disable CS0618
                     this.waveIn = new WaveInEvent();
@@ -111,7 +111,7 @@ namespace RaldeTro.Mp3Model
 #pragma warning disable CS0618
             // Capture is stopped before the writer is closed so no buffer is written afterwards;
             // closing the writer is what fills in the WAV header sizes.
-            if (t == RecordType.MIC)
+            if (recordType == RecordType.MIC)
             {
                 this.waveIn?.StopRecording();
                 this.writer?.Flush();
@@ -151,7 +151,7 @@ namespace RaldeTro.Mp3Model
             {
                 // 以第一个文件wav头为准
                 WaveStream reader = new WaveFileReader(inputFiles[0]);
-                byte[] bys = new byte[MAX_STREAM_LENGTH - MAX_STREAM_LENGTH % reader.BlockAlign];
+                byte[] buffer = new byte[MAX_STREAM_LENGTH - MAX_STREAM_LENGTH % reader.BlockAlign];
                 BextChunkInfo bext = new BextChunkInfo();
                 using (reader)
                 using (var writer = new BwfWriter(outputfullName, reader.WaveFormat, bext))
@@ -160,17 +160,17 @@ namespace RaldeTro.Mp3Model
                     {
                         Logger.Debug("current read filepath is : " + inputFile);
                         WaveStream waveStream = new WaveFileReader(inputFile);
-                        if (waveStream == null || bys == null)
+                        if (waveStream == null || buffer == null)
                         {
                             Logger.Error("waveStream or bytes is null");
                             return false;
                         }
                         Logger.Debug("Current waveStream length is : " + waveStream.Length);
-                        var bytesRead = waveStream.Read(bys, 0, bys.Length);
+                        var bytesRead = waveStream.Read(buffer, 0, buffer.Length);
                         while (bytesRead != 0)
                         {
-                            writer?.Write(bys, 0, bytesRead);
-                            bytesRead = waveStream.Read(bys, 0, bys.Length);
+                            writer?.Write(buffer, 0, bytesRead);
+                            bytesRead = waveStream.Read(buffer, 0, buffer.Length);
                         }
                         waveStream.Flush();
                         waveStream.Close();
