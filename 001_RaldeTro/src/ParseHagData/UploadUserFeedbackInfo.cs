@@ -16,10 +16,10 @@ namespace RaldeTro.ParseHagData
             try
             {
                 JObject jObject = JObject.Parse(testString);
-                var jsonObjArray = jObject.SelectToken("resultIntent");
-                retCode = jsonObjArray["retCode"]?.ToString();
-                if(!(jsonObjArray["desc"]?.ToString() == "success" && retCode.Equals("21201"))
-                && !(jsonObjArray["desc"]?.ToString() == "Success" && retCode.Equals("0")))
+                var resultIntent = jObject.SelectToken("resultIntent");
+                retCode = resultIntent["retCode"]?.ToString();
+                if(!(resultIntent["desc"]?.ToString() == "success" && retCode.Equals("21201"))
+                && !(resultIntent["desc"]?.ToString() == "Success" && retCode.Equals("0")))
                 {
                     return false;
                 }
