@@ -106,9 +106,9 @@ namespace RaldeTro.Model.DataBinding
                 DateTime endDate = DateTime.ParseExact(orderRecord.expireTime, format, CultureInfo.InvariantCulture);
                 // The title uses the unconverted order time, while StartTime and EndTime are
                 // converted with ToLocalTime.
-                TimeTitle = startDate.GetDateTimeFormats('y')[0].ToString();
-                StartTime = startDate.ToLocalTime().GetDateTimeFormats('g')[0].ToString();
-                EndTime = endDate.ToLocalTime().GetDateTimeFormats('g')[0].ToString();
+                TimeTitle = startDate.GetDateTimeFormats('y')[0];
+                StartTime = startDate.ToLocalTime().GetDateTimeFormats('g')[0];
+                EndTime = endDate.ToLocalTime().GetDateTimeFormats('g')[0];
             }
             catch (FormatException e)
             {
