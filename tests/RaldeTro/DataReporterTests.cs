@@ -59,7 +59,7 @@ namespace Tests.RaldeTro
         [InlineData(2001, 5, false)]
         public void SaveAsAndStopAreReportedOnlyAfterASuccessfulStart(int businessErr, int winErr, bool started)
         {
-            Utils.CompoisteAudioErr(businessErr, winErr, out long ret);
+            Utils.CompositeAudioErr(businessErr, winErr, out long ret);
             DataReporter.OnStart(BusinessId.SUBTITLES, "zh_en", "zh_en", SmartAudioModelWraper.AudioCaptureSrcW.SOURCE_SPEAKER_ID, ret);
             DataReporter.OnSaveAsStop(0, SaveErrorCode.SAVE_SUCCESS);
             DataReporter.OnStop(BusinessId.SUBTITLES);

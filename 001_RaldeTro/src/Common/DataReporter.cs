@@ -88,7 +88,7 @@ namespace RaldeTro.Common
         /// </summary>
         public static void OnError(int businessErr, int winErr)
         {
-            Utils.CompoisteAudioErr(businessErr, winErr, out long errCode);
+            Utils.CompositeAudioErr(businessErr, winErr, out long errCode);
             OnError(errCode);
         }
 

@@ -25,7 +25,7 @@ namespace RaldeTro.Common
         {
             // Splits a packed 64-bit code. On little-endian hosts the high half is winErr and the
             // low half is businessErr, e.g. 0x0000000500000007 gives winErr 5 and businessErr 7.
-            // The halves swap on big-endian hosts, matching CompoisteAudioErr.
+            // The halves swap on big-endian hosts, matching CompositeAudioErr.
             if (IsBigEndian())
             {
                 businessErr = (int)(errCode >> 32);
@@ -40,7 +40,7 @@ namespace RaldeTro.Common
         }
 
         //组合错误码
-        public static void CompoisteAudioErr(int businessErr, int winErr, out long errCode)
+        public static void CompositeAudioErr(int businessErr, int winErr, out long errCode)
         {
             if (IsBigEndian())
             {
