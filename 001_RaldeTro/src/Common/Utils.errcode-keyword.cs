@@ -15,9 +15,8 @@ namespace RaldeTro.Common
         {
             // BitConverter writes in host byte order, so on a little-endian machine the first byte
             // of 1 is 1.
-            int num = 1;
-            byte[] numArry = BitConverter.GetBytes(num);
-            return numArry[0] != 1;
+            byte[] bytes = BitConverter.GetBytes(1);
+            return bytes[0] != 1;
         }
 
         //解析错误码
