@@ -94,9 +94,9 @@ namespace RaldeTro.Export
 
             strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
 
-            ret = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            ret = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (ret != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] SRT Parse inputFile failed\r\n");
@@ -108,7 +108,7 @@ namespace RaldeTro.Export
             if (!param.IsExportAllUsers)
             {
                 userNames = new List<string>(param.UserList);
-                foreach (var item in OrigianTuples)
+                foreach (var item in OriginalTuples)
                 {
                     if (item.Item1 == false && item.Item2 == true && param.UserList.Contains(item.Item4.Content))
                     {
@@ -118,7 +118,7 @@ namespace RaldeTro.Export
             }
             else
             {
-                tuples = OrigianTuples;
+                tuples = OriginalTuples;
             }
 
 

@@ -316,8 +316,8 @@ namespace RaldeTro.Export
             // carried over.
             strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string,string>>();
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            res = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            res = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (res != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] TXT Parse inputFile failed\r\n");
@@ -329,7 +329,7 @@ namespace RaldeTro.Export
                 // Column width comes from the chosen names only, not from every speaker in the
                 // file.
                 maxNameLen = GetMaxUserNameLen(userNames);
-                foreach (Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string> item in OrigianTuples)
+                foreach (Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string> item in OriginalTuples)
                 {
                     if (!item.Item1 && item.Item2)
                     {
@@ -347,7 +347,7 @@ namespace RaldeTro.Export
                 // All speakers are exported, so the width comes from the longest name the parser
                 // found.
                 maxNameLen = parse.GetMaxLongUserName();
-                tuples = OrigianTuples;
+                tuples = OriginalTuples;
             }
 
             res = TransToTxt(outFilePath);

@@ -45,15 +45,15 @@ namespace RaldeTro.Export
                 return ExportErr.ERR_NULL_LIST;
             }
 
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            ExportErr ret = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            ExportErr ret = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (ret != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] Word Parse inputFile failed\r\n");
                 return ret;
             }
             // Partial export keeps only the chosen speakers' items, as TXT and SRT do.
-            tuples = param.IsExportAllUsers ? OrigianTuples : OrigianTuples.Where(item => !item.Item1 && item.Item2
+            tuples = param.IsExportAllUsers ? OriginalTuples : OriginalTuples.Where(item => !item.Item1 && item.Item2
                 && param.UserList.Contains(item.Item4.Content)).ToList();
 
             // (是否主题行, 段落文字)

@@ -16,7 +16,7 @@ namespace RaldeTro.Export
         protected const int MAX_LINE_BYTES = 100;
 
         protected List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>> tuples;
-        protected List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>> OrigianTuples;
+        protected List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>> OriginalTuples;
         protected TxtParser parse = new TxtParser();
 
         public abstract ExportErr ExportFile(ExportParam param, List<string> inputFilePaths, string outFilePath);
