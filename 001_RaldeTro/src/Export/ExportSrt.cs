@@ -39,7 +39,7 @@ namespace RaldeTro.Export
                 // numbering.
                 strBuild.AppendFormat("{0}", (i + 1).ToString() + "\r\n");
                 strBuild.AppendFormat("{0}", str + "\r\n");
-                List<string> devidedStr = GetDiviedString(tuples[i].Item5.Content);
+                List<string> devidedStr = GetDividedString(tuples[i].Item5.Content);
                 int devidedCount = devidedStr.Count;
 
                 for (int j = 0; j < devidedCount; j++)

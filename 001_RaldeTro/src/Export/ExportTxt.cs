@@ -92,7 +92,7 @@ namespace RaldeTro.Export
                         head = "[" + item.Item6 + " - " + item.Item7 + "]  ";
                     }
                     string Content = isExportTime ? head + item.Item5.Content : item.Item5.Content;
-                    List<string> contents = GetDiviedString(Content);
+                    List<string> contents = GetDividedString(Content);
                     foreach (string str in contents)
                     {
                         strBuild.AppendFormat("{0}", str + "\r\n");
@@ -149,7 +149,7 @@ namespace RaldeTro.Export
             // name line.
             string Content = item.Item5.Content.Length == 0 ? " " : item.Item5.Content;
             Content = isExportTime ? head + Content : Content;
-            contents = GetDiviedString(Content);
+            contents = GetDividedString(Content);
  
             switch (mode)
             {
@@ -189,7 +189,7 @@ namespace RaldeTro.Export
                 head = "[" + item.Item6 + " - " + item.Item7 + "]  ";
             }
             string Content = isExportTime ? head + item.Item5.Content : item.Item5.Content;
-            contents = GetDiviedString(Content);
+            contents = GetDividedString(Content);
             switch (mode)
             {
                 case ExportMode.EXPORT_USERS_AND_TIME:

@@ -108,7 +108,7 @@ namespace RaldeTro.Export
         }
 
         /// <summary>
-        /// Draws the paragraphs line by line (wrapped by GetDiviedString) on A4 pages.
+        /// Draws the paragraphs line by line (wrapped by GetDividedString) on A4 pages.
         /// </summary>
         private void SavePdf(List<Tuple<bool, string>> paragraphs, string outFilePath)
         {
@@ -125,7 +125,7 @@ namespace RaldeTro.Export
                 double y = PDF_MARGIN;
                 foreach (Tuple<bool, string> paragraph in paragraphs)
                 {
-                    foreach (string line in GetDiviedString(paragraph.Item2))
+                    foreach (string line in GetDividedString(paragraph.Item2))
                     {
                         if (y + lineHeight > page.Height.Point - PDF_MARGIN)
                         {

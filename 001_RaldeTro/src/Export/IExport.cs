@@ -24,7 +24,7 @@ namespace RaldeTro.Export
         /// <summary>
         /// Wraps content into lines of at most MAX_LINE_BYTES bytes. Empty content gives no line.
         /// </summary>
-        protected List<string> GetDiviedString(string content)
+        protected List<string> GetDividedString(string content)
         {
             List<string> lines = new List<string>();
             StringBuilder line = new StringBuilder();
