@@ -39,12 +39,12 @@ namespace RaldeTro.Export
                 // numbering.
                 strBuild.AppendFormat("{0}", (i + 1).ToString() + "\r\n");
                 strBuild.AppendFormat("{0}", str + "\r\n");
-                List<string> devidedStr = GetDividedString(tuples[i].Item5.Content);
-                int devidedCount = devidedStr.Count;
+                List<string> dividedStr = GetDividedString(tuples[i].Item5.Content);
+                int dividedCount = dividedStr.Count;
 
-                for (int j = 0; j < devidedCount; j++)
+                for (int j = 0; j < dividedCount; j++)
                 {
-                    strBuild.AppendFormat("{0}", devidedStr[j] + "\r\n");
+                    strBuild.AppendFormat("{0}", dividedStr[j] + "\r\n");
                 }
                 strBuild.AppendFormat("{0}", "\r\n");
 
@@ -63,10 +63,10 @@ namespace RaldeTro.Export
                 fi.Delete();
             }
 
-            FileInfo t = new FileInfo(tmppath);
+            FileInfo tmpFile = new FileInfo(tmppath);
             try
             {
-                t.MoveTo(outFilePath);
+                tmpFile.MoveTo(outFilePath);
             }
             catch (Exception ex)
             {
