@@ -77,7 +77,7 @@ namespace RaldeTro.Export
                     // Centres the topic in a 100-byte line, counted in Encoding.Default bytes, so
                     // a double-byte character takes two columns. A 20-byte topic gets (100-20)>>1
                     // = 40 dashes on each side. A topic of 100 bytes or more gets no dashes.
-                    int whiteSpaceBytes = Math.Max(0, 100 - bytes.Length);
+                    int whiteSpaceBytes = Math.Max(0, MAX_LINE_BYTES - bytes.Length);
                     whiteSpaceBytes >>= 1;
                     string str = new string('-', whiteSpaceBytes);
                     string Content = str + item.Item3.Content + str;
@@ -235,7 +235,7 @@ namespace RaldeTro.Export
                     // The name column width is added so the topic is centred over the whole line.
                     // With alignBytes 12, a 20-byte topic gets (112-20)>>1 = 46 dashes on each
                     // side.
-                    int whiteSpaceBytes = Math.Max(0, alignBytes + 100 - bytes.Length);
+                    int whiteSpaceBytes = Math.Max(0, alignBytes + MAX_LINE_BYTES - bytes.Length);
                     whiteSpaceBytes >>= 1;
                     string str = new string('-', whiteSpaceBytes);
                     string Content = str + item.Item3.Content + str;
