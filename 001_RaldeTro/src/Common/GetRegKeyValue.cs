@@ -16,7 +16,7 @@ namespace RaldeTro.Common
         /// <summary>
         /// "InputModel", "SubtitleModel" or "TranscriptionModel".
         /// </summary>
-        public string GetRencentUse()
+        public string GetRecentUse()
         {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Galvorio\PCManager\SmartAudio"))
             {

@@ -56,7 +56,7 @@ namespace RaldeTro.Common
                     case WindowType.MENU_ITEM_WINDOW:
                         if (!IsAgreePrivacy((int)currentWindow)) break;
                         GetRegKeyValue getRegKeyValue = new GetRegKeyValue();
-                        string str = getRegKeyValue.GetRencentUse();
+                        string str = getRegKeyValue.GetRecentUse();
                         KeyStartDataReporter(str);
                         OpenSpecWindow(str);
                         break;
