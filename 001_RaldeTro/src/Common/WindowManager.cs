@@ -56,9 +56,9 @@ namespace RaldeTro.Common
                     case WindowType.MENU_ITEM_WINDOW:
                         if (!IsAgreePrivacy((int)currentWindow)) break;
                         GetRegKeyValue getRegKeyValue = new GetRegKeyValue();
-                        string str = getRegKeyValue.GetRecentUse();
-                        KeyStartDataReporter(str);
-                        OpenSpecWindow(str);
+                        string modeName = getRegKeyValue.GetRecentUse();
+                        KeyStartDataReporter(modeName);
+                        OpenSpecWindow(modeName);
                         break;
                     case WindowType.MENU_ITEM_AI_MINUTES:
                         if (!IsAgreePrivacy((int)currentWindow)) break;
@@ -115,10 +115,10 @@ namespace RaldeTro.Common
         /// Unknown names report WM_DEFAULT. The switch is always reported as starting from
         /// WM_DEFAULT by shortcut key.
         /// </summary>
-        public void KeyStartDataReporter(string str)
+        public void KeyStartDataReporter(string modeName)
         {
             WorkingMode mode = WorkingMode.WM_DEFAULT;
-            switch (str)
+            switch (modeName)
             {
                 case "InputModel":
                     mode = WorkingMode.WM_INPUTMODE;
@@ -161,12 +161,12 @@ namespace RaldeTro.Common
         /// same window is already running, it is raised and restored instead of recreated. Any
         /// other window is closed first.
         /// </summary>
-        public void OpenSpecWindow(string str)
+        public void OpenSpecWindow(string modeName)
         {
             if (windowBase == null)
             {
                 //create window
-                windowBase = WindowCreateFactory.CreateWindow(str);
+                windowBase = WindowCreateFactory.CreateWindow(modeName);
                 if (windowBase == null)
                 {
                     Logger.Error("[windowManage]get windowBase fail!");
@@ -175,22 +175,22 @@ namespace RaldeTro.Common
                 windowBase.Show();
                 windowBase.Start();
                 // The name is recorded only after Show and Start have run.
-                windowBase.CurrentWindowsName = str;
+                windowBase.CurrentWindowsName = modeName;
                 Logger.Warn("[windowManage]window open before null");
                 GlobalTimeTrigger.GetInstance().StopTrigger();
-                Logger.Debug("[WindowManager]open spec page: " + str + "and stop exit trigger");
+                Logger.Debug("[WindowManager]open spec page: " + modeName + "and stop exit trigger");
                 windowOpenFlag = true;
             }
             else
             {
-                if (windowBase.IsRunning() && windowBase.CurrentWindowsName == str)
+                if (windowBase.IsRunning() && windowBase.CurrentWindowsName == modeName)
                 {
                     if (windowBase.CurrentWindowsName == "TranscriptionModel")
                     {
                         (windowBase as TranscriptionWindow)?.SetThisWindowTop();
                     }
                     GlobalTimeTrigger.GetInstance().StopTrigger();
-                    Logger.Debug("[WindowManager]current window is running open spec page: " + str + "and stop exit trigger");
+                    Logger.Debug("[WindowManager]current window is running open spec page: " + modeName + "and stop exit trigger");
                     windowOpenFlag = true;
                     // Restores a minimized window.
                     windowBase.WindowState = WindowState.Normal;
@@ -200,7 +200,7 @@ namespace RaldeTro.Common
                 {
                     QuitWindow();
                     //create window
-                    windowBase = WindowCreateFactory.CreateWindow(str);
+                    windowBase = WindowCreateFactory.CreateWindow(modeName);
                     if (windowBase == null)
                     {
                         Logger.Error("[windowManage]get windowBase fail!");
@@ -208,8 +208,8 @@ namespace RaldeTro.Common
                     }
                     windowBase.Show();
                     windowBase.Start();
-                    windowBase.CurrentWindowsName = str;
-                    Logger.Warn("[windowManage]recent use window open spec page: " + str);
+                    windowBase.CurrentWindowsName = modeName;
+                    Logger.Warn("[windowManage]recent use window open spec page: " + modeName);
                     GlobalTimeTrigger.GetInstance().StopTrigger();
                     windowOpenFlag = true;
                 }
