@@ -161,11 +161,11 @@ namespace RaldeTro.Common
         public static void OnBuinessTimeLong(TransModelType businessType, string uuid, DateTime startTime, DateTime endTime)
         {
             // Cast to int truncates; spans over about 24.8 days overflow.
-            TimeSpan ts5 = new TimeSpan(endTime.Ticks - startTime.Ticks);
+            TimeSpan duration = new TimeSpan(endTime.Ticks - startTime.Ticks);
             Dictionary<string, string> keyPairs = new Dictionary<string, string>
             {
                 ["transModel"] = Convert.ToInt32(businessType).ToString(),
-                ["timeLong"] = ((int)ts5.TotalMilliseconds).ToString(),
+                ["timeLong"] = ((int)duration.TotalMilliseconds).ToString(),
                 ["UUID"] = uuid,
             };
             ReportMsg(ReporterType.REPORT_646_BUSINESS_TIME_LONG, keyPairs);
