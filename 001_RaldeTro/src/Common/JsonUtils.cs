@@ -19,48 +19,48 @@ namespace RaldeTro.Common
         /// </summary>
         public static NonRealTimeData MultiPersNonRealTimeDataPares(string data)
         {
-            NonRealTimeData imageData = new NonRealTimeData();
+            NonRealTimeData nonRealTimeData = new NonRealTimeData();
             try
             {
-                imageData = JsonConvert.DeserializeObject<NonRealTimeData>(data);
+                nonRealTimeData = JsonConvert.DeserializeObject<NonRealTimeData>(data);
             }
             catch (Exception)
             {
                 Logger.Error("DeserializeObject fail");
-                return imageData;
+                return nonRealTimeData;
             }
 
             // Results without speakers keep their own timestamps unchanged.
-            for (int i = 0; i < imageData.result.Count; i++)
+            for (int i = 0; i < nonRealTimeData.result.Count; i++)
             {
-                if ((imageData.result[i].speakerInfo == null) || (imageData.result[i].speakerInfo.Count == 0))
+                if ((nonRealTimeData.result[i].speakerInfo == null) || (nonRealTimeData.result[i].speakerInfo.Count == 0))
                 {
                     continue;
                 }
 
-                for (int j = 0; j < imageData.result[i].speakerInfo.Count; j++)
+                for (int j = 0; j < nonRealTimeData.result[i].speakerInfo.Count; j++)
                 {
-                    string srcData = imageData.result[i].speakerInfo[j].vadInfo;
+                    string srcData = nonRealTimeData.result[i].speakerInfo[j].vadInfo;
                     // Matches unsigned integers or decimals in order, e.g. "[120.5, 130]" yields
                     // "120.5" then "130"; a minus sign is not captured.
                     Regex regex = new Regex("(\\d+\\.?\\d{0,})");
-                    var strs = regex.Matches(srcData).OfType<Match>().ToArray();
+                    var numbers = regex.Matches(srcData).OfType<Match>().ToArray();
                     // Entries with fewer than two numbers are left as they were.
-                    if (strs.Count() >= timestampsCount)
+                    if (numbers.Count() >= timestampsCount)
                     {
-                        imageData.result[i].speakerInfo[j].bg = strs[0].Groups[0].Value + "0";
-                        imageData.result[i].speakerInfo[j].ed = strs[1].Groups[0].Value + "0";
+                        nonRealTimeData.result[i].speakerInfo[j].bg = numbers[0].Groups[0].Value + "0";
+                        nonRealTimeData.result[i].speakerInfo[j].ed = numbers[1].Groups[0].Value + "0";
                         // Only the first speaker of a result also sets the result's own
                         // timestamps.
                         if (j == 0)
                         {
-                            imageData.result[i].bg = strs[0].Groups[0].Value + "0";
-                            imageData.result[i].ed = strs[1].Groups[0].Value + "0";
+                            nonRealTimeData.result[i].bg = numbers[0].Groups[0].Value + "0";
+                            nonRealTimeData.result[i].ed = numbers[1].Groups[0].Value + "0";
                         }
                     }
                 }
             }
-            return imageData;
+            return nonRealTimeData;
         }
 
         /// <summary>
