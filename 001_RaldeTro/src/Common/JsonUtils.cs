@@ -71,8 +71,7 @@ namespace RaldeTro.Common
         {
             try
             {
-                SummaryData imageData = JsonConvert.DeserializeObject<SummaryData>(data);
-                return imageData;
+                return JsonConvert.DeserializeObject<SummaryData>(data);
             }
             catch (Exception e)
             {
@@ -89,8 +88,7 @@ namespace RaldeTro.Common
         {
             try
             {
-                var summaryData = JsonConvert.SerializeObject(data);
-                return summaryData;
+                return JsonConvert.SerializeObject(data);
             }
             catch (Exception e)
             {
@@ -150,8 +148,7 @@ namespace RaldeTro.Common
         {
             try
             {
-                List<DataSaveHelper.UserInfo> UserInfo = JsonConvert.DeserializeObject<List<DataSaveHelper.UserInfo>>(value);
-                return UserInfo;
+                return JsonConvert.DeserializeObject<List<DataSaveHelper.UserInfo>>(value);
             }
             catch (Exception e)
             {
@@ -164,8 +161,7 @@ namespace RaldeTro.Common
         {
             try
             {
-                string data = JsonConvert.SerializeObject(RoleInfo);
-                return data;
+                return JsonConvert.SerializeObject(RoleInfo);
             }
             catch (Exception e)
             {
