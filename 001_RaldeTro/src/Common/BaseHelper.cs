@@ -90,13 +90,13 @@ namespace RaldeTro.Common
 
         public string GetSmartAudioMediaSavePath()
         {
-            byte[] pather = new byte[MAX_NAME];
-            if (pather == null)
+            byte[] buffer = new byte[MAX_NAME];
+            if (buffer == null)
             {
                 return "";
             }
 
-            bool isSucess = GetSmartAudioMediaPath(ref pather[0]);
+            bool isSucess = GetSmartAudioMediaPath(ref buffer[0]);
             if (!isSucess)
             {
                 Logger.Error("GetSmartAudioMediaSavePath Failed");
@@ -106,19 +106,19 @@ namespace RaldeTro.Common
             // Decodes the whole buffer in the system ANSI code page and strips every NUL, so bytes
             // after the terminator also survive if the bridge left any. The trailing backslash
             // lets callers append a file name directly.
-            string outPath = Encoding.Default.GetString(pather, 0, pather.Length).Replace("\0", "") + "\\";
+            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\";
             return outPath;
         }
 
         public string GetSmartAudioCurWinUserName()
         {
-            byte[] pather = new byte[MAX_NAME];
-            if (pather == null)
+            byte[] buffer = new byte[MAX_NAME];
+            if (buffer == null)
             {
                 return "";
             }
 
-            bool isSucess = GetCurrentWinUserName(ref pather[0]);
+            bool isSucess = GetCurrentWinUserName(ref buffer[0]);
             if (!isSucess)
             {
                 Logger.Error("GetCurrentWinUserName Failed");
@@ -127,26 +127,26 @@ namespace RaldeTro.Common
 
             // The result also gets a trailing backslash, like the path getters, so callers joining
             // it get a separator for free.
-            string outPath = Encoding.Default.GetString(pather, 0, pather.Length).Replace("\0", "") + "\\";
+            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\";
             return outPath;
         }
 
         public string GetSmartAudioTextSavePath()
         {
-            byte[] pather = new byte[MAX_NAME];
-            if (pather == null)
+            byte[] buffer = new byte[MAX_NAME];
+            if (buffer == null)
             {
                 return "";
             }
 
-            bool isSucess = GetSmartAudioTextPath( ref pather[0]);
+            bool isSucess = GetSmartAudioTextPath( ref buffer[0]);
             if (!isSucess)
             {
                 Logger.Error("GetSmartAudioTextPath Failed");
                 return "";
             }
 
-            string outPath = Encoding.Default.GetString(pather, 0, pather.Length).Replace("\0", "") + "\\"; ;
+            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\"; ;
             return outPath;
         }
         public bool CreateSmartAudioRootPath()
