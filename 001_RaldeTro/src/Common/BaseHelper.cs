@@ -127,8 +127,8 @@ namespace RaldeTro.Common
 
             // The result also gets a trailing backslash, like the path getters, so callers joining
             // it get a separator for free.
-            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\";
-            return outPath;
+            string userName = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\";
+            return userName;
         }
 
         public string GetSmartAudioTextSavePath()
