@@ -5,8 +5,6 @@ using System.Text;
 
 namespace RaldeTro.Common
 {
-    using System.Runtime.InteropServices;
-
     /// <summary>
     /// Wraps the native bridge exports and the per-user setting keys. Every wrapper logs and
     /// returns an empty string or false on failure instead of throwing.
@@ -146,7 +144,7 @@ namespace RaldeTro.Common
                 return "";
             }
 
-            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\"; ;
+            string outPath = Encoding.Default.GetString(buffer, 0, buffer.Length).Replace("\0", "") + "\\";
             return outPath;
         }
         public bool CreateSmartAudioRootPath()
