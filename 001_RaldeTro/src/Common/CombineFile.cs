@@ -73,14 +73,14 @@ namespace RaldeTro.Common
             RemoveFiles(tempFilename, firstFilePath,filePaths);
             return true;
         }
-        public static string GetTempFilePath(string firtFilePath,string addStr)
+        public static string GetTempFilePath(string filePath,string addStr)
         {
-            if(firtFilePath == null)
+            if(filePath == null)
             {
                 Logger.Warn("GetTempFilePath firstFilePath is null");
                 return null;
             }
-            string path = firtFilePath;
+            string path = filePath;
             // Needs a dot in the path; with none, LastIndexOf gives -1 and Insert throws.
             int index = path.LastIndexOf(".");
             path = path.Insert(index, addStr);
@@ -91,14 +91,14 @@ namespace RaldeTro.Common
         /// Swaps the extension. Example: "a.wav" with ".mp3" gives "a.mp3"; targetFormat must
         /// include its dot.
         /// </summary>
-        public static string WavAndMp3FilePathToConvert(string firtFilePath, string targetFormat)
+        public static string WavAndMp3FilePathToConvert(string filePath, string targetFormat)
         {
-            if (firtFilePath == null)
+            if (filePath == null)
             {
                 Logger.Warn("WavAndMp3FilePathToConvert firstFilePath is null");
                 return null;
             }
-            string path = firtFilePath;
+            string path = filePath;
             int index = path.LastIndexOf(".");
             path = path.Substring(0, index);
             path += targetFormat;
