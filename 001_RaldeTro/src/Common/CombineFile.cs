@@ -67,7 +67,7 @@ namespace RaldeTro.Common
             }
             catch (Exception e)
             {
-                Logger.Debug("Concat Error:" + e.Message.ToString());
+                Logger.Debug("Concat Error:" + e.Message);
                 return false;
             }
             RemoveFiles(tempFilename, firstFilePath,filePaths);
@@ -158,7 +158,7 @@ namespace RaldeTro.Common
             }
             catch (Exception e)
             {
-                Logger.Debug("Delete or Move error:" + e.Message.ToString());
+                Logger.Debug("Delete or Move error:" + e.Message);
             }
         }
     }
