@@ -321,7 +321,7 @@ namespace RaldeTro
             // The position is reported 1-based, so the first match is shown as 1; with no match it
             // is 0.
             retData.CurrentPosition = searchList.Count > 0 ? currentPosition + 1 : 0;
-            retData.TotalNum = (int)searchList.Count;
+            retData.TotalNum = searchList.Count;
             return retData;
         }
 
