@@ -175,28 +175,28 @@ namespace RaldeTro
             app.DeleteUIThreadTryCatch();
         }
 
-        static private bool CreateSystemEvent(string str, out EventWaitHandle outEventHandle)
+        static private bool CreateSystemEvent(string eventName, out EventWaitHandle outEventHandle)
         {
             try
             {
                 // 创建事件
-                bool IsCreated;
-                // The event is auto-reset and starts unsignalled; IsCreated is false when another
+                bool isCreated;
+                // The event is auto-reset and starts unsignalled; isCreated is false when another
                 // process already owns a handle with this name.
                 outEventHandle = new EventWaitHandle(false,
                     EventResetMode.AutoReset,
-                    str,
-                    out IsCreated);
+                    eventName,
+                    out isCreated);
 
-                if (!IsCreated)
+                if (!isCreated)
                 {
-                    Common.Logger.Warn("[MainApp]createEventHandle false:"+str);
+                    Common.Logger.Warn("[MainApp]createEventHandle false:"+eventName);
                     return false;
                 }
             }
             catch (Exception e)
             {
-                Common.Logger.Debug("[MainApp]createEventHandle false" + e.HResult + str);
+                Common.Logger.Debug("[MainApp]createEventHandle false" + e.HResult + eventName);
                 outEventHandle = null;
                 return false;
             }
