@@ -64,7 +64,7 @@ namespace RaldeTro
                     Common.Logger.Warn("[MainApp]SmartAudio Already running.");
                     // Only a bare launch or a single home-page argument is forwarded to the
                     // running instance; any other launch argument just exits.
-                    if (args.Length == 0 || args.Length == 1 && args[args.Length - 1].ToString() == "RaldeTroHomePage")
+                    if (args.Length == 0 || args.Length == 1 && args[args.Length - 1] == "RaldeTroHomePage")
                     {
                         IPCHelper.GetInstance().OpenSmartAudioFromIpc();
                     }
@@ -121,7 +121,7 @@ namespace RaldeTro
 
             // Only the last argument is examined. An unknown value leaves windowsName unchanged
             // and reports no startup.
-            switch (args[args.Length - 1].ToString())
+            switch (args[args.Length - 1])
             {
                 case "RaldeTro":
                     WindowManager.windowsName = "MainWindow";
