@@ -64,7 +64,7 @@ namespace RaldeTro
                     Common.Logger.Warn("[MainApp]SmartAudio Already running.");
                     // Only a bare launch or a single home-page argument is forwarded to the
                     // running instance; any other launch argument just exits.
-                    if (args.Length == 0 || args.Length == 1 && args[args.Length - 1].ToString() == "RaldeTroHomePage")
+                    if (args.Length == 0 || args.Length == 1 && args[args.Length - 1] == "RaldeTroHomePage")
                     {
                         IPCHelper.GetInstance().OpenSmartAudioFromIpc();
                     }
@@ -121,7 +121,7 @@ namespace RaldeTro
 
             // Only the last argument is examined. An unknown value leaves windowsName unchanged
             // and reports no startup.
-            switch (args[args.Length - 1].ToString())
+            switch (args[args.Length - 1])
             {
                 case "RaldeTro":
                     WindowManager.windowsName = "MainWindow";
@@ -175,28 +175,28 @@ namespace RaldeTro
             app.DeleteUIThreadTryCatch();
         }
 
-        static private bool CreateSystemEvent(string str, out EventWaitHandle outEventHandle)
+        static private bool CreateSystemEvent(string eventName, out EventWaitHandle outEventHandle)
         {
             try
             {
                 // 创建事件
-                bool IsCreated;
-                // The event is auto-reset and starts unsignalled; IsCreated is false when another
+                bool isCreated;
+                // The event is auto-reset and starts unsignalled; isCreated is false when another
                 // process already owns a handle with this name.
                 outEventHandle = new EventWaitHandle(false,
                     EventResetMode.AutoReset,
-                    str,
-                    out IsCreated);
+                    eventName,
+                    out isCreated);
 
-                if (!IsCreated)
+                if (!isCreated)
                 {
-                    Common.Logger.Warn("[MainApp]createEventHandle false:"+str);
+                    Common.Logger.Warn("[MainApp]createEventHandle false:"+eventName);
                     return false;
                 }
             }
             catch (Exception e)
             {
-                Common.Logger.Debug("[MainApp]createEventHandle false" + e.HResult + str);
+                Common.Logger.Debug("[MainApp]createEventHandle false" + e.HResult + eventName);
                 outEventHandle = null;
                 return false;
             }

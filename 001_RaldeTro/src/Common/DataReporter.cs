@@ -88,7 +88,7 @@ namespace RaldeTro.Common
         /// </summary>
         public static void OnError(int businessErr, int winErr)
         {
-            Utils.CompoisteAudioErr(businessErr, winErr, out long errCode);
+            Utils.CompositeAudioErr(businessErr, winErr, out long errCode);
             OnError(errCode);
         }
 
@@ -161,11 +161,11 @@ namespace RaldeTro.Common
         public static void OnBuinessTimeLong(TransModelType businessType, string uuid, DateTime startTime, DateTime endTime)
         {
             // Cast to int truncates; spans over about 24.8 days overflow.
-            TimeSpan ts5 = new TimeSpan(endTime.Ticks - startTime.Ticks);
+            TimeSpan duration = new TimeSpan(endTime.Ticks - startTime.Ticks);
             Dictionary<string, string> keyPairs = new Dictionary<string, string>
             {
                 ["transModel"] = Convert.ToInt32(businessType).ToString(),
-                ["timeLong"] = ((int)ts5.TotalMilliseconds).ToString(),
+                ["timeLong"] = ((int)duration.TotalMilliseconds).ToString(),
                 ["UUID"] = uuid,
             };
             ReportMsg(ReporterType.REPORT_646_BUSINESS_TIME_LONG, keyPairs);

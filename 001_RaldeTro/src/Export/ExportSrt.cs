@@ -39,12 +39,12 @@ namespace RaldeTro.Export
                 // numbering.
                 strBuild.AppendFormat("{0}", (i + 1).ToString() + "\r\n");
                 strBuild.AppendFormat("{0}", str + "\r\n");
-                List<string> devidedStr = GetDiviedString(tuples[i].Item5.Content);
-                int devidedCount = devidedStr.Count;
+                List<string> dividedStr = GetDividedString(tuples[i].Item5.Content);
+                int dividedCount = dividedStr.Count;
 
-                for (int j = 0; j < devidedCount; j++)
+                for (int j = 0; j < dividedCount; j++)
                 {
-                    strBuild.AppendFormat("{0}", devidedStr[j] + "\r\n");
+                    strBuild.AppendFormat("{0}", dividedStr[j] + "\r\n");
                 }
                 strBuild.AppendFormat("{0}", "\r\n");
 
@@ -63,10 +63,10 @@ namespace RaldeTro.Export
                 fi.Delete();
             }
 
-            FileInfo t = new FileInfo(tmppath);
+            FileInfo tmpFile = new FileInfo(tmppath);
             try
             {
-                t.MoveTo(outFilePath);
+                tmpFile.MoveTo(outFilePath);
             }
             catch (Exception ex)
             {
@@ -94,9 +94,9 @@ namespace RaldeTro.Export
 
             strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
 
-            ret = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            ret = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (ret != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] SRT Parse inputFile failed\r\n");
@@ -108,7 +108,7 @@ namespace RaldeTro.Export
             if (!param.IsExportAllUsers)
             {
                 userNames = new List<string>(param.UserList);
-                foreach (var item in OrigianTuples)
+                foreach (var item in OriginalTuples)
                 {
                     if (item.Item1 == false && item.Item2 == true && param.UserList.Contains(item.Item4.Content))
                     {
@@ -118,7 +118,7 @@ namespace RaldeTro.Export
             }
             else
             {
-                tuples = OrigianTuples;
+                tuples = OriginalTuples;
             }
 
 

@@ -77,7 +77,7 @@ namespace RaldeTro.Export
                     // Centres the topic in a 100-byte line, counted in Encoding.Default bytes, so
                     // a double-byte character takes two columns. A 20-byte topic gets (100-20)>>1
                     // = 40 dashes on each side. A topic of 100 bytes or more gets no dashes.
-                    int whiteSpaceBytes = Math.Max(0, 100 - bytes.Length);
+                    int whiteSpaceBytes = Math.Max(0, MAX_LINE_BYTES - bytes.Length);
                     whiteSpaceBytes >>= 1;
                     string str = new string('-', whiteSpaceBytes);
                     string Content = str + item.Item3.Content + str;
@@ -92,7 +92,7 @@ namespace RaldeTro.Export
                         head = "[" + item.Item6 + " - " + item.Item7 + "]  ";
                     }
                     string Content = isExportTime ? head + item.Item5.Content : item.Item5.Content;
-                    List<string> contents = GetDiviedString(Content);
+                    List<string> contents = GetDividedString(Content);
                     foreach (string str in contents)
                     {
                         strBuild.AppendFormat("{0}", str + "\r\n");
@@ -149,7 +149,7 @@ namespace RaldeTro.Export
             // name line.
             string Content = item.Item5.Content.Length == 0 ? " " : item.Item5.Content;
             Content = isExportTime ? head + Content : Content;
-            contents = GetDiviedString(Content);
+            contents = GetDividedString(Content);
  
             switch (mode)
             {
@@ -189,7 +189,7 @@ namespace RaldeTro.Export
                 head = "[" + item.Item6 + " - " + item.Item7 + "]  ";
             }
             string Content = isExportTime ? head + item.Item5.Content : item.Item5.Content;
-            contents = GetDiviedString(Content);
+            contents = GetDividedString(Content);
             switch (mode)
             {
                 case ExportMode.EXPORT_USERS_AND_TIME:
@@ -235,7 +235,7 @@ namespace RaldeTro.Export
                     // The name column width is added so the topic is centred over the whole line.
                     // With alignBytes 12, a 20-byte topic gets (112-20)>>1 = 46 dashes on each
                     // side.
-                    int whiteSpaceBytes = Math.Max(0, alignBytes + 100 - bytes.Length);
+                    int whiteSpaceBytes = Math.Max(0, alignBytes + MAX_LINE_BYTES - bytes.Length);
                     whiteSpaceBytes >>= 1;
                     string str = new string('-', whiteSpaceBytes);
                     string Content = str + item.Item3.Content + str;
@@ -316,8 +316,8 @@ namespace RaldeTro.Export
             // carried over.
             strBuild.Clear();
             tuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string,string>>();
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            res = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            res = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (res != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] TXT Parse inputFile failed\r\n");
@@ -329,7 +329,7 @@ namespace RaldeTro.Export
                 // Column width comes from the chosen names only, not from every speaker in the
                 // file.
                 maxNameLen = GetMaxUserNameLen(userNames);
-                foreach (Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string> item in OrigianTuples)
+                foreach (Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string> item in OriginalTuples)
                 {
                     if (!item.Item1 && item.Item2)
                     {
@@ -347,7 +347,7 @@ namespace RaldeTro.Export
                 // All speakers are exported, so the width comes from the longest name the parser
                 // found.
                 maxNameLen = parse.GetMaxLongUserName();
-                tuples = OrigianTuples;
+                tuples = OriginalTuples;
             }
 
             res = TransToTxt(outFilePath);

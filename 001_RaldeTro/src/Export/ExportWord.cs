@@ -45,15 +45,15 @@ namespace RaldeTro.Export
                 return ExportErr.ERR_NULL_LIST;
             }
 
-            OrigianTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
-            ExportErr ret = parse.ParseFile(inputFilePaths, param.ExportType, OrigianTuples);
+            OriginalTuples = new List<Tuple<bool, bool, TextInfo, TextInfo, TextInfo, string, string>>();
+            ExportErr ret = parse.ParseFile(inputFilePaths, param.ExportType, OriginalTuples);
             if (ret != ExportErr.ERR_OK)
             {
                 Logger.Error("[Export] Word Parse inputFile failed\r\n");
                 return ret;
             }
             // Partial export keeps only the chosen speakers' items, as TXT and SRT do.
-            tuples = param.IsExportAllUsers ? OrigianTuples : OrigianTuples.Where(item => !item.Item1 && item.Item2
+            tuples = param.IsExportAllUsers ? OriginalTuples : OriginalTuples.Where(item => !item.Item1 && item.Item2
                 && param.UserList.Contains(item.Item4.Content)).ToList();
 
             // (是否主题行, 段落文字)
@@ -108,7 +108,7 @@ namespace RaldeTro.Export
         }
 
         /// <summary>
-        /// Draws the paragraphs line by line (wrapped by GetDiviedString) on A4 pages.
+        /// Draws the paragraphs line by line (wrapped by GetDividedString) on A4 pages.
         /// </summary>
         private void SavePdf(List<Tuple<bool, string>> paragraphs, string outFilePath)
         {
@@ -125,7 +125,7 @@ namespace RaldeTro.Export
                 double y = PDF_MARGIN;
                 foreach (Tuple<bool, string> paragraph in paragraphs)
                 {
-                    foreach (string line in GetDiviedString(paragraph.Item2))
+                    foreach (string line in GetDividedString(paragraph.Item2))
                     {
                         if (y + lineHeight > page.Height.Point - PDF_MARGIN)
                         {
