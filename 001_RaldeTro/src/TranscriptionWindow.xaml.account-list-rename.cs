@@ -130,7 +130,7 @@ namespace RaldeTro
         /// </summary>
         private void SetRecordParams()
         {
-            recordParamList = new ObservableCollection<TableParam>(dataOperationInstance.ReadSpicalUserTable(loginUserID, 0));
+            recordParamList = new ObservableCollection<TableParam>(dataOperationInstance.ReadSpecialUserTable(loginUserID, 0));
             ShowWelcomeCard();
 
             // 00异常，不是真实时删除
@@ -176,7 +176,7 @@ namespace RaldeTro
 
         private void PreSetRecordParams()
         {
-            recordParamList = new ObservableCollection<TableParam>(dataOperationInstance.ReadSpicalUserTable(loginUserID, PRELOAD_CARD_NUM));
+            recordParamList = new ObservableCollection<TableParam>(dataOperationInstance.ReadSpecialUserTable(loginUserID, PRELOAD_CARD_NUM));
             ShowWelcomeCard();
             SetDataSource();
 
@@ -425,7 +425,7 @@ namespace RaldeTro
 
             recordParam.LastAccessTime = DateTime.Now;
             recordParam.TitleName = (sender as TextBox).Text;
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
             UpdateRecordParams();
             (sender as TextBox).Visibility = Visibility.Collapsed;
         }
@@ -606,7 +606,7 @@ namespace RaldeTro
             // Only the first non-null text box applies the rename. The rest are saved again below
             // when this is not the real-time page.
             richTextBoxList.FirstOrDefault(a => a != null).ModifyRoleName(RenameTextBox.Text, color, RenameCheckBox.IsChecked.Value, oldName);
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
             UpdateRecordParams();
             RenameTextBox.Text = "";
             ReNamePopup.IsOpen = false;

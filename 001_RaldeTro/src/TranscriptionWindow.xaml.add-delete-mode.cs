@@ -509,7 +509,7 @@ namespace RaldeTro
                     Int2LanStringConverter.lansWords[LanguageCombobox.SelectedIndex]), ModeCombobox.SelectedIndex);
             recordParam.LastAccessTime = DateTime.Now;
             recordParam.LastTimeLanUsed = LanguageCombobox.SelectedIndex;
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
             UpdateRecordParams();
         }
 
@@ -554,7 +554,7 @@ namespace RaldeTro
             {
                 recordParam.MulitModeUsed = 1;
             }
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
             UpdateRecordParams();
         }
 

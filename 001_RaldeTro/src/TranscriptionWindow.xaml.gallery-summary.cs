@@ -301,7 +301,7 @@ namespace RaldeTro
             {
                 recordParam.isTheFirstCard = true;
                 recordParam.LastAccessTime = DateTime.Now;
-                dataOperationInstance?.UpdateVaule(recordParam);
+                dataOperationInstance?.UpdateValue(recordParam);
                 UpdateRecordParams();
             }
         }

@@ -462,9 +462,9 @@ namespace RaldeTro
             recordParam.LastAccessTime = DateTime.Now;
             recordParam.RoleInfo = new List<UserInfo>();
             recordParam.RevArray = new List<int>();
-            // InsertVaule returns the new row id, so the fields set after this line are not part
+            // InsertValue returns the new row id, so the fields set after this line are not part
             // of the inserted row unless saved again later.
-            recordParam.Id = dataOperationInstance.InsertVaule(recordParam);
+            recordParam.Id = dataOperationInstance.InsertValue(recordParam);
             recordParam.MeetingCreatTime = DateTime.Now;
             recordParam.CardColorIndex = cardColorIndex;
             recordParam.FirstSenterce = "";
@@ -797,7 +797,7 @@ namespace RaldeTro
             // Slot 4 is left empty here because non-real-time jobs do not choose a model template.
             recordParam.TextRevArray = new List<string> { loginUserID, uuid, "0", "-1", "", "-1" };
 
-            recordParam.Id = dataOperationInstance.InsertVaule(recordParam);
+            recordParam.Id = dataOperationInstance.InsertValue(recordParam);
             recordParam.MeetingCreatTime = DateTime.Now;
             recordParam.CardColorIndex = cardColorIndex;
             recordParam.FirstSenterce = "";

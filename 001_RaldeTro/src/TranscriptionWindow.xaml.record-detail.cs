@@ -220,7 +220,7 @@ namespace RaldeTro
             {
                 return;
             }
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
             UpdateRecordParams();
         }
 
@@ -284,7 +284,7 @@ namespace RaldeTro
             }
             recordParam.RoleInfo.Remove(role);
             ChangeRoleSelect();
-            dataOperationInstance.UpdateVaule(recordParam);
+            dataOperationInstance.UpdateValue(recordParam);
         }
 
         public void ClearRichTextBoxColor()

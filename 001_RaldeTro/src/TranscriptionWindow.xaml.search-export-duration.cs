@@ -75,7 +75,7 @@ namespace RaldeTro
                     // An empty box restores the full list for the logged-in user, newest access
                     // first. If the read returns null, searchResult becomes null and the loop
                     // below throws into the catch.
-                    searchResult = dataOperationInstance.ReadSpicalUserTable(loginUserID, 0)?.OrderByDescending(t => t.LastAccessTime).ToList();
+                    searchResult = dataOperationInstance.ReadSpecialUserTable(loginUserID, 0)?.OrderByDescending(t => t.LastAccessTime).ToList();
                 }
                 else
                 {

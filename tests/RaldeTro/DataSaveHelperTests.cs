@@ -50,7 +50,7 @@ namespace Tests.RaldeTro
             TableParam record = Record("u1", "20240314_090500", new DateTime(2024, 3, 14, 9, 5, 0));
             record.MulitModeUsed = 1;
             record.RoleInfo.Add(new UserInfo { User = "Speaker 1", UserColor = 2, IsSelect = true });
-            long id = NewStore().InsertVaule(record);
+            long id = NewStore().InsertValue(record);
 
             TableParam read = NewStore().QueryValue(id);
             Assert.Equal("20240314_090500", read.TitleName);
@@ -58,16 +58,16 @@ namespace Tests.RaldeTro
             Assert.Equal("Speaker 1", read.RoleInfo.Single().User);
             Assert.Equal(record.TextRevArray, read.TextRevArray);
 
-            // Rename and re-speaker, as the window does before UpdateVaule.
+            // Rename and re-speaker, as the window does before UpdateValue.
             read.TitleName = "Weekly meeting";
             read.RoleInfo[0].User = "Alice";
-            NewStore().UpdateVaule(read);
-            TableParam updated = NewStore().ReadSpicalUserTable("u1", 0).Single();
+            NewStore().UpdateValue(read);
+            TableParam updated = NewStore().ReadSpecialUserTable("u1", 0).Single();
             Assert.Equal("Weekly meeting", updated.TitleName);
             Assert.Equal("Alice", updated.RoleInfo[0].User);
 
             Assert.True(NewStore().DeleteValueWithID(id));
-            Assert.Empty(NewStore().ReadSpicalUserTable("u1", 0));
+            Assert.Empty(NewStore().ReadSpecialUserTable("u1", 0));
             Assert.Null(NewStore().QueryValue(id));
         }
 
@@ -76,14 +76,14 @@ namespace Tests.RaldeTro
         {
             DataSaveHelper store = NewStore();
             DateTime day = new DateTime(2024, 3, 14);
-            long oldest = store.InsertVaule(Record("u1", "a", day.AddHours(1)));
-            long newest = store.InsertVaule(Record("u1", "b", day.AddHours(3)));
-            long middle = store.InsertVaule(Record("u1", "c", day.AddHours(2)));
-            long other = store.InsertVaule(Record("u2", "d", day.AddHours(4)));
+            long oldest = store.InsertValue(Record("u1", "a", day.AddHours(1)));
+            long newest = store.InsertValue(Record("u1", "b", day.AddHours(3)));
+            long middle = store.InsertValue(Record("u1", "c", day.AddHours(2)));
+            long other = store.InsertValue(Record("u2", "d", day.AddHours(4)));
 
-            Assert.Equal(new[] { newest, middle, oldest }, store.ReadSpicalUserTable("u1", 0).Select(a => a.Id));
-            Assert.Equal(new[] { newest, middle }, store.ReadSpicalUserTable("u1", 2).Select(a => a.Id));
-            Assert.Equal(new[] { other }, store.ReadSpicalUserTable("u2", 0).Select(a => a.Id));
+            Assert.Equal(new[] { newest, middle, oldest }, store.ReadSpecialUserTable("u1", 0).Select(a => a.Id));
+            Assert.Equal(new[] { newest, middle }, store.ReadSpecialUserTable("u1", 2).Select(a => a.Id));
+            Assert.Equal(new[] { other }, store.ReadSpecialUserTable("u2", 0).Select(a => a.Id));
             Assert.Equal(new[] { other, newest, middle, oldest }, store.GetSortedTable("DESC").Select(a => a.Id));
         }
 
@@ -91,7 +91,7 @@ namespace Tests.RaldeTro
         public void OfflineResultFindsItsRecord()
         {
             DataSaveHelper store = NewStore();
-            long id = store.InsertVaule(Record("u1", "a", DateTime.Now, "task-7"));
+            long id = store.InsertValue(Record("u1", "a", DateTime.Now, "task-7"));
 
             Assert.Equal(id, store.GetOneByNonRealTimeId("task-7").Id);
             Assert.Null(store.GetOneByNonRealTimeId("task-8"));

@@ -50,7 +50,7 @@ namespace Tests.RaldeTro
             string storePath = Path.Combine(folder, "records.json");
             DataSaveHelper store = new DataSaveHelper(storePath);
             store.Init();
-            long id = store.InsertVaule(new TableParam
+            long id = store.InsertValue(new TableParam
             {
                 TitleName = "20240314_090500",
                 LastAccessTime = DateTime.Now,

@@ -8,7 +8,7 @@ namespace RaldeTro.Common
 {
     /// <summary>
     /// 录音记录存储。所有用户的记录以一个 JSON 数组存放在应用数据目录的文件中，每次操作都读写整个文件，
-    /// 所以读出的记录是副本，改动要经 UpdateVaule 或 Update* 写回。
+    /// 所以读出的记录是副本，改动要经 UpdateValue 或 Update* 写回。
     /// </summary>
     public class DataSaveHelper
     {
@@ -191,7 +191,7 @@ namespace RaldeTro.Common
         /// <summary>
         /// 新增一条记录，返回新的 Id（写入失败返回 -1）。
         /// </summary>
-        public long InsertVaule(TableParam param)
+        public long InsertValue(TableParam param)
         {
             lock (fileLock)
             {
@@ -205,7 +205,7 @@ namespace RaldeTro.Common
         /// <summary>
         /// 以 param 替换 Id 相同的记录
         /// </summary>
-        public void UpdateVaule(TableParam param)
+        public void UpdateValue(TableParam param)
         {
             lock (fileLock)
             {
@@ -213,7 +213,7 @@ namespace RaldeTro.Common
                 int index = table.FindIndex(a => a.Id == param.Id);
                 if (index < 0)
                 {
-                    Logger.Warn(TAG + "UpdateVaule no record with id " + param.Id);
+                    Logger.Warn(TAG + "UpdateValue no record with id " + param.Id);
                     return;
                 }
                 table[index] = param;
@@ -265,7 +265,7 @@ namespace RaldeTro.Common
         /// <summary>
         /// 某用户（TextRevArray[0]）的记录，最近访问的在前；count 为 0 时返回全部，否则最多 count 条。
         /// </summary>
-        public List<TableParam> ReadSpicalUserTable(string userId, int count)
+        public List<TableParam> ReadSpecialUserTable(string userId, int count)
         {
             IEnumerable<TableParam> records = GetSortedTable("DESC").Where(a => a.TextRevArray != null && a.TextRevArray.Count > 0 && a.TextRevArray[0] == userId);
             return (count == 0 ? records : records.Take(count)).ToList();

@@ -219,7 +219,7 @@ namespace RaldeTro.Model
                     if (localRecord != null && cancelTokenSource?.IsCancellationRequested != true)
                     {
                         localRecord.TextRevArray[2] = newNonRealTimeId;
-                        window.dataOperationInstance.UpdateVaule(localRecord);
+                        window.dataOperationInstance.UpdateValue(localRecord);
                         localRecord = null;
                         StartTrans();
                     }
@@ -280,7 +280,7 @@ namespace RaldeTro.Model
                 {
                     table.TextRevArray[6] = returnNonRealTimeResult;
                 }
-                window.dataOperationInstance.UpdateVaule(table);
+                window.dataOperationInstance.UpdateValue(table);
             }
         }
         private void RefreshRecordParamInWindow(string returnNonRealTimeResult, string returnNonRealTimeId)
